@@ -1,0 +1,25 @@
+using System;
+using System.Xml.XPath;
+using Branelix.Zalsazo.LogicalRepresentation;
+using Branelix.Zalsazo.LogicalRepresentation.Parameters;
+using Branelix.Pelvono.GUI.DataFactory;
+using Branelix.Zalsazo.GUI.Data;
+using Branelix.Pelvono.GUI.Container;
+using Branelix.Zalsazo.LogicalRepresentation.Xml;
+using Branelix.Zalsazo.GUI.Output;
+using Branelix.Pelvono.GUI.Tools;
+using Branelix.Tools.Components.TableControl;
+using Branelix.Zalsazo.Logic.Interpreter;
+using System.Windows.Forms;
+
+namespace Branelix.Pelvono.GUI.SystemStateTree.Data
+{
+    /// <summary>
+    /// Whether data goes out one at a time or as pairs.
+    /// </summary>
+    public enum DistributionMode
+    {
+        Single,
+        Pair
+    }
+}

@@ -1,0 +1,11 @@
+namespace Branelix.Zalsazo.LogicalRepresentation
+{
+	/// <summary>
+	/// Chooses between live and historical monitoring.
+	/// </summary>
+	public enum WorkMode
+	{
+		OnlineMonitoring,
+		HistoricalMonitoring
+	}
+}
