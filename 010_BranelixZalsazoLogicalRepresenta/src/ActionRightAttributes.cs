@@ -72,6 +72,12 @@ namespace Branelix.Zalsazo.LogicalRepresentation
 						{Actions.DeleteCriteria, new ActionRightAttributes("удаления критериея{0}.", false)},
 						{Actions.CreateRestsTable, new ActionRightAttributes("создания таблицы портфелей{0}.", false)},
 						{Actions.ShowGroupTable, new ActionRightAttributes("показа таблицы с группами{0}.", false)},
+						{Actions.Positions, new ActionRightAttributes("просмотра позиций{0}.", false)},
+						{Actions.ExportGerber, new ActionRightAttributes("экспорта позиций в Gerber{0}.", false)},
+						{Actions.PositionGerber, new ActionRightAttributes("просмотра позиций Gerber{0}.", false)},
+						{Actions.ExportExcel, new ActionRightAttributes("экспорта позиций в Excel{0}.", false)},
+						{Actions.PositionExcel, new ActionRightAttributes("просмотра позиций в Excel{0}.", false)},
+						{Actions.PositionResultsAll, new ActionRightAttributes("просмотра всех результатов по позициям{0}.", false)},
 					};
 		}
 	}

@@ -41,5 +41,11 @@ namespace Branelix.Zalsazo.LogicalRepresentation
 		/// default right or message.
 		/// </summary>
 		ShowGroupTable = 31,
+		Positions = 32,
+		ExportGerber = 33,
+		PositionGerber = 34,
+		ExportExcel = 35,
+		PositionExcel = 36,
+		PositionResultsAll = 37,
 	}
 }

@@ -7,6 +7,11 @@ namespace Branelix.Zalsazo.LogicalRepresentation
 	{
 		Order,
 		Trade,
-		WithDraw
+		WithDraw,
+		Market,
+		/// <summary>
+		/// The TRANSTYPE bit of trades in FRC_TRANSACTIONTYPES, which the criterion editor compares with.
+		/// </summary>
+		etIncome = 4
 	}
 }

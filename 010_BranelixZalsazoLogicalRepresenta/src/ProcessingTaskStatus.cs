@@ -9,6 +9,7 @@ namespace Branelix.Zalsazo.LogicalRepresentation
 		Failed,
 		Finished,
 		Processing,
-		Incorrect
+		Incorrect,
+		Stopping
 	}
 }

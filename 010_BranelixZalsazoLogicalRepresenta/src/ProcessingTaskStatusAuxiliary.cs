@@ -22,8 +22,10 @@ namespace Branelix.Zalsazo.LogicalRepresentation
 					return "P";
 				case ProcessingTaskStatus.Incorrect:
 					return "I";
+				case ProcessingTaskStatus.Stopping:
+					return "T";
 				default:
-					// Any value outside the five defined members, such as a cast integer, throws.
+					// Any value outside the defined members, such as a cast integer, throws.
 					throw new InvalidEnumArgumentException("Invalid enum value: " + status);
 			}
 		}

@@ -7,5 +7,8 @@ namespace Branelix.Zalsazo.LogicalRepresentation
 	{
 		Check4Trick,
 		Zalsazo,
+		Supervise,
+		novice,
+		AVFM,
 	}
 }

@@ -6,6 +6,12 @@ namespace Branelix.Zalsazo.LogicalRepresentation
 	public enum WorkMode
 	{
 		OnlineMonitoring,
-		HistoricalMonitoring
+		HistoricalMonitoring,
+		Normal,
+		Real,
+		Offline,
+		MODELL,
+		Embed,
+		Emulator
 	}
 }

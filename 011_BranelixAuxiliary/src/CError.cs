@@ -13,7 +13,7 @@ namespace Branelix.Auxiliary
         /// <summary>
         /// Defaults to ERROR; only the constructors that take a MessageType replace it.
         /// </summary>
-        public readonly MessageType ExceptionType = MessageType.ERROR;
+        public readonly MessageType ExceptionType = MessageType.Error;
         
 
         public string UserMessage { get; } = "";

@@ -23,13 +23,13 @@ namespace Branelix.Pelvono.GUI.ClientPresenters
             /// </summary>
             public void Execute()
             {
-                int n = Branelix.Pelvono.GUI.ClientViews.DataManager.DataFactory.CheckTasksWithStatus(ProcessingTaskStatus.Executing);
+                int n = Branelix.Pelvono.GUI.ClientViews.DataManager.DataFactory.CheckTasksWithStatus(ProcessingTaskStatus.Processing);
 
                 if (n > 0)
                     SystemMessage.Post(string.Format("Уже запущено одно задание на расчет групп."));
                 else
                 {
-                    Branelix.Pelvono.GUI.ClientViews.DataManager.DataFactory.UpdateClientGroupTaskStatus(_task.Params.Tag, ProcessingTaskStatus.Executing);
+                    Branelix.Pelvono.GUI.ClientViews.DataManager.DataFactory.UpdateClientGroupTaskStatus(_task.Params.Tag, ProcessingTaskStatus.Processing);
                     // The tree image index is changed only after the status update has been sent.
                     _task.ImageIndex = 22;
                 }

@@ -457,7 +457,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
                 case DictionaryType.Board:
                     sql = "select secboard as code, boardname as dicvalue from DD_BOARD";
                     break;
-                case DictionaryType.SecCode:
+                case DictionaryType.Security:
                     sql = "select SECCODE as code, SECNAME as dicvalue from DD_SECURITY";
                     break;
                 default:

@@ -1150,7 +1150,7 @@ namespace Branelix.Pelvono.GUI.Container
         {
             // Saving the virtual workspace copies its viewers into a new workspace, empties the
             // virtual one, and switches to the copy.
-            if (!GlobalSettings.Security.CheckAction(Actions.ModifyObject, null)) return;
+            if (!GlobalSettings.Security.CheckAction(Actions.CreateWorkspace, null)) return;
 
             SaveCurrentWorkspaceToTree();
             Guid id = CopyWorkspace(GlobalSettings.VirtualWorkspaceGuid);
@@ -1169,7 +1169,7 @@ namespace Branelix.Pelvono.GUI.Container
         /// <param name="e"></param>
         private void TreeContextMenu_CopyCurrentWorkspace_Click(object sender, System.EventArgs e)
         {
-            if (!GlobalSettings.Security.CheckAction(Actions.ModifyObject, null)) return;
+            if (!GlobalSettings.Security.CheckAction(Actions.CreateWorkspace, null)) return;
 
             SaveCurrentWorkspaceToTree();
             CopyWorkspace(GlobalSettings.StateTree.LastWorkspaceGuid);
@@ -1182,7 +1182,7 @@ namespace Branelix.Pelvono.GUI.Container
         /// <param name="e"></param>
         private void TreeContextMenu_CopyWorkspace_Click(object sender, System.EventArgs e)
         {
-            if (!GlobalSettings.Security.CheckAction(Actions.ModifyObject, null)) return;
+            if (!GlobalSettings.Security.CheckAction(Actions.CreateWorkspace, null)) return;
 
             SaveCurrentWorkspaceToTree();
             CopyWorkspace(((SystemStateNode)_clickedRMouseDownNode.Tag).Id);
@@ -1327,7 +1327,7 @@ namespace Branelix.Pelvono.GUI.Container
             // если родитель - Workspaces
             if (parentNode != null && parentNode.Id == GlobalSettings.WorkspacesGuid)
             {
-                if (!GlobalSettings.Security.CheckAction(Actions.DeleteObject, nd.Name)) return;
+                if (!GlobalSettings.Security.CheckAction(Actions.DeleteWorkspace, nd.Name)) return;
                 
                 if (nd.Id == GlobalSettings.StateTree.LastWorkspaceGuid)
                 {
@@ -1353,7 +1353,7 @@ namespace Branelix.Pelvono.GUI.Container
             // if - CritereaGroups
             else if (parentNode != null && parentNode.Id == GlobalSettings.CritereaGroupsGuid)
             {
-                if (!GlobalSettings.Security.CheckAction(Actions.DeleteObject_Cri, nd.Name)) return;
+                if (!GlobalSettings.Security.CheckAction(Actions.DeleteCriteriaGroup, nd.Name)) return;
 
                 // The group's link rows are deleted before the group row itself, so no links
                 // remain that point to a missing group.
@@ -1373,7 +1373,7 @@ namespace Branelix.Pelvono.GUI.Container
             // if - Participants(firm, trding)Groups
             else if (parentNode != null && (parentNode.Id == GlobalSettings.ParticipantsFirmGroupsGuid || parentNode.Id == GlobalSettings.ParticipantsTrdAcctGroupsGuid))
             {
-                if (!GlobalSettings.Security.CheckAction(Actions.DeleteObject_Part, nd.Name)) return;
+                if (!GlobalSettings.Security.CheckAction(Actions.DeleteParticipantsFirmGroup, nd.Name)) return;
 
                 TableView.Delete("FRC_PART_PARTGROUP", "PARTGROUPID", nd.Params.Tag);
                 TableView.Delete("FRC_PARTGROUPS", "PARTGROUPS_ID", nd.Params.Tag);
@@ -1453,7 +1453,7 @@ namespace Branelix.Pelvono.GUI.Container
 
             if (nd.Id == GlobalSettings.WorkspacesGuid)
             {
-                if (!GlobalSettings.Security.CheckAction(Actions.ModifyObject, null)) return;
+                if (!GlobalSettings.Security.CheckAction(Actions.CreateWorkspace, null)) return;
                 SaveCurrentWorkspaceToTree();
                 CreateNewWorkspace();
             }

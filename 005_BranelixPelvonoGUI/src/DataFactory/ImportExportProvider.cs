@@ -29,7 +29,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
 
 		public static void ExportMetrics()
 		{
-			if (!GlobalSettings.Security.CheckAction(Actions.ACTION_EXPORT_METRIC, null)) return;
+			if (!GlobalSettings.Security.CheckAction(Actions.ExportMetrics, null)) return;
 
 			DataTable dt = DatabaseObjects.GetAllMetrics(); // Выкачиваем список метрик из БД.
 			ExportMetricsForm frm = new ExportMetricsForm(dt);
@@ -80,7 +80,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
 		public static void ImportMetrics()
 		{
 			
-			if (!GlobalSettings.Security.CheckAction(Actions.ACTION_IMPORT_METRIC, null)) return;
+			if (!GlobalSettings.Security.CheckAction(Actions.ImportMetrics, null)) return;
 
 			DataTable dt = DatabaseObjects.GetAllMetrics(); // Выкачиваем список метрик из БД.
 			string[] metricNames = new string[dt.Rows.Count]; // Список имён метрик.
@@ -154,7 +154,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
 		/// </summary>
 		public static void ExportCriteria()
 		{
-			if (!GlobalSettings.Security.CheckAction(Actions.ACTION_EXPORT_CRITERIA, null)) return;
+			if (!GlobalSettings.Security.CheckAction(Actions.ExportCriteria, null)) return;
 
 			DataTable dtCriteria = DatabaseObjects.GetAllCriteria(); // Выкачиваем список критериев из БД.
 			DataTable dtMetrics = DatabaseObjects.GetAllMetrics();
@@ -242,7 +242,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
 		/// </summary>
 		public static void ImportCriteria()
 		{			
-			if (!GlobalSettings.Security.CheckAction(Actions.ACTION_IMPORT_CRITERIA, null)) return;
+			if (!GlobalSettings.Security.CheckAction(Actions.ImportCriteria, null)) return;
 
 			DataTable dt = DatabaseObjects.GetAllCriteria(); // Выкачиваем список критериев из БД.
 			string[] critNames = new string[dt.Rows.Count]; // Список имён критериев.

@@ -43,7 +43,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
             while (hasErrors) {
                 // A null task means a new task is being created.
                 if (task == null) {
-                	if(!GlobalSettings.Security.CheckAction(Actions.New, null))
+                	if(!GlobalSettings.Security.CheckAction(Actions.AddTask, null))
                 		return;
                     try {
                         TaskDialog dialog = new TaskDialog();
@@ -62,11 +62,11 @@ namespace Branelix.Pelvono.GUI.DataFactory
                 	if(task.TaskId == 0) {
                 		// The checks sit inside the retry loop, so they are repeated on every
                 		// retry. A denial returns at once without showing an error.
-                		if(!GlobalSettings.Security.CheckAction(Actions.Copy, GlobalSettings.StateTree.GetCurrentTaskNode().Name))
+                		if(!GlobalSettings.Security.CheckAction(Actions.CopyTask, GlobalSettings.StateTree.GetCurrentTaskNode().Name))
                 			return;
                 	}
                 	else {
-                		if(!GlobalSettings.Security.CheckAction(Actions.Modify, task.Name))
+                		if(!GlobalSettings.Security.CheckAction(Actions.EditTask, task.Name))
                 			return;
                 	}
                 	
@@ -156,10 +156,10 @@ namespace Branelix.Pelvono.GUI.DataFactory
         {
         	// Group rights are checked once, before the loop. The AddMetric and AddCriterea rights
         	// below are checked on every pass.
-        	if(objectType.Equals(typeof(CriteriaGroups)) && !GlobalSettings.Security.CheckAction(Actions.ModifyCriteriaGroups, null))
+        	if(objectType.Equals(typeof(CriteriaGroups)) && !GlobalSettings.Security.CheckAction(Actions.AddCriteriaGroup, null))
         		return;
         	
-        	if(objectType.Equals(typeof(PartGroups)) && !GlobalSettings.Security.CheckAction(Actions.ModifyPartGroups, null))
+        	if(objectType.Equals(typeof(PartGroups)) && !GlobalSettings.Security.CheckAction(Actions.AddParticipantsFirmGroup, null))
         		return;
         	
             bool hasErrors = true;
@@ -178,7 +178,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
                 		// Criteria get their own editor with a fresh CritereaData. Any other type
                 		// goes to the generic ModifyDialog, which is built from the type itself.
                 		if(objectType.Equals(typeof(CritereaData))) {
-                			if(!GlobalSettings.Security.CheckAction(Actions.AddCriterea, null))
+                			if(!GlobalSettings.Security.CheckAction(Actions.AddCriteria, null))
                 				return;
                 			
                 			CritereaData mObject = new CritereaData();
@@ -202,7 +202,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
 
         public static void RunDeleteTask(SystemStateNode taskNode) 
         {
-        	if(!GlobalSettings.Security.CheckAction(Actions.Delete, taskNode.Name))
+        	if(!GlobalSettings.Security.CheckAction(Actions.DeleteTask, taskNode.Name))
         		return;
         	
             int taskId = taskNode.GetTaskId();
@@ -252,7 +252,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
 
         public static void RunStopTask(int taskId)
         {
-        	if(!GlobalSettings.Security.CheckAction(Actions.Stop, GetTaskNameById(taskId)))
+        	if(!GlobalSettings.Security.CheckAction(Actions.StopTask, GetTaskNameById(taskId)))
         		return;
         	
             bool hasErrors = true;
@@ -296,7 +296,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
 
         public static void RunStartTask(int taskId)
         {
-        	if(!GlobalSettings.Security.CheckAction(Actions.Start, GetTaskNameById(taskId)))
+        	if(!GlobalSettings.Security.CheckAction(Actions.StartTask, GetTaskNameById(taskId)))
         		return;
         	
             bool hasErrors = true;

@@ -397,7 +397,7 @@ namespace Branelix.Pelvono.GUI.Objects
 		public string UserId = "";
 
 		/// <summary>
-		/// Columns are read per event type. A DeleteOrder keeps Price and Quantity at 0 and empty
+		/// Columns are read per event type. A WithDraw keeps Price and Quantity at 0 and empty
 		/// firm and user codes.
 		/// </summary>
 		public TranLogEntry(EventType t, System.Data.DataRow dr)
@@ -409,7 +409,7 @@ namespace Branelix.Pelvono.GUI.Objects
 			Evdate = (int)dr["EVDATE"];
 			switch (EType)
 			{
-				case EventType.AddOrder:
+				case EventType.Order:
 					Time = (int)dr["OrderTime"];
 					Quantity = (long)dr["Quantity"];
 					Price = SafeDouble(dr["Price"]);
@@ -423,7 +423,7 @@ namespace Branelix.Pelvono.GUI.Objects
 					FirmId = (string)dr["FirmCode"];
 					UserId = (string)dr["UserCode"];
 					break;
-				case EventType.DeleteOrder:
+				case EventType.WithDraw:
 					Time = (int)dr["WithDrawTime"];
 					break;
 			}
@@ -432,7 +432,7 @@ namespace Branelix.Pelvono.GUI.Objects
 		public override string ToString()
 		{
 			string res = string.Format("{0}: {1}, ID:{2}, OrderNo:{3}", DateTimeFormat.IntToTime(Time).ToLongTimeString().Trim(), Flags, Id, OrderNo);
-			if (EType == EventType.AddOrder || EType == EventType.Trade)
+			if (EType == EventType.Order || EType == EventType.Trade)
 				res += string.Format(", {0} x {1}, {2}", Price, Quantity, FirmId);
 			return res;
 		}
@@ -444,7 +444,7 @@ namespace Branelix.Pelvono.GUI.Objects
 		public object[] ToObjectArray()
 		{
 			object[] elems;
-			if (EType == EventType.AddOrder || EType == EventType.Trade)
+			if (EType == EventType.Order || EType == EventType.Trade)
 			{
 				elems = new object[] { Evdate, EType, Time, Flags, Id, OrderNo, Price, Quantity, FirmId };
 			}
@@ -468,7 +468,7 @@ namespace Branelix.Pelvono.GUI.Objects
 		public static string GetFlags(EventType t, System.Data.DataRow dr)
 		{
 			var flags = "";
-			if (t == EventType.AddOrder)
+			if (t == EventType.Order)
 			{
 				flags += SafeFlagConvert(dr["BuySell"], 'B', "А", "Б");
 				flags += SafeFlagConvert(dr["NegDeal"], 'N', "В", "Р");
@@ -484,7 +484,7 @@ namespace Branelix.Pelvono.GUI.Objects
 				flags += "C";
 				flags += SafeFlagConvert(dr["TradeType"], 'T', "Р", "В");
 			}
-			else if (t == EventType.DeleteOrder)
+			else if (t == EventType.WithDraw)
 			{
 				flags += "X";
 			}

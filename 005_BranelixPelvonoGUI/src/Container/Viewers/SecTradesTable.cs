@@ -509,8 +509,8 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 
         private void TurnOnMode(WorkMode mode)
         {
-            _butDateTime.Enabled = mode == WorkMode.Historical;
-            _modeCheckBox.Checked = mode == WorkMode.Online;
+            _butDateTime.Enabled = mode == WorkMode.HistoricalMonitoring;
+            _modeCheckBox.Checked = mode == WorkMode.OnlineMonitoring;
         }
 
         #endregion
@@ -525,9 +525,9 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
         private void modeCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             SuspendLayout();
-            WorkMode mode = _modeCheckBox.Checked ? WorkMode.Online : WorkMode.Historical;
+            WorkMode mode = _modeCheckBox.Checked ? WorkMode.OnlineMonitoring : WorkMode.HistoricalMonitoring;
             TurnOnMode(mode);
-            if(mode == WorkMode.Online)
+            if(mode == WorkMode.OnlineMonitoring)
             {
                 int curData = DateTimeFormat.DateToInt(DateTime.Now);
                 int curTime = DateTimeFormat.TimeToInt(DateTime.Now);
@@ -545,7 +545,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
             SecParams.Mode = mode;
             // Historical mode pauses the data source so live updates do not move the displayed
             // slice.
-            SecData.Paused = mode == WorkMode.Historical;
+            SecData.Paused = mode == WorkMode.HistoricalMonitoring;
             ResumeLayout();
         }
 
@@ -586,7 +586,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 
         private void ContextMenu_Popup(object sender, EventArgs e)
         {
-            if (SecParams.Mode == WorkMode.Historical)
+            if (SecParams.Mode == WorkMode.HistoricalMonitoring)
             {
                 _menuItemHistorical.Enabled = false;
                 _menuItemOnline.Enabled = true;
@@ -601,14 +601,14 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
         private void OnHistoricalClick(object sender, EventArgs e)
         {
             SuspendLayout();
-            TurnOnMode(WorkMode.Historical);
+            TurnOnMode(WorkMode.HistoricalMonitoring);
             ResumeLayout();
         }
 
         private void OnOnlineClick(object sender, EventArgs e)
         {
             SuspendLayout();
-            TurnOnMode(WorkMode.Online);
+            TurnOnMode(WorkMode.OnlineMonitoring);
             ResumeLayout();
         }
         
@@ -668,7 +668,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
         {
             // Double-clicking a trade moves the current event only in historical mode; online, the
             // event follows live data.
-            if (SecParams.Mode == WorkMode.Historical)
+            if (SecParams.Mode == WorkMode.HistoricalMonitoring)
             {
                 SecParams.CurEventId = (int)TradesTable.Table.CurrentRecord.GetValue("ID");
                 SecData.CountData();

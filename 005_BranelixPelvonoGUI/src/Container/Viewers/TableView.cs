@@ -209,7 +209,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
                 if (DoubleClickIgnore)
                     return false;
 
-                return GlobalSettings.Product == ProductType.Client && 
+                return GlobalSettings.Product == ProductType.Check4Trick && 
                     (CurrentPage == "Задания"|| CurrentPage == "Критерии" ||
                     CurrentPage == "Метрики");
             }
@@ -691,7 +691,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
         protected void PrepareMenu(object sender, EventArgs e)
         {
             try {
-                if (GlobalSettings.Product != ProductType.Client)
+                if (GlobalSettings.Product != ProductType.Check4Trick)
                     return;
                 var menuRules = new Dictionary<string, List<string>>();
                 const string showgroup = "Идентификаторы пользователей...";
@@ -1394,7 +1394,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
             switch (_groupType)
             {
                 case ConstMetric:
-                    if (!GlobalSettings.Security.CheckAction(Actions.MetricsModify,
+                    if (!GlobalSettings.Security.CheckAction(Actions.EditMetric,
                         GridGroupingControl.Table.CurrentRecord.GetValue("MetricName").ToString()))
                         return;
                     var userId = (int) GridGroupingControl.Table.CurrentRecord.GetValue("UserID");
@@ -1409,7 +1409,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
                     }
                     break;
                 case ConstCriteria:
-                    if (!GlobalSettings.Security.CheckAction(Actions.CriteriaModify,
+                    if (!GlobalSettings.Security.CheckAction(Actions.EditCriteria,
                         GridGroupingControl.Table.CurrentRecord.GetValue("CritName").ToString()))
                         return;
                     userId = (int)GridGroupingControl.Table.CurrentRecord.GetValue("UserID");
@@ -1426,7 +1426,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
             }
 
             if (CurrentPage == "Задания")
-                if (!GlobalSettings.Security.CheckAction(Actions.TaskCommon,
+                if (!GlobalSettings.Security.CheckAction(Actions.EditTask,
                     GridGroupingControl.Table.CurrentRecord.GetValue("TaskName").ToString()))
                     return;
                 else
@@ -1458,7 +1458,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
             string dbTableName, idColumnName;
             if (TreeNode.Id.Equals(GlobalSettings.MetricsGuid))
             {
-                if (!GlobalSettings.Security.CheckAction(Actions.MetricsDelete,
+                if (!GlobalSettings.Security.CheckAction(Actions.DeleteMetric,
                     GridGroupingControl.Table.CurrentRecord.GetValue("MetricName").ToString()))
                     return;
                 dbTableName = "FRC_METRICS";
@@ -1467,7 +1467,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
             else
                 if (TreeNode.Id.Equals(GlobalSettings.CritereaGuid))
                 {
-                    if (!GlobalSettings.Security.CheckAction(Actions.CriteriaDelete,
+                    if (!GlobalSettings.Security.CheckAction(Actions.DeleteCriteria,
                     GridGroupingControl.Table.CurrentRecord.GetValue("CritName").ToString()))
                         return;
                     dbTableName = "FRC_CRITERIA";
@@ -1476,7 +1476,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
                 else
                 if (TreeNode.Id.Equals(GlobalSettings.TasksGuid))
                 {
-                    if (!GlobalSettings.Security.CheckAction(Actions.TaskDelete,
+                    if (!GlobalSettings.Security.CheckAction(Actions.DeleteTask,
                     GridGroupingControl.Table.CurrentRecord.GetValue("TaskName").ToString()))
                         return;
                     dbTableName = "FRC_Tasks";

@@ -366,10 +366,10 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
 						return EventType.Trade;
 					else
 						if (tId == 0) 
-						return EventType.Withdraw;
+						return EventType.WithDraw;
 					else
 						if (wId < tId)
-						return EventType.Withdraw;
+						return EventType.WithDraw;
 					else
 						return EventType.Trade;
 				else // oId != 0
@@ -379,16 +379,16 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
 						return EventType.Order;
 					else						
 						if (oId == 0)
-						return EventType.Withdraw;
+						return EventType.WithDraw;
 					else
 						if (wId < oId)
-						return EventType.Withdraw;
+						return EventType.WithDraw;
 					else
 						return EventType.Order;
 				}
 				else // tId != 0
 				if (wId <= oId && wId <= tId)  
-					return EventType.Withdraw;
+					return EventType.WithDraw;
 				else
 					if (tId <=  wId && tId <= oId) 
 					return EventType.Trade;
@@ -516,13 +516,13 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
 						LogTable.Rows.Add(tle.ToObjectArray());
 						tI++;
 						break;
-					case EventType.Withdraw:
+					case EventType.WithDraw:
 						if (wD == Params.CurData && w <= tillId)
 						{
 							CheckBoard((string)wT.Rows[wI][boardInds[0]]);
 							Sec2DispLine += DataToString(wT.Rows[wI], wCols, boardInds[0], "3");
 						}
-						tle = new TranLogEntry(EventType.Withdraw, wT.Rows[wI]);
+						tle = new TranLogEntry(EventType.WithDraw, wT.Rows[wI]);
 						LogTable.Rows.Add(tle.ToObjectArray());
 						wI++;
 						break;

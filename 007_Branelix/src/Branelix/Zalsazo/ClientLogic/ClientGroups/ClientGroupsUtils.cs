@@ -7,6 +7,8 @@ using Branelix.Zalsazo.LogicalRepresentation;
 
 namespace Branelix.Zalsazo.ClientLogic.ClientGroups
 {
+    using Client = Branelix.Zalsazo.LogicalRepresentation.Client;
+
     public static class ClientGroupsUtils
     {
         /// <summary>

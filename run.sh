@@ -1,0 +1,18 @@
+#!/usr/bin/env bash
+# Check4Trick: ./run.sh test builds everything and runs the tests; ./run.sh build only builds.
+set -euo pipefail
+cd "$(dirname "$0")"
+packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
+
+build() {
+    dotnet build Check4Trick.sln -nologo -v q
+}
+
+case "${1:-test}" in
+    build) build ;;
+    test)
+        build
+        mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Check4Trick.Tests.dll
+        ;;
+    *) echo "usage: ./run.sh [build|test]" >&2; exit 2 ;;
+esac
