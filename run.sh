@@ -5,6 +5,7 @@ cd "$(dirname "$0")"
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 
 build() {
+    make -s -C native
     dotnet build Check4Trick.sln -nologo -v q
 }
 

@@ -47,7 +47,11 @@ namespace SliChart.NET
                         smNone = 0,
                         smSelect = 1,
                         smUnselect = 2,
-                        smInvert = 3
+                        smInvert = 3,
+                        // The names ChartView uses for the same modes
+                        msToSelect = smSelect,
+                        msFromSelect = smUnselect,
+                        msInverse = smInvert
                 }
 
                 // backinfo structure
@@ -144,7 +148,12 @@ namespace SliChart.NET
                         shRectangle = 1,
                         shEllipse = 2,
                         shHalf = 3,
-                        shStrip = 4
+                        shStrip = 4,
+                        // The names ChartView uses for the same shapes
+                        ssRect = shRectangle,
+                        ssEllipsis = shEllipse,
+                        ssHalfPlane = shHalf,
+                        ssStripe = shStrip
                 }
 
                 /// <summary>
@@ -338,7 +347,7 @@ namespace SliChart.NET
                         System.Threading.Monitor.Enter(this);
                         try
                         {
-                                return CL_WorkDebug(filename, (IntPtr)0);
+                                return CL_WorkDebug(new string(filename), (IntPtr)0);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -597,10 +606,12 @@ namespace SliChart.NET
                         if (!this.Visible)
                                 return;
                         this.now_continue_draw = true;
-                        // Passing a null rectangle invalidates the whole client area with bErase
-                        // false. The next WM_PAINT reaches OnPaint with now_continue_draw set,
-                        // which advances drawing by one step per paint message.
-                        TSliChart.InvalidateRect(this.Handle, (TSliChart.RECT) null, false);
+                        // Invalidates the whole client area without erasing it (the flag skips
+                        // OnPaintBackground, which would restart drawing). The next WM_PAINT reaches
+                        // OnPaint with now_continue_draw set, which advances drawing by one step per
+                        // paint message.
+                        this.paint_without_background = true;
+                        this.Invalidate();
                 }
                 private void            end_draw()
                 {
@@ -674,6 +685,11 @@ namespace SliChart.NET
                         System.Threading.Monitor.Enter(this);
                         try
                         {
+                                if (this.paint_without_background)
+                                {
+                                        this.paint_without_background = false;
+                                        return;
+                                }
                                 this.begin_draw();
                         }
                         finally		{
@@ -1414,7 +1430,7 @@ namespace SliChart.NET
                                 // OnDataFile runs before loading, with text pointing to the name
                                 // in unmanaged memory. That pointer is freed right after, so
                                 // handlers must not keep it.
-                                this.last_error_code = CL_DataFile(ref this.slide, FileName.ToCharArray());
+                                this.last_error_code = CL_DataFile(ref this.slide, FileName);
                                 Marshal.FreeCoTaskMem(BackInfo.text);
                         }
                         finally		{
@@ -1428,7 +1444,7 @@ namespace SliChart.NET
                         {
                                 // The library may change the current slide through the ref
                                 // argument; for example "#Slide >" moves to the next slide.
-                                last_error_code = CL_DataLine(ref slide, Line.ToCharArray());
+                                last_error_code = CL_DataLine(ref slide, Line);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -1439,7 +1455,7 @@ namespace SliChart.NET
                         System.Threading.Monitor.Enter(this);
                         try
                         {
-                                last_error_code = CL_DataLines(ref slide, Lines.ToCharArray());
+                                last_error_code = CL_DataLines(ref slide, Lines);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -1450,7 +1466,7 @@ namespace SliChart.NET
                         System.Threading.Monitor.Enter(this);
                         try
                         {
-                                last_error_code = CL_DataLine(ref slide, Line.ToCharArray());
+                                last_error_code = CL_DataLine(ref slide, Line);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -1467,7 +1483,7 @@ namespace SliChart.NET
                                         // Every line is sent even after an error, and
                                         // last_error_code keeps the last negative code. A success
                                         // after an error does not clear it.
-                                        int ecode = CL_DataLine(ref slide, Lines[i].ToCharArray());
+                                        int ecode = CL_DataLine(ref slide, Lines[i]);
                                         if (ecode < 0)
                                            last_error_code = ecode;
                                 }
@@ -1494,7 +1510,7 @@ namespace SliChart.NET
                         System.Threading.Monitor.Enter(this);
                         try
                         {
-                                this.last_error_code = CL_DataMatrix(this.slide, rows, fields.ToCharArray(), func, obj);
+                                this.last_error_code = CL_DataMatrix(this.slide, rows, fields, func, obj);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -1505,7 +1521,7 @@ namespace SliChart.NET
                         System.Threading.Monitor.Enter(this);
                         try
                         {
-                                this.last_error_code = CL_DataGetValue(this.slide, Row, ColName.ToCharArray(), ref Data);
+                                this.last_error_code = CL_DataGetValue(this.slide, Row, ColName, ref Data);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -1516,7 +1532,7 @@ namespace SliChart.NET
                         System.Threading.Monitor.Enter(this);
                         try
                         {
-                                this.last_error_code = CL_DataSetValue(this.slide, Row, ColName.ToCharArray(), ref Data);
+                                this.last_error_code = CL_DataSetValue(this.slide, Row, ColName, ref Data);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -1640,8 +1656,8 @@ namespace SliChart.NET
                                 {
                                         this.reset_draw_buffer();
                                         this.now_internal_draw = true;
-                                        this.last_error_code = CL_AreaDraw(this.slide, area.ToCharArray());
-                                        CL_AreaGetSize(this.slide, area.ToCharArray(), ref x1, ref y1, ref x2, ref y2);
+                                        this.last_error_code = CL_AreaDraw(this.slide, area);
+                                        CL_AreaGetSize(this.slide, area, ref x1, ref y1, ref x2, ref y2);
                                         // Only the area's rectangle is copied from the buffer to
                                         // the window. Math.Abs copes with corners given in either
                                         // order.
@@ -1652,7 +1668,7 @@ namespace SliChart.NET
                                 {
                                         this.reset_draw_window();
                                         this.now_internal_draw = true;
-                                        this.last_error_code = CL_AreaDraw(this.slide, area.ToCharArray());
+                                        this.last_error_code = CL_AreaDraw(this.slide, area);
                                         this.now_internal_draw = false;
                                 }
                         }
@@ -1665,7 +1681,7 @@ namespace SliChart.NET
                         System.Threading.Monitor.Enter(this);
                         try
                         {
-                                this.last_error_code = CL_AreaGetSize(this.slide, area.ToCharArray(), ref xleft, ref ytop, ref xright, ref ybottom);
+                                this.last_error_code = CL_AreaGetSize(this.slide, area, ref xleft, ref ytop, ref xright, ref ybottom);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -1694,7 +1710,8 @@ namespace SliChart.NET
                                 System.Threading.Monitor.Exit(this);
                         }
                 }
-                public void             ChartGetZoom(ref double x1, ref double y1, ref double x2, ref double y2)
+                // The X range comes first and the Y range second, in the order the views pass them.
+                public void             ChartGetZoom(ref double x1, ref double x2, ref double y1, ref double y2)
                 {
                         System.Threading.Monitor.Enter(this);
                         try
@@ -1705,7 +1722,7 @@ namespace SliChart.NET
                                 System.Threading.Monitor.Exit(this);
                         }
                 }
-                public void             ChartGetMaxZoom(ref double x1, ref double y1, ref double x2, ref double y2)
+                public void             ChartGetMaxZoom(ref double x1, ref double x2, ref double y1, ref double y2)
                 {
                         System.Threading.Monitor.Enter(this);
                         try
@@ -1716,7 +1733,7 @@ namespace SliChart.NET
                                 System.Threading.Monitor.Exit(this);
                         }
                 }
-                public void             ChartSetZoom(double x1, double y1, double x2, double y2)
+                public void             ChartSetZoom(double x1, double x2, double y1, double y2)
                 {
                         System.Threading.Monitor.Enter(this);
                         try
@@ -1817,7 +1834,7 @@ namespace SliChart.NET
                         System.Threading.Monitor.Enter(this);
                         try
                         {
-                                this.last_error_code = CL_ChartGetXYInfo(this.slide, x, y, series.ToCharArray(), expr.ToCharArray(), ref buffer);
+                                this.last_error_code = CL_ChartGetXYInfo(this.slide, x, y, series, expr, ref buffer);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -1832,7 +1849,8 @@ namespace SliChart.NET
                 }
 
                 /// <summary>
-                /// Imports from ChartLib.DLL, cdecl calling convention
+                /// Imports from ChartLib.DLL, cdecl calling convention. Text goes as a zero-ended ANSI
+                /// string (the ANSI code page on Windows, UTF-8 under Mono).
                 /// </summary>
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_UtilSetDatetime", CallingConvention = CallingConvention.Cdecl)]
                 public static extern int CL_UtilSetDatetime(int yyyymmdd, int hhmmss, ref int cl_datetime);
@@ -1843,7 +1861,7 @@ namespace SliChart.NET
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_WorkFinish", CallingConvention = CallingConvention.Cdecl)]
                 public static extern int CL_WorkFinish();
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_WorkDebug", CallingConvention = CallingConvention.Cdecl)]
-                public static extern int CL_WorkDebug(char[] filename, IntPtr ErrorsHandler);
+                public static extern int CL_WorkDebug(string filename, IntPtr ErrorsHandler);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_DrawerCreate", CallingConvention = CallingConvention.Cdecl)]
                 public static extern int CL_DrawerCreate(ref TDrawerDef data);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_DrawerUpdate", CallingConvention = CallingConvention.Cdecl)]
@@ -1855,19 +1873,19 @@ namespace SliChart.NET
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_DrawerSave", CallingConvention = CallingConvention.Cdecl)]
                 public static extern int CL_DrawerSave();
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_DataLine", CallingConvention = CallingConvention.Cdecl)]
-                public static extern int CL_DataLine(ref int slide, char[] line);
+                public static extern int CL_DataLine(ref int slide, string line);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_DataLines", CallingConvention = CallingConvention.Cdecl)]
-                public static extern int CL_DataLines(ref int slide, char[] lines);
+                public static extern int CL_DataLines(ref int slide, string lines);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_DataVector", CallingConvention = CallingConvention.Cdecl)]
                 public static extern int CL_DataVector(int slide, ref TInputData data);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_DataFile", CallingConvention = CallingConvention.Cdecl)]
-                public static extern int CL_DataFile(ref int slide, char[] filename);
+                public static extern int CL_DataFile(ref int slide, string filename);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_DataMatrix", CallingConvention = CallingConvention.Cdecl)]
-                public static extern int CL_DataMatrix(int slide, int rows, char[] fields, FMatrixInterface func, object obj);
+                public static extern int CL_DataMatrix(int slide, int rows, string fields, FMatrixInterface func, object obj);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_DataGetValue", CallingConvention = CallingConvention.Cdecl)]
-                public static extern int CL_DataGetValue(int slide, int row, char[] colname, ref TInputData data);
+                public static extern int CL_DataGetValue(int slide, int row, string colname, ref TInputData data);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_DataSetValue", CallingConvention = CallingConvention.Cdecl)]
-                public static extern int CL_DataSetValue(int slide, int row, char[] colname, ref TInputData data);
+                public static extern int CL_DataSetValue(int slide, int row, string colname, ref TInputData data);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_SlideSetRect", CallingConvention = CallingConvention.Cdecl)]
                 public static extern int CL_SlideSetRect(int slide, int xleft, int ytop, int xright, int ybottom);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_SlideMaxZoom", CallingConvention = CallingConvention.Cdecl)]
@@ -1885,15 +1903,15 @@ namespace SliChart.NET
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_SlideCallBack", CallingConvention = CallingConvention.Cdecl)]
                 public static extern int CL_SlideCallBack(int slide, FChartCallBack callback, IntPtr recepient);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_AreaGetSize", CallingConvention = CallingConvention.Cdecl)]
-                public static extern int CL_AreaGetSize(int slide, char[] area, ref int xleft, ref int ytop, ref int xright, ref int ybottom);
+                public static extern int CL_AreaGetSize(int slide, string area, ref int xleft, ref int ytop, ref int xright, ref int ybottom);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_AreaDraw", CallingConvention = CallingConvention.Cdecl)]
-                public static extern int CL_AreaDraw(int slide, char[] area);
+                public static extern int CL_AreaDraw(int slide, string area);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_ChartScreenToReal", CallingConvention = CallingConvention.Cdecl)]
                 public static extern int CL_ChartScreenToReal(int slide, int x, int y, ref double PX, ref double PY, ref double PZ);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_ChartRealToScreen", CallingConvention = CallingConvention.Cdecl)]
                 public static extern int CL_ChartRealToScreen(int slide, double xreal, double yreal, ref int x, ref int y);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_ChartGetXYInfo", CallingConvention = CallingConvention.Cdecl)]
-                public static extern int CL_ChartGetXYInfo(int slide, int x, int y, char[] series, char[] expr, ref char[] buffer);
+                public static extern int CL_ChartGetXYInfo(int slide, int x, int y, string series, string expr, ref char[] buffer);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_ChartGetZoom", CallingConvention = CallingConvention.Cdecl)]
                 public static extern int CL_ChartGetZoom(int slide, ref double x1, ref double y1, ref double x2, ref double y2);
                 [DllImport("ChartLib.DLL", EntryPoint = "CL_ChartGetMaxZoom", CallingConvention = CallingConvention.Cdecl)]
@@ -1950,6 +1968,7 @@ namespace SliChart.NET
                 private bool		        now_demo_loaded = false;
                 private bool                    now_internal_draw = false;
                 private bool                    now_total_redraw = false;
+                private bool                    paint_without_background = false;
                 private int                     buffer_drawer = -1;
                 private System.Drawing.Bitmap   buffer_bitmap = null;
                 private System.Drawing.Graphics buffer_graphics = null;

@@ -317,12 +317,13 @@ namespace Branelix.Pelvono.GUI.Tools
 					pos++;
 				}
 
-				// When the last CR is the final byte, startPos can be one past the file length,
-				// and this length comes out negative.
-				var finalLoaded = new byte[binReader.BaseStream.Length - startPos];
+				// The extra zero byte at the end tells the native checker where the text stops,
+				// since it gets no length. When the last CR is the final byte, startPos can be one
+				// past the file length, and the array is left with no room even for that byte.
+				var finalLoaded = new byte[binReader.BaseStream.Length - startPos + 1];
 
 				pos = 0;
-				while (pos < finalLoaded.Length)
+				while (pos < finalLoaded.Length - 1)
 				{
 					finalLoaded[pos] = fullLoaded[pos + startPos];
 					pos++;
