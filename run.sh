@@ -12,6 +12,7 @@ case "${1:-test}" in
     build) build ;;
     test)
         build
+        stubs/backend.sh
         mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Check4Trick.Tests.dll
         ;;
     *) echo "usage: ./run.sh [build|test]" >&2; exit 2 ;;
