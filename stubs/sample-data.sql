@@ -156,12 +156,14 @@ INSERT INTO frc_metrics (metrics_id, authorid, userid, metricname, tableid, evty
     (1, 1, 1, 'TradeValue', 1, '4', '', 'Price*Quantity', '0.00', 'Стоимость сделки', 7, 'Объём', 1),
     (2, 1, 1, 'LotPrice', 1, '4', '', 'Value/Quantity', '0.00', 'Цена одной бумаги', 7, 'Цена', 1),
     (3, 1, 1, 'BigQuantity', 1, '4', '', 'Quantity*10', '0', 'Количество в десятках', 6, 'Объём', 0),
-    (4, 1, 1, 'RestValue', 2, '1', '', 'Price*Balance', '0.00', 'Стоимость остатка заявки', 7, 'Объём', 0);
+    (4, 1, 1, 'RestValue', 2, '1', '', 'Price*Balance', '0.00', 'Стоимость остатка заявки', 7, 'Объём', 0),
+    (5, 1, 1, 'PriceGap', 1, '4', '', 'Price-LotPrice', '0.00', 'Не используется заданиями', 7, 'Цена', 0);
 INSERT INTO frc_criteria (criteria_id, userid, authorid, critname, filter, formula, evtype, priority, message, category,
                           reportparams, repnotify, reprequest, repreport, reportparamsex, ccomment, is_official) VALUES
     (1, 1, 1, 'BigTrade', '', 'TradeValue > 20000', 4, '1', 'Крупная сделка', 'Объём', 'Причина=Крупный объём сделки',
      'nstnot.dot', 'nstreq.dot', 'nstrep.dot', '', 'Сделка дороже 20000', 1),
-    (2, 1, 1, 'OddLot', '', 'Quantity < 10', 4, '2', 'Сделка малым лотом', 'Лоты', '', '', '', '', '', 'Менее 10 бумаг', 0);
+    (2, 1, 1, 'OddLot', '', 'Quantity < 10', 4, '2', 'Сделка малым лотом', 'Лоты', '', '', '', '', '', 'Менее 10 бумаг', 0),
+    (3, 1, 1, 'CheapTrade', '', 'Price < 1', 4, '3', 'Сделка по цене ниже 1', 'Цена', '', '', '', '', '', 'Не используется заданиями', 0);
 INSERT INTO frc_criteriagroups VALUES (1, 1, 'Объёмные критерии', 'Критерии крупных сделок', '');
 INSERT INTO frc_criteria_criteriagroup VALUES (1, 1, 1);
 INSERT INTO frc_securitygroups VALUES (1, 1, 'Голубые фишки', 'Самые ликвидные акции');
