@@ -39,10 +39,25 @@ CREATE TABLE frc_usergroups_view (clgroupid varchar, firmid varchar, clientcode 
 
 CREATE TABLE frc_valuetypes (type_id integer PRIMARY KEY, typename varchar, cs_type varchar);
 CREATE TABLE frc_transactiontypes (transtype integer PRIMARY KEY, transname varchar);
--- Task result tables: ViewName is the table that holds the results, with TaskID, the built-in
--- metric columns of FRC_BUILTINMETRICS and UserMetric_0..4 (the task's metrics by ascending id).
+-- The inner tables of the metrics and their built-in metrics: the rows of the formula checker's
+-- dictionaries (004_BranelixPelvonoGUITools/Data/tables.csv and BuiltInMetrics.csv). ViewName is
+-- the table that holds a task's results, with TaskID, the ColMetricName columns of its built-in
+-- metrics and UserMetric_0..4 (the task's metrics of that table by ascending id).
 CREATE TABLE frc_innertables (table_id integer PRIMARY KEY, uname varchar, viewname varchar);
 CREATE TABLE frc_builtinmetrics (tableid integer, colmetricname varchar, metricname varchar, resulttype integer);
+-- Result types: 1 and 3 of the built-in metrics and of a criterion's message and priority,
+-- 6 and 7 offered for metrics, 8 of a criterion's signal (enum MetrType).
+INSERT INTO frc_valuetypes VALUES (1, 'Строка', 'System.String'), (3, 'Число', 'System.Double'),
+    (6, 'Целое число', 'System.Int64'), (7, 'Вещественное число', 'System.Double'), (8, 'Логическое', 'System.Int32');
+INSERT INTO frc_innertables VALUES (1, 'События', 'FRC_TT_EVENTS'), (2, 'Инстр', 'FRC_TT_SEC'), (3, 'Клиент', 'FRC_TT_CLIENT'),
+    (4, 'КлиентИнстр', 'FRC_TT_CLIENTSEC'), (5, 'ФирмИнстр', 'FRC_TT_FIRMSEC'), (6, 'ПараКлиент', 'FRC_TT_CLIENTPAIR');
+INSERT INTO frc_builtinmetrics VALUES
+    (1, 'SECTYPE', 'ВидБумаги', 1), (1, 'PRICE', 'Цена', 3), (1, 'QUANTITY', 'Количество', 3),
+    (2, 'TRADECOUNT', 'КолвоСделок', 3), (2, 'TRADEVALUE', 'СуммаСделок', 3), (2, 'PREVTRADEPRICE', 'ЦенаПредпослСделки', 3),
+    (3, 'CODE', 'Код', 1), (3, 'TRADEVALUE', 'СуммаСделок', 3),
+    (4, 'CODE', 'Код', 1), (4, 'TRADECOUNT', 'КолвоСделок', 3), (4, 'ORDERCOUNT', 'КолвоЗаявок', 3),
+    (5, 'TRADECOUNT', 'КолвоСделок', 3), (5, 'TRADEVALUE', 'СуммаСделок', 3),
+    (6, 'CODE1', 'Код1', 1), (6, 'CODE2', 'Код2', 1), (6, 'MUTUALTRADECOUNT', 'КолвоВзаимныхСделок', 3);
 
 -- Trading data of the exchange. The CUR and FO spellings of the same columns are generated.
 CREATE TABLE frc_ordersview (
@@ -177,14 +192,22 @@ CREATE TABLE frc_usermonitorcharts (
     usermetric_0 numeric, usermetric_1 numeric, usermetric_2 numeric, usermetric_3 numeric, usermetric_4 numeric
 );
 -- The result tables named in FRC_INNERTABLES.
-CREATE TABLE frc_tasktradesview (
-    taskid integer, evdate bigint, tradetime bigint, tradeno bigint, seccode varchar, secboard varchar, firmcode varchar,
-    buysell char(1), price double precision, quantity bigint, value double precision,
+CREATE TABLE frc_tt_events (taskid integer, sectype varchar, price double precision, quantity double precision,
     usermetric_0 numeric, usermetric_1 numeric, usermetric_2 numeric, usermetric_3 numeric, usermetric_4 numeric
 );
-CREATE TABLE frc_taskordersview (
-    taskid integer, evdate bigint, ordertime bigint, orderno bigint, seccode varchar, secboard varchar, firmcode varchar,
-    buysell char(1), price double precision, quantity bigint, balance bigint,
+CREATE TABLE frc_tt_sec (taskid integer, tradecount double precision, tradevalue double precision, prevtradeprice double precision,
+    usermetric_0 numeric, usermetric_1 numeric, usermetric_2 numeric, usermetric_3 numeric, usermetric_4 numeric
+);
+CREATE TABLE frc_tt_client (taskid integer, code varchar, tradevalue double precision,
+    usermetric_0 numeric, usermetric_1 numeric, usermetric_2 numeric, usermetric_3 numeric, usermetric_4 numeric
+);
+CREATE TABLE frc_tt_clientsec (taskid integer, code varchar, tradecount double precision, ordercount double precision,
+    usermetric_0 numeric, usermetric_1 numeric, usermetric_2 numeric, usermetric_3 numeric, usermetric_4 numeric
+);
+CREATE TABLE frc_tt_firmsec (taskid integer, tradecount double precision, tradevalue double precision,
+    usermetric_0 numeric, usermetric_1 numeric, usermetric_2 numeric, usermetric_3 numeric, usermetric_4 numeric
+);
+CREATE TABLE frc_tt_clientpair (taskid integer, code1 varchar, code2 varchar, mutualtradecount double precision,
     usermetric_0 numeric, usermetric_1 numeric, usermetric_2 numeric, usermetric_3 numeric, usermetric_4 numeric
 );
 

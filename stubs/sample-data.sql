@@ -38,20 +38,7 @@ INSERT INTO frc_usergroups_view
            c.firmid, c.clientcode, c.details, f.firmname, f.inn, c.clientcode
     FROM frc_clientsview c JOIN dd_firm f ON f.partcode = c.firmid;
 
-INSERT INTO frc_valuetypes VALUES
-    (1, 'Строка', 'System.String'), (2, 'Символ', 'System.Char'), (3, 'Целое', 'System.Int32'),
-    (4, 'Длинное целое', 'System.Int64'), (5, 'Вещественное', 'System.Double'),
-    (6, 'Целое число', 'System.Int64'), (7, 'Вещественное число', 'System.Double'), (8, 'Логическое', 'System.Int32');
 INSERT INTO frc_transactiontypes VALUES (1, 'Заявка'), (2, 'Снятие'), (4, 'Сделка'), (8, 'Сигнал'), (16, 'Управляющее событие'), (32, 'Открытие цены');
-INSERT INTO frc_innertables VALUES (1, 'Сделки', 'FRC_TASKTRADESVIEW'), (2, 'Заявки', 'FRC_TASKORDERSVIEW');
-INSERT INTO frc_builtinmetrics VALUES
-    (1, 'EVDATE', 'EvDate', 3), (1, 'TRADETIME', 'TradeTime', 3), (1, 'TRADENO', 'TradeNo', 4), (1, 'SECCODE', 'SecCode', 1),
-    (1, 'SECBOARD', 'SecBoard', 1), (1, 'FIRMCODE', 'FirmCode', 1), (1, 'BUYSELL', 'BuySell', 2), (1, 'PRICE', 'Price', 5),
-    (1, 'QUANTITY', 'Quantity', 4), (1, 'VALUE', 'Value', 5),
-    (2, 'EVDATE', 'EvDate', 3), (2, 'ORDERTIME', 'OrderTime', 3), (2, 'ORDERNO', 'OrderNo', 4), (2, 'SECCODE', 'SecCode', 1),
-    (2, 'SECBOARD', 'SecBoard', 1), (2, 'FIRMCODE', 'FirmCode', 1), (2, 'BUYSELL', 'BuySell', 2), (2, 'PRICE', 'Price', 5),
-    (2, 'QUANTITY', 'Quantity', 4), (2, 'BALANCE', 'Balance', 4);
-
 -- One trading day. ID numbers every event of the day (orders, trades, withdrawals) in time order.
 INSERT INTO frc_ordersview (evdate, id, orderno, ordertime, status, buysell, usercode, firmcode, trdacccode, clientcode,
                             secboard, seccode, price, quantity, balance, withdrawtime, negdeal, cpfirmcode)
@@ -153,17 +140,19 @@ INSERT INTO frc_rests_min_final_view SELECT id, seccode, secboard, firmid, trdac
 
 -- Metrics and criteria: official ones (is_official = 1) and the own ones of c4t_br.
 INSERT INTO frc_metrics (metrics_id, authorid, userid, metricname, tableid, evtype, filter, formula, format, ccomment, resulttype, category, is_official) VALUES
-    (1, 1, 1, 'TradeValue', 1, '4', '', 'Price*Quantity', '0.00', 'Стоимость сделки', 7, 'Объём', 1),
-    (2, 1, 1, 'LotPrice', 1, '4', '', 'Value/Quantity', '0.00', 'Цена одной бумаги', 7, 'Цена', 1),
-    (3, 1, 1, 'BigQuantity', 1, '4', '', 'Quantity*10', '0', 'Количество в десятках', 6, 'Объём', 0),
-    (4, 1, 1, 'RestValue', 2, '1', '', 'Price*Balance', '0.00', 'Стоимость остатка заявки', 7, 'Объём', 0),
-    (5, 1, 1, 'PriceGap', 1, '4', '', 'Price-LotPrice', '0.00', 'Не используется заданиями', 7, 'Цена', 0);
+    (1, 1, 1, 'TradeValue', 1, '4', '', 'Цена*Количество', '0.00', 'Стоимость сделки', 7, 'Объём', 1),
+    (2, 1, 1, 'LotPrice', 1, '4', '', 'TradeValue/Количество', '0.00', 'Цена одной бумаги', 7, 'Цена', 1),
+    (3, 1, 1, 'BigQuantity', 1, '4', '', 'Количество*10', '0', 'Количество в десятках', 6, 'Объём', 0),
+    (4, 1, 1, 'AvgPrice', 2, '4', 'КолвоСделок > 0', 'СуммаСделок/КолвоСделок', '0.00', 'Средняя цена сделок по инструменту', 7, 'Цена', 0),
+    (5, 1, 1, 'PriceGap', 1, '4', '', 'Цена-Инстр:ЦенаПредпослСделки', '0.00', 'Не используется заданиями', 7, 'Цена', 0);
 INSERT INTO frc_criteria (criteria_id, userid, authorid, critname, filter, formula, evtype, priority, message, category,
                           reportparams, repnotify, reprequest, repreport, reportparamsex, ccomment, is_official) VALUES
-    (1, 1, 1, 'BigTrade', '', 'TradeValue > 20000', 4, '1', 'Крупная сделка', 'Объём', 'Причина=Крупный объём сделки',
-     'nstnot.dot', 'nstreq.dot', 'nstrep.dot', '', 'Сделка дороже 20000', 1),
-    (2, 1, 1, 'OddLot', '', 'Quantity < 10', 4, '2', 'Сделка малым лотом', 'Лоты', '', '', '', '', '', 'Менее 10 бумаг', 0),
-    (3, 1, 1, 'CheapTrade', '', 'Price < 1', 4, '3', 'Сделка по цене ниже 1', 'Цена', '', '', '', '', '', 'Не используется заданиями', 0);
+    (1, 1, 1, 'BigTrade', '', 'TradeValue > 20000', 4, '1', '"Крупная сделка на " + СТРОКА(TradeValue)', 'Объём',
+     '"Причина="+"Крупный объём сделки"+"\nСумма="+СТРОКА(TradeValue)', 'nstnot.dot', 'nstreq.dot', 'nstrep.dot', '', 'Сделка дороже 20000', 1),
+    (2, 1, 1, 'OddLot', '', 'Количество < 10', 4, '2', '"Сделка малым лотом: " + СТРОКА(Количество) + " шт."', 'Лоты', '', '', '', '', '',
+     'Менее 10 бумаг', 0),
+    (3, 1, 1, 'CheapTrade', 'ВидБумаги = "Акция"', 'Цена < 1', 4, '3', '"Сделка по цене ниже 1"', 'Цена', '', '', '', '', '',
+     'Не используется заданиями', 0);
 INSERT INTO frc_criteriagroups VALUES (1, 1, 'Объёмные критерии', 'Критерии крупных сделок', '');
 INSERT INTO frc_criteria_criteriagroup VALUES (1, 1, 1);
 INSERT INTO frc_securitygroups VALUES (1, 1, 'Голубые фишки', 'Самые ликвидные акции');
@@ -196,13 +185,13 @@ INSERT INTO frc_tasks_metrics VALUES (1, 1), (1, 2), (2, 1), (2, 3), (2, 4);
 INSERT INTO frc_tasks_criteria VALUES (1, 1), (2, 1), (2, 2), (3, 2);
 INSERT INTO frc_tasks_chartinfo VALUES (1, 2, 'SBER');
 INSERT INTO frc_tasks_charts VALUES (1, 1);
--- Results: UserMetric_k holds the task's k-th metric of the table in ascending metric id order.
-INSERT INTO frc_tasktradesview
-SELECT k.taskid, evdate, tradetime, tradeno, seccode, secboard, firmcode, buysell, price, quantity, value,
-       price * quantity, CASE k.taskid WHEN 1 THEN value / quantity ELSE quantity * 10 END
+-- Results: UserMetric_k holds the task's k-th metric of the table in ascending metric id order;
+-- the events are the trades (the metrics' EvType 4), the instruments those of the trades.
+INSERT INTO frc_tt_events (taskid, sectype, price, quantity, usermetric_0, usermetric_1)
+SELECT k.taskid, 'Акция', price, quantity, price * quantity, CASE k.taskid WHEN 1 THEN value / quantity ELSE quantity * 10 END
 FROM frc_tradesview CROSS JOIN (VALUES (1), (2)) k(taskid);
-INSERT INTO frc_taskordersview
-SELECT 2, evdate, ordertime, orderno, seccode, secboard, firmcode, buysell, price, quantity, balance, price * balance FROM frc_ordersview;
+INSERT INTO frc_tt_sec (taskid, tradecount, tradevalue, prevtradeprice, usermetric_0)
+SELECT 2, count(*), sum(value), (array_agg(price ORDER BY id DESC))[2], sum(value) / count(*) FROM frc_tradesview GROUP BY seccode;
 INSERT INTO frc_usermonitorcharts (chartid, recdate, evtime, usermetric_0)
 SELECT 1, evdate, tradetime, price * quantity FROM frc_tradesview WHERE seccode = 'SBER' ORDER BY id;
 -- Signals: BigTrade on the trades above 20000 (task 2 and the official monitoring), OddLot on
@@ -210,7 +199,9 @@ SELECT 1, evdate, tradetime, price * quantity FROM frc_tradesview WHERE seccode 
 INSERT INTO frc_customsignals (customsignals_id, taskid, criteriaid, critname, evdate, evtime, microseconds, evno, evtype, transname,
     tsno, message, reportparams, reportparamsex, seccode, secboard, firmcode, specialcode, trdacc, clientcode, cpfirmid, price, quantity)
 SELECT row_number() OVER (ORDER BY c.taskid, t.id), c.taskid, c.criteria_id, c.critname, t.evdate, t.tradetime, t.microseconds,
-       t.id, 4, 'Сделка', t.tradeno, c.message || ' ' || t.seccode || ' на ' || t.value, c.reportparams,
+       t.id, 4, 'Сделка', t.tradeno,
+       CASE c.criteria_id WHEN 1 THEN 'Крупная сделка на ' || t.value ELSE 'Сделка малым лотом: ' || t.quantity || ' шт.' END,
+       CASE c.criteria_id WHEN 1 THEN 'Причина=Крупный объём сделки' || chr(10) || 'Сумма=' || t.value ELSE '' END,
        CASE c.criteria_id WHEN 1 THEN 'TradeValue=' || t.value ELSE 'Quantity=' || t.quantity END,
        t.seccode, t.secboard, t.firmcode, t.clientcode, t.trdacccode, t.clientcode, t.cpfirmcode, t.price, t.quantity
 FROM frc_tradesview t JOIN (SELECT tc.taskid, cr.* FROM frc_tasks_criteria tc JOIN frc_criteria cr ON cr.criteria_id = tc.criteriaid

@@ -24,14 +24,14 @@ namespace Check4Trick.Tests
             return browser.SendRequest(Url + "connect2db.noform.do");
         }
 
-        private static WebBrowser SignedIn()
+        internal static WebBrowser SignedIn()
         {
             var browser = new WebBrowser(true);
             Assert.Equal("", SignIn(browser, "c4t_br", "c4tbr-pass"));
             return browser;
         }
 
-        private static DbResponse Send(WebBrowser browser, params SqlBranch[] branches)
+        internal static DbResponse Send(WebBrowser browser, params SqlBranch[] branches)
         {
             var request = new XmlRequest(branches, "aaa_new");
             browser.AddParam("inputxml", request.ToXml());
