@@ -12,7 +12,9 @@ case "${1:-test}" in
     build) build ;;
     test)
         build
-        mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Check4Trick.Tests.dll
+        # the Windows Forms tests need a display: without one they run under Xvfb
+        display=(); [ -n "${DISPLAY:-}" ] || display=(xvfb-run -a)
+        "${display[@]}" mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Check4Trick.Tests.dll
         ;;
     *) echo "usage: ./run.sh [build|test]" >&2; exit 2 ;;
 esac

@@ -141,7 +141,7 @@ namespace Branelix.Tools.Components.TableControl
         {
         }
 
-        public Column(string inTitle, string inSysName, string inType, bool inSystemColumn, bool isDate)
+        public Column(string inTitle, string inSysName, string inType, bool inSystemColumn = false, bool isDate = false)
             : this()
         {
             Title = inTitle;
@@ -650,7 +650,7 @@ namespace Branelix.Tools.Components.TableControl
                 // This assumes a text format is present after the copy. Otherwise GetData returns
                 // null and ToString throws. The list overload of this method catches that, but the
                 // single-range overload called from the export menu does not.
-                string str = dataObject.GetData("System.String", true).ToString();
+                string str = dataObject.GetData(DataFormats.UnicodeText, true).ToString();
                 //empty last symbols of a string
                 str = str.Replace("\r", "");
                 // The grid's copied text ends with a line break. With "\r" removed, the last

@@ -1,0 +1,56 @@
+using System;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using Syncfusion.Windows.Forms.Grid;
+using Xunit;
+
+namespace Check4Trick.Tests
+{
+    [CollectionDefinition("WinForms", DisableParallelization = true)]
+    public class WinFormsCollection
+    {
+    }
+
+    /// <summary>Plays the user's mouse and keys into shown controls, as the window system would.</summary>
+    internal static class WinFormsInput
+    {
+        public static void Call(Control control, string method, EventArgs e)
+        {
+            control.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] {e.GetType()}, null)
+                   .Invoke(control, new object[] {e});
+            Application.DoEvents();
+        }
+
+        public static void Click(GridControlBase grid, int row, int col)
+        {
+            Point p = CellPoint(grid, row, col);
+            Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+            Call(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+        }
+
+        public static void PressKey(Control control, Keys key)
+        {
+            Call(control, "OnKeyDown", new KeyEventArgs(key));
+        }
+
+        /// <summary>A point inside the grid's cell, found the way the grid itself hit-tests.</summary>
+        private static Point CellPoint(GridControlBase grid, int row, int col)
+        {
+            for (int y = 0; y < grid.ClientSize.Height; y += 2)
+                for (int x = 0; x < grid.ClientSize.Width; x += 2)
+                {
+                    int r, c;
+                    if (grid.PointToRowCol(new Point(x, y), out r, out c) && r == row && c == col)
+                        return new Point(x + 6, y + 3);
+                }
+            throw new ArgumentException("cell " + row + "," + col + " is not shown");
+        }
+
+        public static void WaitFor(Func<bool> done)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(10); !done() && DateTime.Now < end;)
+                Application.DoEvents();
+        }
+    }
+}
