@@ -95,24 +95,18 @@ namespace Check4Trick.Tests
             ListBox list = OpenFilter(table, col);
             Assert.Equal("(Без фильтра)", list.Items[0]);
             Assert.Equal("(Выражение)", list.Items[1]);
-            var timer = new Timer {Interval = 50};
-            timer.Tick += (s, e) =>
+            WhenShown("CustomFilterDialog", dialog =>
                 {
-                    CustomFilterDialog dialog = Application.OpenForms.OfType<CustomFilterDialog>().FirstOrDefault();
-                    if (dialog == null)
-                        return;
-                    timer.Stop();
                     var compareBox = (ComboBox)dialog.Controls["_operatorComboBox1"];
                     compareBox.SelectedIndex = compareBox.FindStringExact(compare);
                     dialog.Controls["_valueComboBox1"].Text = value;
                     ((Button)dialog.Controls["_buttonOk"]).PerformClick();
-                };
-            timer.Start();
+                });
             list.SelectedIndex = 1;
             Cursor.Position = list.PointToScreen(new Point(list.Width / 2, list.Height / 2));
+            int filters = table.TableDescriptor.RecordFilters.Count;
             Call(list, "OnClick", EventArgs.Empty);
-            WaitFor(() => !timer.Enabled && Application.OpenForms.OfType<CustomFilterDialog>().FirstOrDefault() == null);
-            timer.Dispose();
+            WaitFor(() => table.TableDescriptor.RecordFilters.Count > filters);
         }
 
         [Fact]
@@ -151,6 +145,21 @@ namespace Check4Trick.Tests
             TableControl reopened = Show(saved);
             Assert.Equal(new[] {3, 1}, ShownIds(reopened));
             Assert.Equal(2, reopened.TableDescriptor.RecordFilters.Count);
+        }
+
+        [Fact]
+        public void ColumnSetHidesAnUncheckedColumnAndSavesTheShownOnes()
+        {
+            TableControl table = Show(Description());
+            WhenShown("ColumnDialog", dialog =>
+                {
+                    ((CheckedListBox)dialog.Controls["_columnListBox"]).SetItemChecked(2, false);
+                    ((Button)dialog.Controls["_butSave"]).PerformClick();
+                });
+            table.ContextMenu.MenuItems[0].PerformClick();
+
+            Assert.Equal(new[] {"ID", "SecCode"}, table.TableDescription.VisibleColumnOrder);
+            Assert.Equal(2, table.TableDescriptor.VisibleColumns.Count);
         }
 
         [Fact]

@@ -47,6 +47,23 @@ namespace Check4Trick.Tests
             throw new ArgumentException("cell " + row + "," + col + " is not shown");
         }
 
+        /// <summary>Works the dialog named <paramref name="name"/> once it is shown (modal, so from a timer).</summary>
+        public static void WhenShown(string name, Action<Form> work)
+        {
+            var timer = new Timer {Interval = 50};
+            timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms)
+                        if (form.Name == name && form.Visible)
+                        {
+                            timer.Dispose();
+                            work(form);
+                            return;
+                        }
+                };
+            timer.Start();
+        }
+
         public static void WaitFor(Func<bool> done)
         {
             for (DateTime end = DateTime.Now.AddSeconds(10); !done() && DateTime.Now < end;)
