@@ -694,25 +694,22 @@ namespace Syncfusion.Windows.Forms.Grid
             if (!AllowMouseSelection || row < FrozenRows)
                 return;
             GridRangeInfo cell = col == 0 ? GridRangeInfo.Row(row) : GridRangeInfo.Cell(row, col);
-            if ((ModifierKeys & Keys.Shift) != 0 && _anchor != null)
-            {
-                DragTo(cell);
-                return;
-            }
-            if ((ModifierKeys & Keys.Control) == 0)
-                Selections.Clear();
-            _anchor = cell;
-            _dragRange = null;
             _dragSelect = e.Button == MouseButtons.Left;
-            if (col == 0)
-                DragTo(cell);
+            if ((ModifierKeys & Keys.Shift) == 0 || _anchor == null)
+            {
+                if ((ModifierKeys & Keys.Control) == 0)
+                    Selections.Clear();
+                _anchor = cell;
+                _dragRange = null;
+            }
+            DragTo(cell);
         }
 
-        /// <summary>Replaces the range being dragged by the one from the anchor to the given cell.</summary>
+        /// <summary>Selects from the anchor to the given cell, in place of what the same drag selected before.</summary>
         private void DragTo(GridRangeInfo cell)
         {
             GridRangeInfo range = _anchor.UnionRange(_anchor.AllCols ? GridRangeInfo.Row(cell.Top) : cell);
-            if (range.Equals(_dragRange) || _dragRange == null && range.Equals(_anchor) && !_anchor.AllCols)
+            if (range.Equals(_dragRange))
                 return;
             if (_dragRange != null)
                 Selections.Ranges.Remove(_dragRange);

@@ -48,10 +48,10 @@ namespace Syncfusion.Windows.Forms.Grid
         public string Facename { get; set; }
     }
 
+    /// <summary>A cell border of the designer's base styles; the grid draws its own lines.</summary>
     public class GridBorder
     {
-        public GridBorder(GridBorderStyle style) { Style = style; }
-        internal GridBorderStyle Style { get; private set; }
+        public GridBorder(GridBorderStyle style) { }
     }
 
     public class GridBordersInfo

@@ -20,21 +20,16 @@ namespace Syncfusion.Drawing
 
     public enum GradientStyle { None, Horizontal, Vertical }
 
-    /// <summary>A cell background: one colour, or a gradient between two.</summary>
+    /// <summary>A cell background of the designer's base styles, which the grid here does not draw.</summary>
     public class BrushInfo
     {
-        public BrushInfo(Color color) : this(GradientStyle.None, color, color) { }
+        public BrushInfo(Color color)
+        {
+        }
 
         public BrushInfo(GradientStyle style, Color from, Color to)
         {
-            Style = style;
-            From = from;
-            To = to;
         }
-
-        internal GradientStyle Style { get; private set; }
-        internal Color From { get; private set; }
-        internal Color To { get; private set; }
     }
 }
 

@@ -129,7 +129,7 @@ namespace Syncfusion.Windows.Forms.Tools
 
         internal void ShowCaption(string text)
         {
-            Caption.Text = (AutoHide ? (Collapsed ? "▲ " : "▼ ") : "") + (ImageIndex >= 0 ? "      " : "") + text;
+            Caption.Text = (ImageIndex >= 0 ? "     " : "") + (AutoHide ? (Collapsed ? "▲ " : "▼ ") : "") + text;
             ImageList images = _manager.ImageList;
             Caption.Image = images != null && ImageIndex >= 0 && ImageIndex < images.Images.Count ? images.Images[ImageIndex] : null;
             _tip.SetToolTip(Caption, _manager.ShowToolTips ? text : null);
