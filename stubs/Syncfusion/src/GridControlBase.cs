@@ -562,7 +562,11 @@ namespace Syncfusion.Windows.Forms.Grid
                 return;
             Control editor;
             if (type == "ComboBox")
-                editor = ComboEditor(style);
+            {
+                ComboBox combo = ComboEditor(style);
+                combo.SelectionChangeCommitted += (s, e) => Store(row, col, EditedValue(combo));
+                editor = combo;
+            }
             else if (type == "NumericUpDown")
             {
                 GridNumericUpDownCellInfo info;
@@ -631,7 +635,7 @@ namespace Syncfusion.Windows.Forms.Grid
             return combo;
         }
 
-        /// <summary>Ends in-place editing; a committed value goes into the cell (a combo box stores its key).</summary>
+        /// <summary>Ends in-place editing; a committed value goes into the cell.</summary>
         internal void EndEdit(bool commit)
         {
             Control editor = _editor;
@@ -639,27 +643,26 @@ namespace Syncfusion.Windows.Forms.Grid
                 return;
             _editor = null;
             if (commit)
-            {
-                object value = editor.Text;
-                var combo = editor as ComboBox;
-                var upDown = editor as NumericUpDown;
-                if (combo != null)
-                {
-                    var choice = combo.SelectedItem as Choice;
-                    foreach (Choice c in combo.Items)
-                        if (choice == null && string.Equals(c.Text, combo.Text, StringComparison.CurrentCultureIgnoreCase))
-                            choice = c;
-                    value = choice != null ? choice.Key : combo.Text;
-                }
-                else if (upDown != null)
-                    value = (int)upDown.Value;
-                Store(_editRow, _editCol, value);
-            }
+                Store(_editRow, _editCol, EditedValue(editor));
             Controls.Remove(editor);
             Invalidate();
         }
 
-        internal Control Editor { get { return _editor; } }
+        /// <summary>The editor's value: a combo box gives the key of the chosen (or typed) item.</summary>
+        private static object EditedValue(Control editor)
+        {
+            var combo = editor as ComboBox;
+            var upDown = editor as NumericUpDown;
+            if (upDown != null)
+                return (int)upDown.Value;
+            if (combo == null)
+                return editor.Text;
+            var choice = combo.SelectedItem as Choice;
+            foreach (Choice c in combo.Items)
+                if (choice == null && string.Equals(c.Text, combo.Text, StringComparison.CurrentCultureIgnoreCase))
+                    choice = c;
+            return choice != null ? choice.Key : combo.Text;
+        }
 
         #endregion
 
