@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Branelix.Pelvono.GUI.DataFactory;
+using Branelix.Pelvono.GUI.Tools;
 
 namespace Branelix.Pelvono.GUI
 {

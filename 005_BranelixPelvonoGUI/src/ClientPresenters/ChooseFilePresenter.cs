@@ -1,6 +1,6 @@
 using Branelix.Zalsazo.ClientLogic;
 using Branelix.Pelvono.GUI.ClientViews;
-using Branelix.Pelvono.GUI.ClientViews.DataManager;
+using static Branelix.Pelvono.GUI.ClientViews.DataManager;
 
 namespace Branelix.Pelvono.GUI.ClientPresenters
 {

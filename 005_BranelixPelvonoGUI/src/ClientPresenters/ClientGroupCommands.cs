@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using Branelix.Zalsazo.ClientLogic;
 using Branelix.Zalsazo.ClientLogic.ClientGroups;
 using Branelix.Zalsazo.LogicalRepresentation;
-using Branelix.Pelvono.GUI.ClientViews.DataManager;
+using static Branelix.Pelvono.GUI.ClientViews.DataManager;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.Tools;
 

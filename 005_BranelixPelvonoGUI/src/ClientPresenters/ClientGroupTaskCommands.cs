@@ -1,6 +1,6 @@
 using Branelix.Zalsazo.ClientLogic;
 using Branelix.Zalsazo.LogicalRepresentation;
-using Branelix.Pelvono.GUI.ClientViews.DataManager;
+using static Branelix.Pelvono.GUI.ClientViews.DataManager;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.Tools;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Branelix.Pelvono.GUI.ClientViews;
 using Branelix.Zalsazo.LogicalRepresentation;
-using Branelix.Pelvono.GUI.ClientViews.DataManager;
+using static Branelix.Pelvono.GUI.ClientViews.DataManager;
 using Branelix.Zalsazo.ClientLogic;
 
 namespace Branelix.Pelvono.GUI.ClientPresenters

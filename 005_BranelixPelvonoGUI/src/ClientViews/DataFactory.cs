@@ -5,6 +5,7 @@ using Branelix.Zalsazo.LogicalRepresentation;
 using System.Data;
 
 using Branelix.Auxiliary;
+using Branelix.Zalsazo.GUI.Data;
 using Branelix.Pelvono.GUI.DataFactory;
 using Branelix.Pelvono.GUI.Tools;
 using Branelix.Pelvono.GUI.ClientPresenters;
@@ -93,7 +94,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
                 " from FRC_CLIENTGROUPS dd LEFT JOIN FRC_CLIENTGROUPS_DETAILS dt" +
                 " on dd.GroupId = dt.GroupId order by dd.GroupId");
 
-            ZalsazoDbConnector.ExecutionResult executionResult = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(sql, names, types);
+            DbResponse executionResult = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(sql, names, types);
 
             DataTable table = executionResult.Table;
 
@@ -168,7 +169,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
                          " from FRC_FPG_TASKS dt ");
 
 
-            ZalsazoDbConnector.ExecutionResult executionResult = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(sql, names, types);
+            DbResponse executionResult = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(sql, names, types);
 
             DataTable table = executionResult.Table;
 
@@ -232,7 +233,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
                 return -1;
 
             const string nextSql = "select FRC_FPG_TASKS_ID_SEQ.NEXTVAL as NewId from dual";
-            ZalsazoDbConnector.ExecutionResult newKey = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(nextSql, new[] { "NewId" }, new[] { typeof(int) });
+            DbResponse newKey = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(nextSql, new[] { "NewId" }, new[] { typeof(int) });
 
             DataTable table = newKey.Table;
             int key = int.Parse(table.Rows[0]["NewId"].ToString());
@@ -294,7 +295,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
             string selectSql = string.Format("select count(*) as cnt from FRC_FPG_TASKS where Task_State = '{0}'",
                                              ProcessingTaskStatusAuxiliary.GetStringForStatus(status));
 
-            ZalsazoDbConnector.ExecutionResult result = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(selectSql,
+            DbResponse result = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(selectSql,
                                                                       new[] {"cnt"}, new[] {typeof (int)});
 
             object count = result.Scalar;
@@ -342,7 +343,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
             string[] names = new[] { "FirmId", "SpecialCode" };
             Type[] types = new[] { strType, strType };
 
-            ZalsazoDbConnector.ExecutionResult executionResult = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(sql, names, types);
+            DbResponse executionResult = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(sql, names, types);
 
             DataTable table = executionResult.Table;
 
@@ -369,7 +370,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
             string[] names = new[] { "GroupId" };
             Type[] types = new[] { strType };
 
-            ZalsazoDbConnector.ExecutionResult executionResult = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(sql, names, types);
+            DbResponse executionResult = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(sql, names, types);
 
             DataTable table = executionResult.Table;
 
@@ -391,7 +392,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
             string[] names = new[] { "FirmCode", "SpecialCode" };
             Type[] types = new[] { strType, strType };
 
-            ZalsazoDbConnector.ExecutionResult executionResult = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(sql, names, types);
+            DbResponse executionResult = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(sql, names, types);
 
             DataTable table = executionResult.Table;
 
@@ -464,7 +465,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
                     throw new InvalidExpressionException("Invalid enum: "+type);
             }
 
-            ZalsazoDbConnector.ExecutionResult executionResult = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(sql, new[] { "code", "dicvalue" }, 
+            DbResponse executionResult = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(sql, new[] { "code", "dicvalue" }, 
                 new[] { typeof(string), typeof(string) });
 
             DataTable table = executionResult.Table;

@@ -4,8 +4,6 @@ using Branelix.Zalsazo.LogicalRepresentation;
 using Branelix.Pelvono.GUI.ClientViews;
 using Branelix.Pelvono.GUI.Tools;
 using Branelix.Zalsazo.GUI.Data;
-using Branelix.Pelvono.GUI.Tools.Misc;
-using Branelix.Zalsazo.GUI.Output;
 
 namespace Branelix.Pelvono.GUI.Container
 {

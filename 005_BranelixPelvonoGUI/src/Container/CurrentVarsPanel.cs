@@ -2,9 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Branelix.Pelvono.GUI.Dialogs;
-using Branelix.Pelvono.GUI.Patterns;
 using Branelix.Pelvono.GUI.SystemStateTree;
-using Branelix.Pelvono.GUI.Tools.GlobalSettings;
+using static Branelix.Pelvono.GUI.Tools.GlobalSettings;
 
 namespace Branelix.Pelvono.GUI.Container
 {

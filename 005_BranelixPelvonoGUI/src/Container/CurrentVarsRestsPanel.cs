@@ -2,10 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Branelix.Zalsazo.ClientLogic.Modify;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.Tools;
-using Branelix.Pelvono.GUI.ModifyObjects;
 using Branelix.Pelvono.GUI.Objects;
 using Branelix.Pelvono.GUI.Dialogs;
 

@@ -9,7 +9,7 @@ using Branelix.Zalsazo.LogicalRepresentation.Parameters;
 using Branelix.Pelvono.GUI.Container.Viewers;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.SystemStateTree.Params;
-using Branelix.Pelvono.GUI.Tools.GlobalSettings;
+using static Branelix.Pelvono.GUI.Tools.GlobalSettings;
 using Branelix.Pelvono.GUI.Tools.ViewManager;
 using Drawing = System.Drawing;
 using log4net;

@@ -6,13 +6,11 @@ using System.Windows.Forms;
 using Branelix.Pelvono.GUI.Dialogs;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.Tools;
-using Branelix.Zalsazo.LogicalRepresentation.Results;
 using Branelix.Zalsazo.LogicalRepresentation.Parameters;
 using Branelix.Pelvono.GUI.Objects;
 using Branelix.Pelvono.GUI.Container.Viewers;
 using Branelix.Pelvono.GUI.DataFactory;
 
-using Branelix.Pelvono.GUI.ModifyObjects;
 
 using log4net;
 using ClientLogic;

@@ -113,6 +113,9 @@ namespace Branelix.Pelvono.GUI.DataFactory
 		}
 		public static bool Test()
 		{
+			// Without an Oracle connection the XML2SQL connector is in use, and its sign-in state
+			// is the test.
+			if (_conn == null) return GlobalSettings.Sdbc != null && GlobalSettings.Sdbc.IsAuthorized;
 			try
 			{
 				using (var cmd = new OracleCommand())

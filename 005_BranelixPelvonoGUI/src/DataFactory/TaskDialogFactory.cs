@@ -261,7 +261,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
             if (taskId == 1)
             {
                 SystemMessage.Post("Задание Официальный мониторинг нелья запускать или останавливать, оно и так всегда запущено");
-                ((GlobalSettings.StateTree.FindByGuid(GlobalSettings.TasksGuid).Data as UpdatableTableData).ForceUpdate());
+                (GlobalSettings.StateTree.FindByGuid(GlobalSettings.TasksGuid).Data as UpdatableTableData).ForceUpdate();
                 return;
             }
 
@@ -282,7 +282,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
                     hasErrors = false;
                     SystemMessage.Post("Задача остановлена.");
                     
-                    ((GlobalSettings.StateTree.FindByGuid(GlobalSettings.TasksGuid).Data as UpdatableTableData).ForceUpdate());
+                    (GlobalSettings.StateTree.FindByGuid(GlobalSettings.TasksGuid).Data as UpdatableTableData).ForceUpdate();
                 } catch (Exception ex) 
                 {
                     Log.Error(ex);
@@ -305,7 +305,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
             if (taskId == 1)
             {
                 SystemMessage.Post("Задание Официальный мониторинг нелья запускать или останавливать, оно и так всегда запущено");
-                ((GlobalSettings.StateTree.FindByGuid(GlobalSettings.TasksGuid).Data as UpdatableTableData).ForceUpdate());
+                (GlobalSettings.StateTree.FindByGuid(GlobalSettings.TasksGuid).Data as UpdatableTableData).ForceUpdate();
                 return;
             }
             while (hasErrors)
@@ -319,7 +319,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
                     hasErrors = false;
                     SystemMessage.Post("Задача успешно запущена.");
 
-                    ((GlobalSettings.StateTree.FindByGuid(GlobalSettings.TasksGuid).Data as UpdatableTableData).ForceUpdate());
+                    (GlobalSettings.StateTree.FindByGuid(GlobalSettings.TasksGuid).Data as UpdatableTableData).ForceUpdate();
                 }
                 catch (Exception ex)
                 {

@@ -110,12 +110,16 @@ namespace Branelix.Pelvono.GUI.DataFactory
 
         public override DbResponse SendRequest(XmlRequest req, BaseUpdatableData dataInst)
         {
-          return null;
+          return SendRequest(req);
         }
 
+        /// <summary>
+        /// Any error comes back as an empty string, as with OraConnector.
+        /// </summary>
         public override string ExecuteString(string sqlQuery)
         {
-          throw new NotSupportedException();
+          try { return ExecuteSelectSql(sqlQuery, new[] { "res" }, new[] { typeof(string) }).Scalar.ToString(); }
+          catch (Exception) { return ""; }
         }
 
         public override DbResponse SendRequest(XmlRequest req)
@@ -218,9 +222,14 @@ namespace Branelix.Pelvono.GUI.DataFactory
             }
         }
 
+        /// <summary>
+        /// New credentials sign in again on the next request.
+        /// </summary>
         public override void SetUserIdentity(string uL, string uP)
         {
-          throw new NotSupportedException();
+          UserLogin = uL;
+          UserPasswd = uP;
+          Authorized = false;
         }
     }
 }

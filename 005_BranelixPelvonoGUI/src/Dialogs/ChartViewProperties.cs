@@ -25,7 +25,7 @@ namespace Branelix.Pelvono.GUI.Dialogs
         /// <summary>
         /// Required designer variable.
         /// </summary>
-        private readonly Container _components = null;
+        private readonly System.ComponentModel.Container _components = null;
 
         public TableControl DataTable;
 

@@ -39,7 +39,7 @@ namespace Branelix.Pelvono.GUI.Dialogs
         /// <summary>
         /// Required designer variable.
         /// </summary>
-		private readonly Container _components = null;
+		private readonly System.ComponentModel.Container _components = null;
 
 		public LoginForm()
 		{
@@ -240,6 +240,8 @@ namespace Branelix.Pelvono.GUI.Dialogs
             GlobalSettings.SpreadRecNum = v("SpreadRecNum");
             GlobalSettings.DefaultGraphRefreshTime = v("GraphRefreshTime");
             GlobalSettings.DefaultTableMaxRecords = v("TableMaxRecords");
+            GlobalSettings.DefaultTableRefreshTime = v("TableRefreshTime");
+            GlobalSettings.DefaultGraphMaxPoints = v("GraphMaxPoints");
             GlobalSettings.PreLoginUrl = _settings.LoginUrl;
             GlobalSettings.LoginSendUrl = _settings.LoginSendUrl;
             GlobalSettings.RequestSendUrl = _settings.RequestSendUrl;

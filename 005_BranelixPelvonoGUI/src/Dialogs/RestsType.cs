@@ -1,9 +1,7 @@
 using System.Windows.Forms;
 using Branelix.Pelvono.GUI.DataFactory;
 using Branelix.Zalsazo.GUI.Data;
-using Branelix.Zalsazo.Domain.Output;
 using Branelix.Pelvono.GUI.SystemStateTree;
-using Branelix.Zalsazo.GUI.Output;
 
 namespace Branelix.Pelvono.GUI.Dialogs
 {

@@ -45,7 +45,7 @@ namespace Branelix.Pelvono.GUI.Objects
         // конструктор
         public SignalData(int signalId, char signalType)
         {
-            DataTable dt = SignalDdData.GetSignalData(new SignalId(signalId, signalType));
+            DataTable dt = SignalDdData.GetSignalData(new[] { new SignalId(signalId, signalType) });
             if (dt.Rows.Count > 0)
                 _theData = dt.Rows[0];
             _signalType = signalType;

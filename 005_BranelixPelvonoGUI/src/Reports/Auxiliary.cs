@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
 using Branelix.Pelvono.GUI.SystemStateTree;
-using Branelix.Zalsazo.Logic.Interpreter;
-using Branelix.Zalsazo.Domain.Output;
 
 namespace Branelix.Pelvono.GUI.Reports
 {

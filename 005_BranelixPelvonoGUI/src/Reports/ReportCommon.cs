@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Globalization;
 using Branelix.Auxiliary;
-using Branelix.Pelvono.GUI.ClientViews.DataManager;
+using static Branelix.Pelvono.GUI.ClientViews.DataManager;
 using Branelix.Pelvono.GUI.DataFactory;
 using Branelix.Pelvono.GUI.Tools;
 

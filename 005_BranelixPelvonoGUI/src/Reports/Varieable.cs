@@ -1,4 +1,3 @@
-using Branelix.Zalsazo.LogicalRepresentation.Scalars;
 
 namespace Branelix.Pelvono.GUI.Reports
 {

@@ -3,7 +3,6 @@ using Branelix.Zalsazo.LogicalRepresentation;
 using Branelix.Zalsazo.LogicalRepresentation.Parameters;
 using Branelix.Zalsazo.GUI.Data;
 using Branelix.Pelvono.GUI.DataFactory;
-using Branelix.Zalsazo.ObjectEntities;
 using Branelix.Pelvono.GUI.Objects;
 
 namespace Branelix.Pelvono.GUI.SystemStateTree

@@ -1,7 +1,6 @@
 using Branelix.Zalsazo.GUI.Data;
 using Branelix.Pelvono.GUI.DataFactory;
 using Branelix.Pelvono.GUI.Tools;
-using Branelix.Pelvono.GUI.Tools.CommonDataObjects;
 using Branelix.Tools.Components.TableControl;
 using System.Collections.Generic;
 
@@ -26,7 +25,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
             System.Guid groupGuid;
             switch (nodeType)
             {
-                case NodeType.Portfolio:
+                case NodeType.ClientGroup:
                     groupGuid = GlobalSettings.ClientGroupsGuid;
                     break;
                 default:

@@ -1,9 +1,6 @@
 #region Using directives.
-using SliEngineNET.Controls.Series;
-using SliEngineNET.Controls.Chart;
 using System.Drawing;
 using System.Windows.Forms;
-using Branelix.Zalsazo.Tools;
 #endregion
 
 

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using Branelix.Zalsazo.LogicalRepresentation.Parameters;
 using Branelix.Zalsazo.LogicalRepresentation;
-using Branelix.Zalsazo.LogicalRepresentation.Packets;
 using Branelix.Auxiliary;
 using Syncfusion.Grouping;
 using Syncfusion.Windows.Forms.Grid.Grouping;

@@ -9,7 +9,6 @@ using Branelix.Zalsazo.LogicalRepresentation;
 using Branelix.Zalsazo.Client.Logic;
 using Branelix.Zalsazo.Client.Objects;
 
-using Branelix.Pelvono.GUI.Dialogs.Reports;
 using Branelix.Pelvono.GUI.Objects;
 using Branelix.Pelvono.GUI.Reports;
 using Branelix.Pelvono.GUI.DataFactory;

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Branelix.Pelvono.GUI.Objects;
 using Branelix.Pelvono.GUI.Tools;
 using Branelix.Pelvono.GUI.DataFactory;
-using Branelix.Zalsazo.GUI.ErrorWindow;
 using Branelix.Zalsazo.GUI.Data;
 using Branelix.Zalsazo.GUI;
 using Branelix.Zalsazo.LogicalRepresentation;

@@ -15,12 +15,9 @@ using Branelix.Zalsazo.LogicalRepresentation;
 
 
 using Branelix.Pelvono.GUI.Tools;
-using Branelix.Zalsazo.GUI.ErrorWindow;
 using Branelix.Zalsazo.GUI.Data;
 using Branelix.Pelvono.GUI.DataFactory;
 using Branelix.Pelvono.GUI.Dialogs;
-using Branelix.Pelvono.GUI.Dialogs.Forms;
-using Branelix.Pelvono.GUI.Resources;
 
 
 using Branelix.Zalsazo.Client.Objects;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
-using Branelix.Pelvono.GUI.Dialogs.Base;
 using Branelix.Pelvono.GUI.Tools;
 
 namespace Branelix.Pelvono.GUI.Dialogs.Editors

@@ -5,11 +5,8 @@ using Branelix.Zalsazo.LogicalRepresentation.Parameters;
 using Branelix.Pelvono.GUI.DataFactory;
 using Branelix.Zalsazo.GUI.Data;
 using Branelix.Pelvono.GUI.Container;
-using Branelix.Zalsazo.LogicalRepresentation.Xml;
-using Branelix.Zalsazo.GUI.Output;
 using Branelix.Pelvono.GUI.Tools;
 using Branelix.Tools.Components.TableControl;
-using Branelix.Zalsazo.Logic.Interpreter;
 using System.Windows.Forms;
 
 namespace Branelix.Pelvono.GUI.SystemStateTree.Data

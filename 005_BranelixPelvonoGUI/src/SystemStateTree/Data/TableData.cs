@@ -2,7 +2,6 @@ using System.Data;
 using System.Reflection;
 using Branelix.Zalsazo.LogicalRepresentation.Parameters;
 using Branelix.Pelvono.GUI.DataFactory;
-using Branelix.Pelvono.GUI.NetD;
 using log4net;
 using Branelix.Pelvono.GUI.SystemStateTree.Params;
 using Branelix.Tools.Components.TableControl;

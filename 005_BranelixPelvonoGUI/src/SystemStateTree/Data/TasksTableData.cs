@@ -1,7 +1,6 @@
 using System.Reflection;
 using Branelix.Zalsazo.LogicalRepresentation.Parameters;
 using Branelix.Pelvono.GUI.DataFactory;
-using Branelix.Pelvono.GUI.NetD;
 using log4net;
 using Branelix.Pelvono.GUI.Tools;
 

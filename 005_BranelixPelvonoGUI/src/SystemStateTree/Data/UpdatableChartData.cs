@@ -7,7 +7,6 @@ using Branelix.Zalsazo.GUI.Data;
 using Branelix.Zalsazo.LogicalRepresentation.Parameters;
 using log4net;
 using Branelix.Pelvono.GUI.DataFactory;
-using Branelix.Pelvono.GUI.NetD;
 using Branelix.Pelvono.GUI.Tools;
 
 namespace Branelix.Pelvono.GUI.SystemStateTree.Data

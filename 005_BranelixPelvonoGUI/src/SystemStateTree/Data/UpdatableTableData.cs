@@ -6,7 +6,6 @@ using Branelix.Zalsazo.GUI.Data;
 using Branelix.Zalsazo.LogicalRepresentation.Parameters;
 using log4net;
 using Branelix.Pelvono.GUI.DataFactory;
-using Branelix.Pelvono.GUI.NetD;
 using Branelix.Pelvono.GUI.Tools;
 using Branelix.Pelvono.GUI.SystemStateTree.Params;
 using Branelix.Tools.Components.TableControl;

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using Branelix.Zalsazo.LogicalRepresentation;
 using Branelix.Zalsazo.LogicalRepresentation.Parameters;
 using Branelix.Tools.Components.TableControl;
-using SecTradeTableParams;
+using static Branelix.Pelvono.GUI.SystemStateTree.Params.SecTradeTableParams;
 using Branelix.Auxiliary;
 
 namespace Branelix.Pelvono.GUI.SystemStateTree.Params
@@ -23,7 +23,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Params
         /// <summary>
         /// CurData starts as today's date, converted by DateTimeFormat.DateToInt.
         /// </summary>
-        public int CurData = DateTimeFormat.DateToInt(DateTime.Now);
+        public int CurData = Branelix.Auxiliary.DateTimeFormat.DateToInt(DateTime.Now);
         public long CurTransId = 0;
         public long CurEventId = 0;
         public int CurTime = 0;

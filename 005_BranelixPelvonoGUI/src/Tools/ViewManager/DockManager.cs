@@ -63,7 +63,7 @@ namespace Branelix.Pelvono.GUI.Tools.ViewManager
         {
             _mPanel = panel;
             _mDockedHosts = new ArrayList();
-            components = new Container();
+            components = new System.ComponentModel.Container();
             _mFormContextMenuStrip = new ContextMenuStrip(components);
         }
 

@@ -5,6 +5,90 @@ using System.Windows.Forms;
 namespace Branelix.Pelvono.GUI.Tools.ViewManager
 {
     /// <summary>
+    /// Shows its contents as tab pages, one page each. Selecting a page activates its content;
+    /// the button at the top right closes the active one.
+    /// </summary>
+    public class DockPanel : Panel
+    {
+        private readonly TabControl _tabs = new TabControl { Dock = DockStyle.Fill };
+
+        public DockPanel()
+        {
+            var close = new Button
+            {
+                Anchor = AnchorStyles.Top | AnchorStyles.Right,
+                FlatStyle = FlatStyle.Flat,
+                Size = new Size(20, 20),
+                Text = "×"
+            };
+            close.Location = new Point(Width - close.Width, 0);
+            close.Click += delegate
+            {
+                var content = ActiveContent;
+                if (content != null) content.DockHandler.Close();
+            };
+            Controls.Add(close);
+            Controls.Add(_tabs);
+            _tabs.SelectedIndexChanged += delegate
+            {
+                var content = ActiveContent;
+                if (content == null) return;
+                _tabs.ContextMenuStrip = content.TabPageContextMenuStrip;
+                content.Activate();
+            };
+        }
+
+        /// <summary>
+        /// Shares of the panel given to contents docked at each side.
+        /// </summary>
+        public double DockBottomPortion { get; set; }
+        public double DockLeftPortion { get; set; }
+        public double DockRightPortion { get; set; }
+        public double DockTopPortion { get; set; }
+
+        private DockContent ActiveContent
+        {
+            get { return _tabs.SelectedTab == null ? null : (DockContent)_tabs.SelectedTab.Tag; }
+        }
+
+        internal void AddContent(DockContent content)
+        {
+            var page = new TabPage(content.TabText) { Tag = content };
+            content.TopLevel = false;
+            content.Dock = DockStyle.Fill;
+            page.Controls.Add(content);
+            _tabs.TabPages.Add(page);
+            content.Visible = true;
+        }
+
+        internal void SelectContent(DockContent content)
+        {
+            var page = content.Parent as TabPage;
+            if (page != null && _tabs.SelectedTab != page) _tabs.SelectedTab = page;
+        }
+
+        internal void RemoveContent(DockContent content)
+        {
+            var page = content.Parent as TabPage;
+            if (page == null) return;
+            _tabs.TabPages.Remove(page);
+            page.Controls.Remove(content);
+            page.Dispose();
+        }
+
+        /// <summary>
+        /// Captions change from the data threads too, so the page is updated on its own thread.
+        /// </summary>
+        internal void SetTabText(DockContent content, string text)
+        {
+            var page = content.Parent as TabPage;
+            if (page == null) return;
+            if (page.InvokeRequired) page.BeginInvoke(new MethodInvoker(() => page.Text = text));
+            else page.Text = text;
+        }
+    }
+
+    /// <summary>
     /// A source that can be dragged into a dock pane, a panel, or a floating window.
     /// </summary>
     internal interface IDockDragSource : IDragSource

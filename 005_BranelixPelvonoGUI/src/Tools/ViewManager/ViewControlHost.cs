@@ -36,7 +36,7 @@ namespace Branelix.Pelvono.GUI.Tools.ViewManager
         /// </summary>
         public ViewControlHost(Control viewControl, DockManager dockManager)
         {
-            components = new Container();
+            components = new System.ComponentModel.Container();
             TabPageContextMenuStrip = dockManager.FormContextMenuStrip;
 
             SuspendLayout();
