@@ -18,8 +18,9 @@ namespace Branelix.Pelvono.GUI.Tools.ViewManager
             {
                 Anchor = AnchorStyles.Top | AnchorStyles.Right,
                 FlatStyle = FlatStyle.Flat,
-                Size = new Size(20, 20),
-                Text = "×"
+                Padding = Padding.Empty,
+                Size = new Size(24, 22),
+                Text = "X"
             };
             close.Location = new Point(Width - close.Width, 0);
             close.Click += delegate
@@ -74,6 +75,9 @@ namespace Branelix.Pelvono.GUI.Tools.ViewManager
             _tabs.TabPages.Remove(page);
             page.Controls.Remove(content);
             page.Dispose();
+            // The page shown in its place becomes the active content.
+            var next = ActiveContent;
+            if (next != null) next.Activate();
         }
 
         /// <summary>
