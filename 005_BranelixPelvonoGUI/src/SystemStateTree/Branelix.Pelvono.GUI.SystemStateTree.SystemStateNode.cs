@@ -55,7 +55,8 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
         public void SetImageIndex(int newImageIndex)
         {
             ImageIndex = newImageIndex;
-            if (ImageIndex < 0) return;
+            // A node not shown yet takes the index when its visual node is filled.
+            if (ImageIndex < 0 || VisualNode == null) return;
             // Marshals to the UI thread only when the tree's handle exists. Before that point the
             // properties are set directly. A negative index leaves the icon unchanged.
             if (VisualNode.TreeView.IsHandleCreated && VisualNode.TreeView.InvokeRequired)

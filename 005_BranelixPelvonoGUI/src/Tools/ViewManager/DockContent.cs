@@ -4,8 +4,8 @@ using System.Windows.Forms;
 namespace Branelix.Pelvono.GUI.Tools.ViewManager
 {
     /// <summary>
-    /// A form that is shown as a page of a DockPanel. Activating it reports it to the manager as
-    /// the active content.
+    /// A form whose controls are shown as a page of a DockPanel. Activating it reports it to the
+    /// manager as the active content.
     /// </summary>
     public class DockContent : Form, IDockContent
     {
@@ -16,7 +16,6 @@ namespace Branelix.Pelvono.GUI.Tools.ViewManager
             DockHandler = new DockContentHandler(this);
             DockAreas = DockAreas.Float | DockAreas.DockLeft | DockAreas.DockRight | DockAreas.DockTop |
                         DockAreas.DockBottom | DockAreas.Document;
-            Enter += delegate { DockHandler.ReportActive(); };
         }
 
         public DockContentHandler DockHandler { get; private set; }
@@ -65,12 +64,13 @@ namespace Branelix.Pelvono.GUI.Tools.ViewManager
         }
 
         /// <summary>
-        /// Takes the content out of its panel, raises FormClosed and disposes it.
+        /// Takes the content out of its panel, raises FormClosed and disposes it with its page.
         /// </summary>
         internal void CloseContent()
         {
-            if (DockPanel != null) DockPanel.RemoveContent(this);
+            var page = DockPanel == null ? null : DockPanel.RemoveContent(this);
             OnFormClosed(new FormClosedEventArgs(CloseReason.UserClosing));
+            if (page != null) page.Dispose();
             Dispose();
         }
     }

@@ -52,43 +52,58 @@ namespace Branelix.Pelvono.GUI.Tools.ViewManager
             get { return _tabs.SelectedTab == null ? null : (DockContent)_tabs.SelectedTab.Tag; }
         }
 
+        /// <summary>
+        /// The content's controls move onto its page and the content form itself is never shown:
+        /// Mono lays out a form inside another window badly (a zero-sized one recurses forever).
+        /// </summary>
         internal void AddContent(DockContent content)
         {
             var page = new TabPage(content.TabText) { Tag = content };
-            content.TopLevel = false;
-            content.Dock = DockStyle.Fill;
-            page.Controls.Add(content);
+            while (content.Controls.Count > 0) page.Controls.Add(content.Controls[0]);
+            page.Enter += delegate { content.Activate(); };
             _tabs.TabPages.Add(page);
-            content.Visible = true;
         }
 
         internal void SelectContent(DockContent content)
         {
-            var page = content.Parent as TabPage;
+            var page = PageOf(content);
             if (page != null && _tabs.SelectedTab != page) _tabs.SelectedTab = page;
         }
 
-        internal void RemoveContent(DockContent content)
+        /// <summary>
+        /// Returns the content's page, taken out of the panel; the page shown in its place becomes
+        /// the active content.
+        /// </summary>
+        internal TabPage RemoveContent(DockContent content)
         {
-            var page = content.Parent as TabPage;
-            if (page == null) return;
+            var page = PageOf(content);
+            if (page == null) return null;
             _tabs.TabPages.Remove(page);
-            page.Controls.Remove(content);
-            page.Dispose();
-            // The page shown in its place becomes the active content.
             var next = ActiveContent;
             if (next != null) next.Activate();
+            return page;
         }
 
         /// <summary>
-        /// Captions change from the data threads too, so the page is updated on its own thread.
+        /// Captions change from the data threads too, so the page is renamed on the window's thread.
         /// </summary>
         internal void SetTabText(DockContent content, string text)
         {
-            var page = content.Parent as TabPage;
-            if (page == null) return;
-            if (page.InvokeRequired) page.BeginInvoke(new MethodInvoker(() => page.Text = text));
-            else page.Text = text;
+            var window = TopLevelControl ?? this;
+            MethodInvoker rename = () =>
+            {
+                var page = PageOf(content);
+                if (page != null) page.Text = text;
+            };
+            if (window.IsHandleCreated && window.InvokeRequired) window.BeginInvoke(rename);
+            else rename();
+        }
+
+        private TabPage PageOf(DockContent content)
+        {
+            foreach (TabPage page in _tabs.TabPages)
+                if (page.Tag == content) return page;
+            return null;
         }
     }
 
