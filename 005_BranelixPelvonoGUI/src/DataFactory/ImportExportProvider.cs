@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Globalization;
 using System.IO;
+using System.Security;
 using System.Windows.Forms;
 using Branelix.Zalsazo.GUI.Data;
 using Branelix.Pelvono.GUI.Dialogs;
@@ -14,7 +15,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
 	public static class ImportExportProvider
 	{
 		// Текстовое значение для вставки в SQL-литерал в кавычках.
-		private static string SqlText(object value)
+		internal static string SqlText(object value)
 		{
 			return Convert.ToString(value, CultureInfo.InvariantCulture).Replace("'", "''");
 		}
@@ -25,6 +26,12 @@ namespace Branelix.Pelvono.GUI.DataFactory
 			string text = Convert.ToString(value, CultureInfo.InvariantCulture).Trim();
 			decimal number;
 			return decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? text : "NULL";
+		}
+
+		// Текстовое значение для простого (не CDATA) элемента XML.
+		private static string XmlText(object value)
+		{
+			return SecurityElement.Escape(Convert.ToString(value, CultureInfo.InvariantCulture));
 		}
 
 		public static void ExportMetrics()
@@ -54,21 +61,20 @@ namespace Branelix.Pelvono.GUI.DataFactory
 					sw.WriteLine("<Metrics>");
 					for (int i = 0; i < frm.CheckedIndices.Count; i++)
 					{
-						// CheckedIndices refer to positions in dt, so the form must list rows in
-						// the same order as dt.
+						// CheckedIndices are the rows of dt, whatever order the list is sorted in.
 						int currIndex = frm.CheckedIndices[i];
 						sw.WriteLine("\t<Metric>");
-						// Plain elements are written without XML escaping. Only the CDATA fields
-						// can hold markup, and only as long as they contain no "]]>".
+						// Plain elements are XML-escaped. The CDATA fields can hold markup as long
+						// as they contain no "]]>".
 						sw.WriteLine("\t\t<TableID>{0}</TableID>", dt.Rows[currIndex]["TableID"]);
-						sw.WriteLine("\t\t<MetricName>{0}</MetricName>", dt.Rows[currIndex]["MetricName"]);
-						sw.WriteLine("\t\t<cComment>{0}</cComment>", dt.Rows[currIndex]["cComment"]);
+						sw.WriteLine("\t\t<MetricName>{0}</MetricName>", XmlText(dt.Rows[currIndex]["MetricName"]));
+						sw.WriteLine("\t\t<cComment>{0}</cComment>", XmlText(dt.Rows[currIndex]["cComment"]));
 						sw.WriteLine("\t\t<EvType>{0}</EvType>", dt.Rows[currIndex]["EvType"]);
 						sw.WriteLine("\t\t<Filter><![CDATA[{0}]]></Filter>", dt.Rows[currIndex]["Filter"]);
 						sw.WriteLine("\t\t<Formula><![CDATA[{0}]]></Formula>", dt.Rows[currIndex]["Formula"]);
 						sw.WriteLine("\t\t<Format><![CDATA[{0}]]></Format>", dt.Rows[currIndex]["Format"]);
 						sw.WriteLine("\t\t<RESULTTYPE>{0}</RESULTTYPE>", dt.Rows[currIndex]["RESULTTYPE"]);
-						sw.WriteLine("\t\t<Category>{0}</Category>", dt.Rows[currIndex]["Category"]);
+						sw.WriteLine("\t\t<Category>{0}</Category>", XmlText(dt.Rows[currIndex]["Category"]));
 						sw.WriteLine("\t</Metric>");
 					}
 					sw.WriteLine("</Metrics>");
@@ -184,16 +190,16 @@ namespace Branelix.Pelvono.GUI.DataFactory
 						DataRow currRow = frm.CheckedItemsCriteria[i].Tag as DataRow;
 
 						sw.WriteLine("\t<Criterion>");
-						sw.WriteLine("\t\t<CRITNAME>{0}</CRITNAME>", currRow["CRITNAME"]);
+						sw.WriteLine("\t\t<CRITNAME>{0}</CRITNAME>", XmlText(currRow["CRITNAME"]));
 						sw.WriteLine("\t\t<EvType>{0}</EvType>", currRow["EvType"]);
-						sw.WriteLine("\t\t<cComment>{0}</cComment>", currRow["cComment"]);
+						sw.WriteLine("\t\t<cComment>{0}</cComment>", XmlText(currRow["cComment"]));
 						sw.WriteLine("\t\t<Filter><![CDATA[{0}]]></Filter>", currRow["Filter"]);
 						sw.WriteLine("\t\t<Formula><![CDATA[{0}]]></Formula>", currRow["Formula"]);
 						sw.WriteLine("\t\t<MESSAGE><![CDATA[{0}]]></MESSAGE>", currRow["MESSAGE"]);
 						sw.WriteLine("\t\t<PRIORITY><![CDATA[{0}]]></PRIORITY>", currRow["PRIORITY"]);
 						sw.WriteLine("\t\t<MERGETIME>{0}</MERGETIME>", currRow["MERGETIME"]);
-						sw.WriteLine("\t\t<INITIATOR>{0}</INITIATOR>", currRow["INITIATOR"]);
-						sw.WriteLine("\t\t<Category>{0}</Category>", currRow["Category"]);
+						sw.WriteLine("\t\t<INITIATOR>{0}</INITIATOR>", XmlText(currRow["INITIATOR"]));
+						sw.WriteLine("\t\t<Category>{0}</Category>", XmlText(currRow["Category"]));
 						sw.WriteLine("\t\t<COMPARINGFIELDS>{0}</COMPARINGFIELDS>", currRow["COMPARINGFIELDS"]);
 						sw.WriteLine("\t\t<ReportParams><![CDATA[{0}]]></ReportParams>", currRow["ReportParams"]);
 						sw.WriteLine("\t\t<RepNotify><![CDATA[{0}]]></RepNotify>", currRow["RepNotify"]);
@@ -220,14 +226,14 @@ namespace Branelix.Pelvono.GUI.DataFactory
 						DataRow currRow = frm.CheckedItemsMetrics[i].Tag as DataRow;
 						sw.WriteLine("\t<Metric>");
 						sw.WriteLine("\t\t<TableID>{0}</TableID>", currRow["TableID"]);
-						sw.WriteLine("\t\t<MetricName>{0}</MetricName>", currRow["MetricName"]);
-						sw.WriteLine("\t\t<cComment>{0}</cComment>", currRow["cComment"]);
+						sw.WriteLine("\t\t<MetricName>{0}</MetricName>", XmlText(currRow["MetricName"]));
+						sw.WriteLine("\t\t<cComment>{0}</cComment>", XmlText(currRow["cComment"]));
 						sw.WriteLine("\t\t<EvType>{0}</EvType>", currRow["EvType"]);
 						sw.WriteLine("\t\t<Filter><![CDATA[{0}]]></Filter>", currRow["Filter"]);
 						sw.WriteLine("\t\t<Formula><![CDATA[{0}]]></Formula>", currRow["Formula"]);
 						sw.WriteLine("\t\t<Format><![CDATA[{0}]]></Format>", currRow["Format"]);
 						sw.WriteLine("\t\t<RESULTTYPE>{0}</RESULTTYPE>", currRow["RESULTTYPE"]);
-						sw.WriteLine("\t\t<Category>{0}</Category>", currRow["Category"]);
+						sw.WriteLine("\t\t<Category>{0}</Category>", XmlText(currRow["Category"]));
 						sw.WriteLine("\t</Metric>");
 					}
 					sw.WriteLine("</Metrics>");
@@ -278,13 +284,12 @@ namespace Branelix.Pelvono.GUI.DataFactory
 					}
 					else
 					{
-						// New criteria take their id from FRC_Metrics_seq, the same sequence that
-						// is used for metrics.
+						// New criteria take their id from FRC_CRITERIA_seq, as the criterion editor does.
 						sql = String.Format(
 							"INSERT INTO FRC_CRITERIA (" +
 							" CRITERIA_ID, AuthorID, UserID, CRITNAME, EvType, cComment, Filter, Formula, MESSAGE, PRIORITY, MERGETIME, INITIATOR, Category, COMPARINGFIELDS, ReportParams, RepNotify, RepRequest, RepReport)" +
 							"VALUES (" +
-							" FRC_Metrics_seq.NextVal, {11}, {11}, " +
+							" FRC_CRITERIA_seq.NextVal, {11}, {11}, " +
 							"'{0}', {1}, '{2}', '{3}', '{4}', '{5}', '{6}', {7}, '{8}', '{9}', '{10}'," +
 							"'{12}','{13}','{14}','{15}')",
 							SqlText(currRow[0]), SqlNumber(currRow[1]), SqlText(currRow[2]), SqlText(currRow[3]), SqlText(currRow[4]), SqlText(currRow[5]), SqlText(currRow[6]), SqlNumber(currRow[7]), SqlText(currRow[8]), SqlText(currRow[9]), SqlText(currRow[10]), GlobalSettings.UserId

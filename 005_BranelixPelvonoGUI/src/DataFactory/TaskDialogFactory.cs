@@ -62,7 +62,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
                 	if(task.TaskId == 0) {
                 		// The checks sit inside the retry loop, so they are repeated on every
                 		// retry. A denial returns at once without showing an error.
-                		if(!GlobalSettings.Security.CheckAction(Actions.CopyTask, GlobalSettings.StateTree.GetCurrentTaskNode().Name))
+                		if(!GlobalSettings.Security.CheckAction(Actions.CopyTask, task.Name))
                 			return;
                 	}
                 	else {

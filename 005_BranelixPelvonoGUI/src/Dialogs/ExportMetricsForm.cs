@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using Branelix.Pelvono.GUI.Tools;
@@ -59,13 +61,13 @@ namespace Branelix.Pelvono.GUI.Dialogs
         {
             _metrics = metrics;
 
-            // Items are added in row order, so item i matches row i of _metrics until the list is
-            // sorted.
+            // Each item keeps its row in Tag, so it is found again after the list is sorted.
             foreach (DataRow dr in metrics.Rows)
             {
                 var item = new ListViewItem(dr[MetricName] as string);
                 item.SubItems.Add(dr["UName"] as string);
                 item.Checked = false;
+                item.Tag = dr;
                 listView.Items.Add(item);
             }
         }
@@ -76,9 +78,12 @@ namespace Branelix.Pelvono.GUI.Dialogs
             get { return fileNameTextBox.Text; }
         }
 
-        public ListView.CheckedIndexCollection CheckedIndices
+        /// <summary>
+        /// The indices in the metrics table of the checked rows.
+        /// </summary>
+        public List<int> CheckedIndices
         {
-            get { return listView.CheckedIndices; }
+            get { return listView.CheckedItems.Cast<ListViewItem>().Select(item => _metrics.Rows.IndexOf((DataRow) item.Tag)).ToList(); }
         }
 
         /// <summary>
@@ -145,10 +150,11 @@ namespace Branelix.Pelvono.GUI.Dialogs
                 // Convert throws.
                 eventsrcmask[i] = _metrics.Rows[i][MaskColumn].ToString() == "" ? 0 : Convert.ToInt32(_metrics.Rows[i][MaskColumn].ToString());
                 tableids[i] = (int)_metrics.Rows[i][TableId];
-                // checks[i] is 1 when item i is ticked and 0 otherwise. It is both the input and
-                // the output of the call below.
-                checks[i] = (listView.Items[i].Checked) ? 1 : 0;
             }
+            // checks[i] is 1 when the item of row i is ticked and 0 otherwise. It is both the
+            // input and the output of the call below.
+            foreach (ListViewItem item in listView.Items)
+                checks[_metrics.Rows.IndexOf((DataRow) item.Tag)] = item.Checked ? 1 : 0;
             var isOk = true;
             var temps1 = new System.Text.StringBuilder();
             var temps2 = new System.Text.StringBuilder();
@@ -160,10 +166,10 @@ namespace Branelix.Pelvono.GUI.Dialogs
             var sb3 = temps1.ToString();
             var sb4 = temps2.ToString();
             BaseMetricsDictionary.InnerCheckMetrics(_metrics.Rows.Count, names, types, formules, filters, eventsrcmask, tableids, checks, ref sb4, ref sb3, ref isOk);
-            // Copies the returned check flags back onto the items by position, replacing the
+            // Copies the returned check flags back onto the items of their rows, replacing the
             // previous selection.
-            for (int i = 0; i < listView.Items.Count; i++)
-                listView.Items[i].Checked = checks[i] == 1;
+            foreach (ListViewItem item in listView.Items)
+                item.Checked = checks[_metrics.Rows.IndexOf((DataRow) item.Tag)] == 1;
         }
 
         private void listView_ColumnClick(object sender, ColumnClickEventArgs e)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data;
-using System.Windows.Forms;
 
 namespace Branelix.Pelvono.GUI.Dialogs
 {
@@ -8,18 +7,16 @@ namespace Branelix.Pelvono.GUI.Dialogs
     /// Picks the criteria to import from an export file. LoadedCriteria holds the file's
     /// criteria; the indices point into its rows.
     /// </summary>
-    public class ImportCriteriaForm : Form
+    public class ImportCriteriaForm : ImportFileForm
     {
         public ImportCriteriaForm(string[] existingNames)
+            : base("Импорт критериев", "Criterion", new[] {"CRITNAME", "EvType", "cComment", "Filter", "Formula", "MESSAGE", "PRIORITY", "MERGETIME",
+                "INITIATOR", "Category", "COMPARINGFIELDS", "ReportParams", "RepNotify", "RepRequest", "RepReport"}, 0, existingNames)
         {
-            ExistingNames = existingNames;
-            Text = "Импорт критериев";
-            StartPosition = FormStartPosition.CenterParent;
         }
 
-        public string[] ExistingNames { get; private set; }
-        public DataTable LoadedCriteria { get; } = new DataTable();
-        public List<int> CriteriaIndicesToImport { get; } = new List<int>();
-        public List<int> ExistingCriteriaIdices { get; } = new List<int>();
+        public DataTable LoadedCriteria => Loaded;
+        public List<int> CriteriaIndicesToImport => IndicesToImport;
+        public List<int> ExistingCriteriaIdices => ExistingIndices;
     }
 }

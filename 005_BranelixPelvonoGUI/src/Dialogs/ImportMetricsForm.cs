@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data;
-using System.Windows.Forms;
 
 namespace Branelix.Pelvono.GUI.Dialogs
 {
@@ -8,18 +7,15 @@ namespace Branelix.Pelvono.GUI.Dialogs
     /// Picks the metrics to import from an export file. LoadedMetrics holds the file's metrics;
     /// the indices point into its rows.
     /// </summary>
-    public class ImportMetricsForm : Form
+    public class ImportMetricsForm : ImportFileForm
     {
         public ImportMetricsForm(string[] existingNames)
+            : base("Импорт метрик", "Metric", new[] {"TableID", "MetricName", "cComment", "EvType", "Filter", "Formula", "Format", "RESULTTYPE", "Category"}, 1, existingNames)
         {
-            ExistingNames = existingNames;
-            Text = "Импорт метрик";
-            StartPosition = FormStartPosition.CenterParent;
         }
 
-        public string[] ExistingNames { get; private set; }
-        public DataTable LoadedMetrics { get; } = new DataTable();
-        public List<int> MetricIndicesToImport { get; } = new List<int>();
-        public List<int> ExistingMetricsIdices { get; } = new List<int>();
+        public DataTable LoadedMetrics => Loaded;
+        public List<int> MetricIndicesToImport => IndicesToImport;
+        public List<int> ExistingMetricsIdices => ExistingIndices;
     }
 }
