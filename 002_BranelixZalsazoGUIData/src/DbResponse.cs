@@ -79,12 +79,12 @@ namespace Branelix.Zalsazo.GUI.Data
             throw new Exception("Попытка доступа к несуществующей таблице.");
         }
         /// <summary>
-        /// The id argument is not used; this always returns the first table.
+        /// The table of the request's id-th query, in the order the request lists them.
         /// </summary>
         public DataTable GetTable(int id)
         {
-            if (Ds.Tables.Count > 0)
-                return Ds.Tables[0];
+            if (Ds.Tables.Count > id)
+                return Ds.Tables[id];
             throw new Exception("Попытка доступа к несуществующей таблице.");
         }
 

@@ -4,8 +4,10 @@
  * keeps the data tables they define ("#NewData name = [text] col, ...", "#Data name",
  * "#ClearData", then one row per line) per slide, selects their points with CL_ChartSelectAll /
  * CL_ChartSelectPoint and hands the selected rows back through CL_ChartGetTableLine, so the
- * chart views and their points table work under Mono. Built as libChartLib.DLL.so, the name
- * Mono looks for DllImport("ChartLib.DLL").
+ * chart views and their points table work under Mono. Its one X axis spans the slide's rectangle
+ * over the zoom, which CL_SlideMaxZoom sets to the dates in the data, so a point of the window
+ * maps to a date. The lines it takes go to the debug log that CL_WorkDebug names. Built as
+ * libChartLib.DLL.so, the name Mono looks for DllImport("ChartLib.DLL").
  */
 #define _GNU_SOURCE
 #include <pthread.h>
@@ -41,13 +43,15 @@ typedef struct {
 typedef struct {
 	Table *tables;
 	int ntables, current;
-	double zoom[4];
+	double zoom[4];  /* x1, y1, x2, y2 */
+	int rect[4];     /* left, top, right, bottom */
 } Slide;
 
 static Slide *slides;
 static int nslides, drawers;
 static char separator = '\t';
 static char *line_out;
+static FILE *debug_log;
 static pthread_mutex_t lock = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
 
 static Slide *slide_at(int slide)
@@ -161,6 +165,8 @@ int CL_DataLine(int *slide, const char *text)
 	char *copy = strdup(text ? text : ""), *line = trim(copy);
 	Slide *s = slide_at(*slide);
 	int result = 0;
+	if (debug_log)
+		fprintf(debug_log, "%d: %s\n", *slide, line), fflush(debug_log);
 	if (!strncmp(line, "#NewSlide", 9)) {
 		*slide = nslides ? nslides : 1;
 		slide_at(*slide);
@@ -323,6 +329,51 @@ int CL_ChartGetMaxZoom(int slide, double *x1, double *y1, double *x2, double *y2
 	return CL_ChartGetZoom(slide, x1, y1, x2, y2);
 }
 
+/* The X zoom spans the dates ("yyyy/mm/dd hh:mm:ss") of the slide's data. */
+int CL_SlideMaxZoom(int slide)
+{
+	pthread_mutex_lock(&lock);
+	Slide *s = slide_at(slide);
+	double lo = 0, hi = 0;
+	for (int i = 0; s && i < s->ntables; i++)
+		for (int r = 0; r < s->tables[i].n; r++)
+			for (char *f = s->tables[i].rows[r]; f; f = strchr(f, ';') ? strchr(f, ';') + 1 : NULL) {
+				int d[6], v;
+				if (sscanf(f, "%d/%d/%d %d:%d:%d", d, d + 1, d + 2, d + 3, d + 4, d + 5) < 6)
+					continue;
+				CL_UtilSetDatetime(d[0] * 10000 + d[1] * 100 + d[2], d[3] * 10000 + d[4] * 100 + d[5], &v);
+				if (!lo || v < lo)
+					lo = v;
+				if (v > hi)
+					hi = v;
+			}
+	if (s && hi > 0)
+		s->zoom[0] = lo, s->zoom[2] = hi;
+	pthread_mutex_unlock(&lock);
+	return s ? 0 : -1;
+}
+
+int CL_SlideSetRect(int slide, int l, int t, int r, int b)
+{
+	pthread_mutex_lock(&lock);
+	Slide *s = slide_at(slide);
+	if (s)
+		s->rect[0] = l, s->rect[1] = t, s->rect[2] = r, s->rect[3] = b;
+	pthread_mutex_unlock(&lock);
+	return s ? 0 : -1;
+}
+
+int CL_ChartScreenToReal(int slide, int x, int y, double *px, double *py, double *pz)
+{
+	pthread_mutex_lock(&lock);
+	Slide *s = slide_at(slide);
+	int ok = s && s->rect[2] > s->rect[0] && s->zoom[2] > s->zoom[0];
+	*px = ok ? s->zoom[0] + (s->zoom[2] - s->zoom[0]) * (x - s->rect[0]) / (s->rect[2] - s->rect[0]) : 0;
+	*py = *pz = 0;
+	pthread_mutex_unlock(&lock);
+	return ok ? 0 : -1;
+}
+
 /* Window drawers (type 4) are accepted and draw nothing; image files cannot be written. */
 int CL_DrawerCreate(TDrawerDef *def) { return def && def->drtype == 4 ? drawers++ : -1; }
 int CL_DrawerUpdate(TDrawerDef *def) { return 0; }
@@ -332,10 +383,16 @@ int CL_DrawerSave(void) { return -1; }
 
 int CL_WorkStart(void) { return 0; }
 int CL_WorkFinish(void) { return 0; }
-int CL_WorkDebug(const char *filename, void *handler) { return 0; }
+int CL_WorkDebug(const char *filename, void *handler)
+{
+	pthread_mutex_lock(&lock);
+	if (debug_log)
+		fclose(debug_log);
+	debug_log = filename && *filename ? fopen(filename, "a") : NULL;
+	pthread_mutex_unlock(&lock);
+	return debug_log ? 0 : -1;
+}
 
-int CL_SlideSetRect(int slide, int l, int t, int r, int b) { return 0; }
-int CL_SlideMaxZoom(int slide) { return 0; }
 int CL_SlideRefresh(int slide) { return 0; }
 int CL_SlideReload(int slide) { return 0; }
 int CL_SlideDraw(int slide) { return 0; }
@@ -346,8 +403,7 @@ int CL_SlideCallBack(int slide, void *callback, void *recipient) { return 0; }
 int CL_AreaGetSize(int slide, const char *area, int *l, int *t, int *r, int *b) { *l = *t = *r = *b = 0; return -1; }
 int CL_AreaDraw(int slide, const char *area) { return 0; }
 
-/* No axes are laid out, so no point lies under the mouse and none is active. */
-int CL_ChartScreenToReal(int slide, int x, int y, double *px, double *py, double *pz) { *px = *py = *pz = 0; return -1; }
+/* No point lies under the mouse and none is active. */
 int CL_ChartRealToScreen(int slide, double x, double y, int *sx, int *sy) { *sx = *sy = 0; return -1; }
 int CL_ChartGetXYInfo(int slide, int x, int y, const char *series, const char *expr, void *buffer) { return -1; }
 int CL_ChartDrawPoint(int slide, TPointInfo *info, int stage) { return 0; }

@@ -193,6 +193,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
         [XmlElement(typeof(ChartParams))]
         [XmlElement(typeof(ScalarParams))]
         [XmlElement(typeof(SecTradeTableParams))]
+        [XmlElement(typeof(SecSpreadParams))]
         [XmlElement(typeof(WorkspaceParams))]
         public BaseParams EtalonParams;
 

@@ -1197,7 +1197,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 				new System.Type[] { typeof(string) }).Table;
 			var result = new List<string>();
 			for (int j = 0; j < table.Rows.Count; j++)
-				result.Add(table.Rows[j][0].ToString());
+				result.Add(table.Rows[j][0].ToString().PadLeft(6, '0'));
 			return result;
 		}
 
@@ -1291,7 +1291,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 								str += "\t";
 							else
 							{
-								string evTime = row[0].ToString().Substring(8, 6);
+								string evTime = row["DATETIME"].ToString().Substring(8, 6);
 								// signalData is sorted by evtime and rows are walked in order, so
 								// one index runs through both lists. A match moves the index on;
 								// the next branch lets later rows with the same time, matched
@@ -1368,10 +1368,10 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 				DataTable data = ((DataTable[])MData.Data)[i];
 				for (int j = 0; j < data.Rows.Count; j++)
 				{
-					// The second column of each table is taken as the X value and is cast to
-					// double; another type in that cell throws.
-					if (data.Rows[j][1] != DBNull.Value && (double)data.Rows[j][1] < minValue)
-						minValue = (double)data.Rows[j][1];
+					// The second column of each table is taken as the X value and is converted
+					// to double, whatever its numeric type.
+					if (data.Rows[j][1] != DBNull.Value && Convert.ToDouble(data.Rows[j][1]) < minValue)
+						minValue = Convert.ToDouble(data.Rows[j][1]);
 				}
 			}
 
@@ -1390,7 +1390,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 				// New rows start at the index saved after the last load, and signal times are read
 				// only from the first new row's time on, so older signal times are not fetched
 				// again.
-				object firstNew = ((DataTable[]) MData.Data)[0].Rows[_lastAddedRow[0]][0];
+				object firstNew = ((DataTable[]) MData.Data)[0].Rows[_lastAddedRow[0]]["DATETIME"];
 				int filterEvTime = int.Parse(firstNew.ToString().Substring(8, 6));
 				IList<string> signalData = GetSignalData(filterEvTime);
 
@@ -1433,7 +1433,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 								str += "\t";
 							else
 							{
-								string evTime = data.Rows[r][0].ToString().Substring(8, 6);
+								string evTime = data.Rows[r]["DATETIME"].ToString().Substring(8, 6);
 								if (signalIndex < signalData.Count && signalData[signalIndex] == evTime)
 								{
 									str = str + "\t " + data.Rows[r][1];
@@ -1477,8 +1477,10 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 			{
 				this.MData = data;
 			}
-			var taskNode = GlobalSettings.StateTree.GetCurrentTaskNode();
-			this._taskId = int.Parse(((ScalarParams)taskNode.Params).Data);
+			// A spread view's node lies under no task: its chart has no task signals.
+			var taskNode = GlobalSettings.StateTree.GetCurrentTaskNode(TreeNode);
+			if (taskNode != null)
+				this._taskId = int.Parse(((ScalarParams)taskNode.Params).Data);
 
 			if (MData == null)
 			{
@@ -1538,7 +1540,15 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 				}
 				if (e.Button == _btPrint)
 				{
-					Chart.Print();
+					try
+					{
+						Chart.Print();
+					}
+					catch (System.Drawing.Printing.InvalidPrinterException ex)
+					{
+						// No printer is installed: the print job is refused, the view stays.
+						SystemMessage.Post("Печать невозможна: " + ex.Message);
+					}
 				}
 				if (e.Button == _btSelectMode)
 				{

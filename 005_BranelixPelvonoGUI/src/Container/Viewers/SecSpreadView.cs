@@ -454,11 +454,10 @@ namespace Branelix.Pelvono.GUI.Container.Viewers {
 		}
 
 		private void LogTable_TableControlCellDoubleClick(object sender, Syncfusion.Windows.Forms.Grid.Grouping.GridTableControlCellClickEventArgs e) {
-			// Time, Type and ID are read from the log record as int. Trade ids from the trades
-			// table are read as long.
+			// Time and Type are read from the log record as int, the ID as long like the trade ids.
 			int cTime = (int)LogTable.Table.CurrentRecord.GetValue("Time");
 			EventType cType = (EventType)(int)LogTable.Table.CurrentRecord.GetValue("Type");
-			int cId = (int)LogTable.Table.CurrentRecord.GetValue("ID");
+			long cId = (long)LogTable.Table.CurrentRecord.GetValue("ID");
 			switch (cType) {
 			case EventType.Trade:
 				SetActiveTrade(cId);
@@ -547,8 +546,8 @@ namespace Branelix.Pelvono.GUI.Container.Viewers {
 			if (info.Event == 3) {
 				if (info.area != IntPtr.Zero) {
 					if (Marshal.PtrToStringAnsi(info.area).Equals("SpreadPanel")) {
-						// Series 0 and 1 are read from table 0 of MData.Data, series 4 and 5 from
-						// table 2, and series 6 and 7 from table 3. Tables 2 and 3 are used only
+						// Series 0 and 1 are read from table 0 of MData.Data, series 5 and 6 from
+						// table 2, and series 7 and 8 from table 3. Tables 2 and 3 are used only
 						// when the array is long enough.
 						if (info.series == 0 || info.series == 1) {
 							DataTable tradesDataTable = ((DataTable[])this.MData.Data)[0];
@@ -560,7 +559,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers {
 									(long)tradesDataTable.Rows[info.point]["ID"]);
 							}
 						}
-						if (info.series == 4 || info.series == 5) {
+						if (info.series == 5 || info.series == 6) {
 							if (((DataTable[])this.MData.Data).Length > 2) {
 								DataTable ordersDataTable = ((DataTable[])this.MData.Data)[2];
 								if (info.point < ordersDataTable.Rows.Count && info.point > 0) {
@@ -571,7 +570,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers {
 								}
 							}
 						}
-						if (info.series == 6 || info.series == 7) {
+						if (info.series == 7 || info.series == 8) {
 							if (((DataTable[])this.MData.Data).Length > 3) {
 								DataTable withdrawsDataTable = ((DataTable[])this.MData.Data)[3];
 								if (info.point < withdrawsDataTable.Rows.Count && info.point > 0) {

@@ -608,9 +608,9 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 			}
 			var info = new TSliChart.TPointInfo();
 			if (bBuy)
-				info.series = 4;
-			else
 				info.series = 5;
+			else
+				info.series = 6;
 			info.point = nPos;
 			Chart.ChartSetActivePoint(info, 0);
 			IgnorePointActivate = false;
@@ -639,9 +639,9 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 			}
 			var info = new TSliChart.TPointInfo();
 			if (bBuy)
-				info.series = 6;
-			else
 				info.series = 7;
+			else
+				info.series = 8;
 			info.point = nPos;
 			Chart.ChartSetActivePoint(info, 0);
 			IgnorePointActivate = false;

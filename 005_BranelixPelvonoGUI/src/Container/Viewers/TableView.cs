@@ -979,15 +979,6 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
             string secBoard = (string)GridGroupingControl.Table.CurrentRecord.GetValue("SecBoard");
 
             SystemStateNode instr = GlobalSettings.StateTree.FindByGuid(GlobalSettings.InsrumentsSpreadGuid);
-            foreach (SystemStateNode sp in instr.Nodes)
-            {
-                if (!sp.Name.Equals(secCode))
-                    continue;
-                //Если данный спред уже строился, то открывается созданный ранее вид
-                GlobalSettings.MUserInterface.MainContainer.AddView(Type.GetType(sp.ViewerTypeFullName), sp.Name, sp);
-                return;
-            }
-
             string viewName = "";
             if (type == (int)OptionsSpread.Interval)
             {
@@ -998,6 +989,16 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
             }
             if (type == (int)OptionsSpread.Day)
                 viewName = secCode + " сегодня";
+            foreach (SystemStateNode sp in instr.Nodes)
+            {
+                if (!sp.Name.Equals(viewName))
+                    continue;
+                //Если данный спред уже строился, то открывается созданный ранее вид
+                // (its open view is closed first: a second view would empty the shared data)
+                GlobalSettings.MUserInterface.MainContainer.DelControl(sp.Id);
+                GlobalSettings.MUserInterface.MainContainer.AddView(Type.GetType(sp.ViewerTypeFullName), sp.Name, sp);
+                return;
+            }
 
             // создаем узел, добавляем в дерево, и открываем окно, если его нет
             var sec = new SystemStateNode(viewName, typeof(SecSpreadData).FullName, typeof(SecSpreadView).FullName);

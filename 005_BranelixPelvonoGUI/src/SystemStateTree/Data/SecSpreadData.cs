@@ -36,6 +36,13 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
 		private Type[] _logTableColumnTypes;
 
 
+		/// <summary>
+		/// The tree node makes its data with this constructor (SystemStateNode.Initialize).
+		/// </summary>
+		public SecSpreadData() : this(new Hashtable())
+		{
+		}
+
 		public SecSpreadData(Hashtable mDs2)
 		{
 			_mDs2 = mDs2;

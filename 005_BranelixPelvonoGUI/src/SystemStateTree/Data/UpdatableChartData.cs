@@ -58,14 +58,15 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
         string sqlStr = MChartParams.Tables[i].SqlAll;
         sqlStr = sqlStr.Replace("[UserID]", String.Format("{0}", GlobalSettings.UserId));
         // Adds the id column to the select list so each row returns its id as the last column; SQL
-        // without this exact FROM text gets no id column, and the later parse fails.
+        // without this exact FROM text gets no id column and is read whole on every update.
+        bool hasId = sqlStr.Contains("FROM FRC_USERMONITORCHARTS");
         sqlStr = sqlStr.Replace("FROM FRC_USERMONITORCHARTS", ", usermonitorcharts_id FROM FRC_USERMONITORCHARTS ");        
         List<string> csn = new List<string>(MChartParams.Tables[i].ColumnSysNames.Length + 1);
         foreach (string s in MChartParams.Tables[i].ColumnSysNames) csn.Add(s);
-        csn.Add(@"usermonitorcharts_id");
+        if (hasId) csn.Add(@"usermonitorcharts_id");
         List<Type> tp = new List<Type>(MChartParams.Tables[i].ColumnTypes.Length + 1);
         foreach (Type s in MChartParams.Tables[i].ColumnTypes) tp.Add(s);
-        tp.Add(typeof(string));
+        if (hasId) tp.Add(typeof(string));
         if (i > 0)
         {
           // Tables after the first get distinct object ids "ObjData1", "ObjData2" and so on so
@@ -119,6 +120,8 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
           for (int i = 0; i < MChartParams.Tables.Length; i++)
           {
             DataTable tbl = response.GetTable(i);
+            bool hasId = tbl.Columns.Count > MData[i].Columns.Count;
+            if (!hasId) MData[i].Clear();
 
             MData[i].BeginLoadData();
             for (int j = 0; j < tbl.Rows.Count; j++)
@@ -127,7 +130,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
               MData[i].Rows.Add(dr);
               // The last column is the service id and is not copied; decimals are narrowed to
               // Int32 and overflow raises an exception.
-              for (int k = 0; k < tbl.Columns.Count - 1; k++) //без последнего служебного
+              for (int k = 0; k < MData[i].Columns.Count; k++) //без последнего служебного
               {
                 if (tbl.Columns[k].DataType == typeof(Decimal))
                 {
@@ -139,7 +142,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
                 }
               }
               // Tracks the largest id seen, so rows may arrive in any order.
-              if (Int32.Parse(tbl.Rows[j].ItemArray[tbl.Columns.Count - 1].ToString()) > _lastRows[i])
+              if (hasId && Int32.Parse(tbl.Rows[j].ItemArray[tbl.Columns.Count - 1].ToString()) > _lastRows[i])
                 _lastRows[i] = Int32.Parse(tbl.Rows[j].ItemArray[tbl.Columns.Count - 1].ToString());
             }
             MData[i].EndLoadData();

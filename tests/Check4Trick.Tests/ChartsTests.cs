@@ -1,0 +1,92 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using Branelix.Pelvono.GUI.Container.Viewers;
+using Branelix.Pelvono.GUI.DataFactory;
+using Branelix.Pelvono.GUI.Objects;
+using Branelix.Pelvono.GUI.SystemStateTree;
+using Branelix.Pelvono.GUI.SystemStateTree.Data;
+using Branelix.Pelvono.GUI.Tools;
+using Branelix.Zalsazo.GUI.Data;
+using Branelix.Zalsazo.LogicalRepresentation;
+using Xunit;
+
+namespace Check4Trick.Tests
+{
+    /// <summary>
+    /// The chart data of the sample database, read through the program's connector from the gateway
+    /// that stubs/backend.sh started (C4T_PORT): a task's chart and an instrument's spread.
+    /// </summary>
+    public class ChartsTests
+    {
+        static ChartsTests()
+        {
+            var url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("C4T_PORT") ?? "18080") + "/safranadmin/";
+            GlobalSettings.DbConnector = "XML2SQL";
+            GlobalSettings.UserLogin = "c4t_br";
+            GlobalSettings.UserPasswd = "c4tbr-pass";
+            GlobalSettings.UserId = 1;
+            GlobalSettings.Market = new Market("safraneq_cl", "Фондовый рынок", "EQ");
+            GlobalSettings.DataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data") + Path.DirectorySeparatorChar;
+            GlobalSettings.PreLoginUrl = url + "Login2AdminDB.do";
+            GlobalSettings.LoginSendUrl = url + "connect2db.noform.do";
+            GlobalSettings.RequestSendUrl = url + "ShowForm.do";
+            GlobalSettings.Sdbc = new Xml2SqlConnector();
+        }
+
+        private static void Execute(string sql)
+        {
+            GlobalSettings.Sdbc.SendRequest(new XmlRequest(new SqlBranch(sql), GlobalSettings.UniversalFormId));
+        }
+
+        [Fact]
+        public void TaskChartLoadsItsPointsThenOnlyTheNewOnes()
+        {
+            var task = new SystemStateNode("Контроль крупных сделок");
+            task.AddGraphNodes(new TaskData(2));
+            var chart = (SystemStateNode) ((SystemStateNode) task.Nodes[0]).Nodes[0];
+            chart.Initialize();
+            var data = (UpdatableChartData) chart.Data;
+            var points = ((DataTable[]) data.Data)[0];
+
+            Assert.True(data.UpdateData());
+            Assert.Equal(new[] {20000.0, 12525, 25100, 5020, 70252, 250000}, points.Rows.Cast<DataRow>().Select(r => Convert.ToDouble(r["UserMetric_0"])));
+            Assert.EndsWith("101504", (string) points.Rows[0]["DATETIME"]);
+
+            Execute("INSERT INTO FRC_USERMONITORCHARTS (ChartID, RecDate, EvTime, UserMetric_0) SELECT 1, max(RecDate), 170000, 777 FROM FRC_USERMONITORCHARTS");
+            try
+            {
+                Assert.True(data.UpdateData());
+                Assert.Equal(7, points.Rows.Count);
+                Assert.Equal(777.0, Convert.ToDouble(points.Rows[6]["UserMetric_0"]));
+            }
+            finally
+            {
+                Execute("DELETE FROM FRC_USERMONITORCHARTS WHERE EvTime = 170000");
+            }
+        }
+
+        [Fact]
+        public void SpreadReplaysTheDayIntoTheBookAtAnEvent()
+        {
+            var spread = new SystemStateNode("SBER сегодня", typeof(SecSpreadData).FullName, typeof(SecSpreadView).FullName)
+            {
+                EtalonParams = SpreadView.MakeParams("SBER", "EQBR", DateTime.Now, DateTime.Now, false, (int) OptionsSpread.Day, false, false)
+            };
+            spread.Initialize();
+            var data = (SecSpreadData) spread.Data;
+
+            Assert.True(data.UpdateData());
+            Assert.Equal(19, data.LogTable.Rows.Count);
+            // Up to the trade of ID 22 (11:30:10): 1001 bought 100 and sold 80 of them, 1003 withdrawn,
+            // 1008 offered 300 and sold 20 of them; the rest traded in full.
+            data.CountData(22);
+            data.CreateDs1(22);
+            Func<string, string[]> book = side => ((DataTable) data.DataSetVariant1[side]).Rows.Cast<DataRow>()
+                .Select(r => r["ORDERNO"] + ":" + r["QUANTITY"]).ToArray();
+            Assert.Equal(new[] {"1008:280"}, book("Asks"));
+            Assert.Equal(new[] {"1001:20"}, book("Bids"));
+        }
+    }
+}
