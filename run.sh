@@ -14,9 +14,10 @@ case "${1:-test}" in
     test)
         build
         stubs/backend.sh
-        # the Windows Forms tests need a display: without one they run under Xvfb
+        # the Windows Forms tests need a display: without one they run under Xvfb; the program's
+        # paths are built with backslashes, as under its start command
         display=(); [ -n "${DISPLAY:-}" ] || display=(xvfb-run -a)
-        "${display[@]}" mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Check4Trick.Tests.dll
+        MONO_IOMAP=all "${display[@]}" mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Check4Trick.Tests.dll
         ;;
     *) echo "usage: ./run.sh [build|test]" >&2; exit 2 ;;
 esac

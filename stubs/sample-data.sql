@@ -12,12 +12,12 @@ ALTER ROLE c4t_br PASSWORD 'c4tbr-pass';
 ALTER ROLE c4t_guest PASSWORD 'c4tguest-pass';
 GRANT c4t_users TO c4t_br, c4t_guest;
 
-INSERT INTO pelvono.ug_users VALUES (1, 'c4t_br', 'Аналитик отдела контроля'), (2, 'c4t_guest', 'Наблюдатель');
+INSERT INTO pelvono.ug_users VALUES (3, 'c4t_br', 'Аналитик отдела контроля'), (2, 'c4t_guest', 'Наблюдатель');
 
 SET search_path = safraneq_cl, public;
 
 -- c4t_br may do every action (enum Actions, 0..37); c4t_guest none.
-INSERT INTO frc_action_control_list SELECT 1, a FROM generate_series(0, 37) a;
+INSERT INTO frc_action_control_list SELECT 3, a FROM generate_series(0, 37) a;
 
 INSERT INTO dd_board VALUES ('EQBR', 'Т+: Основной режим'), ('EQNE', 'Т+: Переговорные сделки'), ('SMAL', 'Т+: Неполные лоты');
 INSERT INTO dd_security VALUES
@@ -138,20 +138,21 @@ INSERT INTO frc_rests_min_final_view SELECT id, seccode, secboard, firmid, trdac
     sellqty, buysum, buysum, sellsum, sellsum, buynum, buynum, sellnum, sellnum, groupsize, userids
     FROM rest_rows WHERE clgroupid IS NOT NULL AND mi IS NOT NULL;
 
--- Metrics and criteria: official ones (is_official = 1) and the own ones of c4t_br.
+-- Metrics and criteria: official ones (is_official = 1) and the own ones of c4t_br (user 3). UserID 1 marks
+-- what the official monitoring uses (the client refuses to change it), 0 its template.
 INSERT INTO frc_metrics (metrics_id, authorid, userid, metricname, tableid, evtype, filter, formula, format, ccomment, resulttype, category, is_official) VALUES
     (1, 1, 1, 'TradeValue', 1, '4', '', 'Цена*Количество', '0.00', 'Стоимость сделки', 7, 'Объём', 1),
-    (2, 1, 1, 'LotPrice', 1, '4', '', 'TradeValue/Количество', '0.00', 'Цена одной бумаги', 7, 'Цена', 1),
-    (3, 1, 1, 'BigQuantity', 1, '4', '', 'Количество*10', '0', 'Количество в десятках', 6, 'Объём', 0),
-    (4, 1, 1, 'AvgPrice', 2, '4', 'КолвоСделок > 0', 'СуммаСделок/КолвоСделок', '0.00', 'Средняя цена сделок по инструменту', 7, 'Цена', 0),
-    (5, 1, 1, 'PriceGap', 1, '4', '', 'Цена-Инстр:ЦенаПредпослСделки', '0.00', 'Не используется заданиями', 7, 'Цена', 0);
+    (2, 1, 0, 'LotPrice', 1, '4', '', 'TradeValue/Количество', '0.00', 'Цена одной бумаги', 7, 'Цена', 1),
+    (3, 3, 3, 'BigQuantity', 1, '4', '', 'Количество*10', '0', 'Количество в десятках', 6, 'Объём', 0),
+    (4, 3, 3, 'AvgPrice', 2, '4', 'КолвоСделок > 0', 'СуммаСделок/КолвоСделок', '0.00', 'Средняя цена сделок по инструменту', 7, 'Цена', 0),
+    (5, 3, 3, 'PriceGap', 1, '4', '', 'Цена-Инстр:ЦенаПредпослСделки', '0.00', 'Не используется заданиями', 7, 'Цена', 0);
 INSERT INTO frc_criteria (criteria_id, userid, authorid, critname, filter, formula, evtype, priority, message, category,
                           reportparams, repnotify, reprequest, repreport, reportparamsex, ccomment, is_official) VALUES
     (1, 1, 1, 'BigTrade', '', 'TradeValue > 20000', 4, '1', '"Крупная сделка на " + СТРОКА(TradeValue)', 'Объём',
      '"Причина="+"Крупный объём сделки"+"\nСумма="+СТРОКА(TradeValue)', 'nstnot.dot', 'nstreq.dot', 'nstrep.dot', '', 'Сделка дороже 20000', 1),
-    (2, 1, 1, 'OddLot', '', 'Количество < 10', 4, '2', '"Сделка малым лотом: " + СТРОКА(Количество) + " шт."', 'Лоты', '', '', '', '', '',
+    (2, 3, 3, 'OddLot', '', 'Количество < 10', 4, '2', '"Сделка малым лотом: " + СТРОКА(Количество) + " шт."', 'Лоты', '', '', '', '', '',
      'Менее 10 бумаг', 0),
-    (3, 1, 1, 'CheapTrade', 'ВидБумаги = "Акция"', 'Цена < 1', 4, '3', '"Сделка по цене ниже 1"', 'Цена', '', '', '', '', '',
+    (3, 3, 3, 'CheapTrade', 'ВидБумаги = "Акция"', 'Цена < 1', 4, '3', '"Сделка по цене ниже 1"', 'Цена', '', '', '', '', '',
      'Не используется заданиями', 0);
 INSERT INTO frc_criteriagroups VALUES (1, 1, 'Объёмные критерии', 'Критерии крупных сделок', '');
 INSERT INTO frc_criteria_criteriagroup VALUES (1, 1, 1);
@@ -169,17 +170,17 @@ INSERT INTO frc_tasks (taskid, userid, authorid, taskname, lastupdatetime, state
      '<Tables><Table><TableId>1</TableId><NodeId>5d0c7a10-0001-4000-8000-000000000011</NodeId><Metrics><MetricID>1</MetricID><MetricID>2</MetricID></Metrics></Table></Tables>'
      '<Graphs /><Critereas><CritereaID>1</CritereaID></Critereas><AUTHORID>1</AUTHORID><TASKID>1</TASKID>'
      '<NodeID>5d0c7a10-0001-4000-8000-000000000001</NodeID></TaskData>'),
-    (2, 1, 1, 'Контроль крупных сделок', :today::bigint * 1000000 + 90000, 0, :today, :today, 1,
+    (2, 3, 3, 'Контроль крупных сделок', :today::bigint * 1000000 + 90000, 0, :today, :today, 1,
      '<TaskData><NAME>Контроль крупных сделок</NAME><LastTimeUpdate>0</LastTimeUpdate><Tables>'
      '<Table><TableId>1</TableId><NodeId>5d0c7a10-0002-4000-8000-000000000011</NodeId><Metrics><MetricID>1</MetricID><MetricID>3</MetricID></Metrics></Table>'
      '<Table><TableId>2</TableId><NodeId>5d0c7a10-0002-4000-8000-000000000012</NodeId><Metrics><MetricID>4</MetricID></Metrics></Table></Tables>'
      '<Graphs><Graph><Name>Стоимость сделок SBER</Name><Id>1</Id><EvType>4</EvType><NodeId>5d0c7a10-0002-4000-8000-000000000021</NodeId>'
      '<Metrics><MetricID>1</MetricID></Metrics><Instrument>1</Instrument><SecCode>SBER</SecCode></Graph></Graphs>'
-     '<Critereas><CritereaID>1</CritereaID><CritereaID>2</CritereaID></Critereas><AUTHORID>1</AUTHORID><TASKID>2</TASKID>'
+     '<Critereas><CritereaID>1</CritereaID><CritereaID>2</CritereaID></Critereas><AUTHORID>3</AUTHORID><TASKID>2</TASKID>'
      '<NodeID>5d0c7a10-0002-4000-8000-000000000001</NodeID></TaskData>'),
-    (3, 1, 1, 'Исторический анализ лотов', 0, 0, :today, :today, 3,
+    (3, 3, 3, 'Исторический анализ лотов', 0, 0, :today, :today, 3,
      '<TaskData><NAME>Исторический анализ лотов</NAME><LastTimeUpdate>0</LastTimeUpdate><Tables /><Graphs />'
-     '<Critereas><CritereaID>2</CritereaID></Critereas><AUTHORID>1</AUTHORID><TASKID>3</TASKID>'
+     '<Critereas><CritereaID>2</CritereaID></Critereas><AUTHORID>3</AUTHORID><TASKID>3</TASKID>'
      '<NodeID>5d0c7a10-0003-4000-8000-000000000001</NodeID></TaskData>');
 INSERT INTO frc_tasks_metrics VALUES (1, 1), (1, 2), (2, 1), (2, 3), (2, 4);
 INSERT INTO frc_tasks_criteria VALUES (1, 1), (2, 1), (2, 2), (3, 2);

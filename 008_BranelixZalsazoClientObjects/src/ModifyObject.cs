@@ -42,13 +42,11 @@ namespace Branelix.Zalsazo.Client.Objects
 
         public void ApplyUserChanges()
         {
+            // The editor's data (DatObj) copies its cells into the rows first, by name, as this
+            // assembly does not know its type; then the subclass reads the rows.
+            MethodInfo mi = DatObj == null ? null : DatObj.GetType().GetMethod("Synchonize");
+            if (mi != null) mi.Invoke(DatObj, null);
             ApplyUserChanges_();
-            Type type = this.GetType();
-            // Every subclass must declare a public parameterless instance method with exactly this
-            // name, looked up at run time; without it the lookup yields null and the call below
-            // throws.
-            MethodInfo mi = type.GetMethod("Synchonize");
-            mi.Invoke(this, null);
         }
 
         protected virtual void InitEditFormat()

@@ -77,7 +77,7 @@ namespace Check4Trick.Tests
         {
             var browser = SignedIn();
 
-            var rights = Send(browser, Query("SELECT User_ID, Action_ID FROM safraneq_cl.FRC_ACTION_CONTROL_LIST WHERE User_ID = 1 ORDER BY Action_ID", "Action_ID", typeof(int))).Table;
+            var rights = Send(browser, Query("SELECT User_ID, Action_ID FROM safraneq_cl.FRC_ACTION_CONTROL_LIST WHERE User_ID = 3 ORDER BY Action_ID", "Action_ID", typeof(int))).Table;
             Assert.Equal(38, rights.Rows.Count);
             Assert.Equal(37, rights.Rows[37]["Action_ID"]);
 

@@ -88,7 +88,7 @@ namespace Check4Trick.Tests
                 Lines("SELECT TableID || ';' || MetricName || ';' || ColMetricName || ';' || ResultType AS line FROM FRC_BUILTINMETRICS"));
 
             var all = new MetricsParamBuilder();
-            foreach (var m in Rows("SELECT MetricName, RESULTTYPE, Formula, Filter, EvType, TableID FROM FRC_METRICS WHERE AuthorID = 1 or is_official>0",
+            foreach (var m in Rows("SELECT MetricName, RESULTTYPE, Formula, Filter, EvType, TableID FROM FRC_METRICS WHERE AuthorID = 3 or is_official>0",
                 "MetricName", "RESULTTYPE", "Formula", "Filter", "EvType", "TableID"))
                 all.Add((string) m[0], int.Parse((string) m[1]), (string) m[2], (string) m[3], int.Parse((string) m[4]), int.Parse((string) m[5]), 0);
             foreach (var c in Rows("SELECT CritName, Formula, Filter, EvType, Message, Priority, ReportParams FROM FRC_CRITERIA",

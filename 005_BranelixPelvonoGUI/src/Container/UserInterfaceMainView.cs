@@ -1055,7 +1055,8 @@ namespace Branelix.Pelvono.GUI.Container
             itemChange.Click += TreeContextMenu_Change_Click;
             if (parentNode != null)
             {
-                if (parentNode.Id == GlobalSettings.InsrumentsGroupsGuid || parentNode.Id == GlobalSettings.CritereaGroupsGuid)
+                if (parentNode.Id == GlobalSettings.InsrumentsGroupsGuid || parentNode.Id == GlobalSettings.CritereaGroupsGuid ||
+                    parentNode.Id == GlobalSettings.ParticipantsFirmGroupsGuid || parentNode.Id == GlobalSettings.ParticipantsTrdAcctGroupsGuid)
                 {
                     _treeContextMenu.MenuItems.Add(itemChange);
                 }
@@ -1533,7 +1534,8 @@ namespace Branelix.Pelvono.GUI.Container
               
                 TaskDialogFactory.RunModifyDialog(new CriteriaGroups(Convert.ToInt32(nd.Params.Tag)));
             }
-            else if (parentNode.Id == GlobalSettings.ParticipantsGroupsGuid)
+            else if (parentNode.Id == GlobalSettings.ParticipantsGroupsGuid ||
+                parentNode.Id == GlobalSettings.ParticipantsFirmGroupsGuid || parentNode.Id == GlobalSettings.ParticipantsTrdAcctGroupsGuid)
             {
 
                 TaskDialogFactory.RunModifyDialog(new PartGroups(Convert.ToInt32(nd.Params.Tag)));

@@ -166,7 +166,7 @@ namespace Branelix.Pelvono.GUI.Objects
 							{
 								new TableColumn("Part_PartGROUP_ID", "Part_PartGROUP_ID", "System.Int32", true),
 								new TableColumn("ID", "ID", "System.Int32", true),
-								new TableColumn("Код", "TRDACCID", "System.String"),
+								new TableColumn("Код", "partcode", "System.String"),
 								new TableColumn("Код фирмы", "FirmCode", "System.String"),
 								new TableColumn("Тип", "TrdAccType", "System.String" )
 							}; break;

@@ -364,7 +364,8 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
         public void Rename(string newName)
         {
             Name = newName;
-            VisualNode.Text = newName;
+            // A node under a hidden folder has no visual node.
+            if (VisualNode != null) VisualNode.Text = newName;
         }
 
         /// <summary>

@@ -1764,7 +1764,7 @@ where MetricId={0} group by FRC_tasks.Taskname,FRC_tasks.TaskId";
                 var list = new List<string>();
                 if (dbTableName == "FRC_METRICS")
                 {
-                    Delete_Metrics(dbTableName, idColumnName, idValue);
+                    list = Delete_Metrics(dbTableName, idColumnName, idValue);
                 }
                 runCommand = false;
                 try

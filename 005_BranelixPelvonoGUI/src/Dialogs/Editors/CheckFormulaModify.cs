@@ -737,8 +737,16 @@ namespace Branelix.Pelvono.GUI.Dialogs.Editors
             String result = CheckMetric();
             if (result == "")
             {
-                Save();
-                return true;
+                try
+                {
+                    Save();
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    // A save refused by the database is reported like a failed check.
+                    result = "Ошибка при сохранении данных!\n" + ex.Message;
+                }
             }
 
             MessageBox.Show(result, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
