@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Branelix.Zalsazo.LogicalRepresentation;
 using System.Data;
+using System.Globalization;
 
 using Branelix.Auxiliary;
 using Branelix.Zalsazo.GUI.Data;
@@ -108,9 +109,9 @@ namespace Branelix.Pelvono.GUI.ClientViews
 
             ClientGroup currentGroup = new ClientGroup(current["GroupId"].ToString(), current["GroupName"].ToString(), current["GroupDesc"].ToString(), new List<Client>());
 
-            // A null FirmCode means the join found no detail row, so the group stays without
-            // clients.
-            if (current["FirmCode"] != null && current["FirmCode"] != DBNull.Value)
+            // An empty FirmCode means the join found no detail row (the connectors read NULL as
+            // ""), so the group stays without clients.
+            if (current["FirmCode"].ToString() != "")
                 currentGroup.GroupClients.Add(
                     new Client(current["FirmCode"].ToString(), current["SpecialCode"].ToString()));
 
@@ -125,7 +126,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
                     currentGroup = new ClientGroup(current["GroupId"].ToString(), current["GroupName"].ToString(), current["GroupDesc"].ToString(), new List<Client>());
                 }
 
-                if (current["FirmCode"] != null && current["FirmCode"] != DBNull.Value)
+                if (current["FirmCode"].ToString() != "")
                     currentGroup.GroupClients.Add(
                         new Client(current["FirmCode"].ToString(), current["SpecialCode"].ToString()));
             }
@@ -149,6 +150,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
 
             Type strType = typeof(string);
             Type intType = typeof(int);
+            Type floatType = typeof(double);
             string[] names = new[]
                                  {
                                      "TaskId", "Task_Name", "SecCode", "SecBoard", "Date_Start", "Time_Start", "Date_End", "Time_End",
@@ -157,7 +159,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
 
             Type[] types = new[] {
                                      intType, strType, strType, strType, intType, intType, intType, intType,
-                                     intType, intType, intType, intType, strType
+                                     floatType, floatType, intType, floatType, strType
                                  };
 
             string sql = " select dt.TaskId, dt.Task_Name, dt.SecCode, dt.SecBoard, dt.Date_Start, dt.Time_Start, dt.Date_End, dt.Time_End, " +
@@ -240,7 +242,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
 
             // Placeholder {12} is the key, which is the last argument. Numeric fields are inserted
             // without quotes.
-            string sql = string.Format(
+            string sql = string.Format(CultureInfo.InvariantCulture,
                 "INSERT INTO FRC_FPG_TASKS (TaskId, Task_Name, SecCode, SecBoard, Date_Start, Time_Start, Date_End, Time_End, " +
                 " Time_Range, Shift_Time_Range, Time_Step, Threshold, Task_State) " +
                 "select {12}, '{0}','{1}','{2}',{3},{4},{5},{6},{7},{8},{9},{10},'{11}' from dual",
@@ -423,7 +425,8 @@ namespace Branelix.Pelvono.GUI.ClientViews
                 // insert is begun.
                 if (stringsCnt % 500 == 0)
                 {
-                    sqls.Add(query);
+                    if (stringsCnt > 0)
+                        sqls.Add(query);
 
                     query = "";
 

@@ -109,6 +109,8 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
                     imageId = 18;
                     break;
                 case "S":
+                case "P":
+                case "T":
                     imageId = 22;
                     break;
                 case "F":
@@ -155,7 +157,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
         {
             var groupNode = new SystemStateNode(clientGroup.Name + " (" + clientGroup.Id + ")",
                     "Branelix.Pelvono.GUI.SystemStateTree.UpdatableTableData", "Branelix.Pelvono.GUI.Container.Viewers.TableView")
-            {ImageIndex = 8};
+            {ImageIndex = 8, RefreshTime = GlobalSettings.DefaultTableRefreshTime};
 
             var tableParams = new TableParams
             {
