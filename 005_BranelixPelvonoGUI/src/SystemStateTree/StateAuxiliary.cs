@@ -17,7 +17,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
         }
 
         /// <summary>
-        /// Only Portfolio is supported and it maps to the client groups folder; every other type
+        /// Only ClientGroup is supported and it maps to the client groups folder; every other type
         /// throws NotSupportedException.
         /// </summary>
         public static IEnumerable<string> GetAllIds(NodeType nodeType)
