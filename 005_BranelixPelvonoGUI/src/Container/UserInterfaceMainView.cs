@@ -1085,7 +1085,8 @@ namespace Branelix.Pelvono.GUI.Container
 
             // Delete is disabled for task 1, top-level nodes, the listed fixed folders' children,
             // and the last remaining workspace so at least one workspace always exists. Because &&
-            // binds tighter than ||, the workspace count applies only to the workspace branch.
+            // binds tighter than ||, the workspace count applies only to the workspace branch. The
+            // shown workspaces are counted: the hidden virtual one has no node in the view.
             if ((parentNode != null) &&
                 (((curTaskNodeId == 1) || (GlobalSettings.StateTree.TreeRoot.Nodes.Contains(curNode))
                     || (parentNode.Id == GlobalSettings.MetricsGuid)
@@ -1094,7 +1095,7 @@ namespace Branelix.Pelvono.GUI.Container
                     || (parentNode.Id == GlobalSettings.ParticipantsGuid)
                     || (parentNode.Id == GlobalSettings.TablesGuid)) ||
                  (parentNode.Id == GlobalSettings.WorkspacesGuid) &&
-                 (parentNode.Nodes.Count <= 1)))
+                 (node.Parent.Nodes.Count <= 1)))
             {
                 itemDel.Enabled = false;
             }

@@ -80,6 +80,9 @@ namespace Branelix.Pelvono.GUI.Dialogs
 				}
 				Text += buf;
 
+				// Init raises the updates of on-demand lists at once, and they reach the grids
+				// through BeginInvoke, which needs the dialog's handle.
+				CreateHandle();
 				Init();
 			}
 		}

@@ -244,7 +244,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
 
         private static void Dump(byte[] xmlBytes)
         {
-            string fileToSave = GlobalSettings.StartupPath + "\\@state.xml";
+            string fileToSave = Path.Combine(GlobalSettings.StartupPath, "@state.xml");
             Log.Debug("[savefile] StateTree XML is dumped to " + fileToSave);
             var fs = File.Create(fileToSave);
             fs.Write(xmlBytes, 0, xmlBytes.GetLength(0));

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Drawing.Design;
 using System.Windows.Forms;
@@ -62,6 +63,25 @@ namespace Branelix.Pelvono.GUI.Tools.ViewManager
             while (content.Controls.Count > 0) page.Controls.Add(content.Controls[0]);
             page.Enter += delegate { content.Activate(); };
             _tabs.TabPages.Add(page);
+            if (IsHandleCreated) CreateViewHandles(page);
+        }
+
+        /// <summary>
+        /// A page never shown has no windows, while its views wait for their own handle on their
+        /// data threads, holding their data; so the views' handles are made with the panel's.
+        /// </summary>
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            foreach (TabPage page in _tabs.TabPages) CreateViewHandles(page);
+        }
+
+        private static void CreateViewHandles(TabPage page)
+        {
+            foreach (Control view in page.Controls)
+            {
+                var handle = view.Handle; // made on the first read
+            }
         }
 
         internal void SelectContent(DockContent content)
