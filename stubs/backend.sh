@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
 # The stand-in back end: starts PostgreSQL (Debian's cluster) if it is down, creates the database
-# $C4T_DB afresh from db/schema.sql and stubs/sample-data.sql, and (re)starts the XML2SQL gateway
-# stand-in on 127.0.0.1:$C4T_PORT in the background, waiting until it answers.
-#   stubs/backend.sh [start]   bring everything up (idempotent)
+# $C4T_DB from db/schema.sql and stubs/sample-data.sql if it is missing (reset: afresh), and
+# (re)starts the XML2SQL gateway stand-in on 127.0.0.1:$C4T_PORT in the background, waiting until it answers.
+#   stubs/backend.sh [start]   bring everything up, keeping the database and what users saved in it
+#   stubs/backend.sh reset     the same with the database created afresh
 #   stubs/backend.sh stop      stop this port's gateway (PostgreSQL keeps running)
 # C4T_DB (default check4trick) and C4T_PORT (default 18080) let several checkouts run side by side.
 set -euo pipefail
@@ -25,8 +26,8 @@ stop_gateway() {
 
 case "${1:-start}" in
     stop) stop_gateway; exit 0 ;;
-    start) ;;
-    *) echo "usage: stubs/backend.sh [start|stop]" >&2; exit 2 ;;
+    start|reset) ;;
+    *) echo "usage: stubs/backend.sh [start|reset|stop]" >&2; exit 2 ;;
 esac
 
 # PostgreSQL: the first cluster of Debian's package, created and started when needed.
@@ -38,8 +39,10 @@ read -r version cluster pgport status _ < <(pg_lsclusters -h | head -n 1)
 for _ in $(seq 60); do pg_isready -q -h 127.0.0.1 -p "$pgport" && break; sleep 0.5; done
 
 psql_pg() { as_postgres psql -q -X -v ON_ERROR_STOP=1 -p "$pgport" "$@"; }
-psql_pg -d postgres -c "SET client_min_messages = warning" -c "DROP DATABASE IF EXISTS \"$db\" WITH (FORCE)" -c "CREATE DATABASE \"$db\""
-cat db/schema.sql stubs/sample-data.sql | psql_pg -d "$db"
+if [ "${1:-start}" = reset ] || [ -z "$(echo "SELECT 1 FROM pg_database WHERE datname = :'db'" | psql_pg -At -d postgres -v db="$db")" ]; then
+    psql_pg -d postgres -c "SET client_min_messages = warning" -c "DROP DATABASE IF EXISTS \"$db\" WITH (FORCE)" -c "CREATE DATABASE \"$db\""
+    cat db/schema.sql stubs/sample-data.sql | psql_pg -d "$db"
+fi
 
 # The gateway.
 [ -f bin/Check4Trick.Gateway.exe ] || dotnet build stubs/Gateway/Check4Trick.Gateway.csproj -nologo -v q
