@@ -1,15 +1,11 @@
 using System;
 using System.Data;
-using System.IO;
 using System.Linq;
 using Branelix.Pelvono.GUI.Container.Viewers;
-using Branelix.Pelvono.GUI.DataFactory;
 using Branelix.Pelvono.GUI.Objects;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.SystemStateTree.Data;
 using Branelix.Pelvono.GUI.Tools;
-using Branelix.Zalsazo.GUI.Data;
-using Branelix.Zalsazo.LogicalRepresentation;
 using Xunit;
 
 namespace Check4Trick.Tests
@@ -20,24 +16,14 @@ namespace Check4Trick.Tests
     /// </summary>
     public class ChartsTests
     {
-        static ChartsTests()
+        public ChartsTests()
         {
-            var url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("C4T_PORT") ?? "18080") + "/safranadmin/";
-            GlobalSettings.DbConnector = "XML2SQL";
-            GlobalSettings.UserLogin = "c4t_br";
-            GlobalSettings.UserPasswd = "c4tbr-pass";
-            GlobalSettings.UserId = 1;
-            GlobalSettings.Market = new Market("safraneq_cl", "Фондовый рынок", "EQ");
-            GlobalSettings.DataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data") + Path.DirectorySeparatorChar;
-            GlobalSettings.PreLoginUrl = url + "Login2AdminDB.do";
-            GlobalSettings.LoginSendUrl = url + "connect2db.noform.do";
-            GlobalSettings.RequestSendUrl = url + "ShowForm.do";
-            GlobalSettings.Sdbc = new Xml2SqlConnector();
+            TestProgram.SignIn();
         }
 
         private static void Execute(string sql)
         {
-            GlobalSettings.Sdbc.SendRequest(new XmlRequest(new SqlBranch(sql), GlobalSettings.UniversalFormId));
+            GlobalSettings.Sdbc.ExecuteQueries(new[] {sql});
         }
 
         [Fact]

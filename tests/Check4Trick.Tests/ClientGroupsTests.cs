@@ -3,7 +3,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Xml;
 using System.Xml.Schema;
@@ -20,14 +19,13 @@ namespace Check4Trick.Tests
 {
     /// <summary>
     /// Client groups and client-group tasks through the program's DataFactory, signed in to the
-    /// gateway the way TasksTests sets the program up.
+    /// gateway as c4t_br.
     /// </summary>
-    [Collection("WinForms")]
     public class ClientGroupsTests
     {
-        static ClientGroupsTests()
+        public ClientGroupsTests()
         {
-            RuntimeHelpers.RunClassConstructor(typeof(TasksTests).TypeHandle);
+            TestProgram.SignIn();
         }
 
         private static string Groups(string prefix)
@@ -102,8 +100,8 @@ namespace Check4Trick.Tests
             var first = (SystemStateNode) folder.Nodes[0];
             var second = (SystemStateNode) folder.Nodes[1];
 
-            Assert.Empty(TasksTests.Answering(((ICommand) Activator.CreateInstance(start, first)).Execute, null));
-            Assert.Equal(new[] {"Информация"}, TasksTests.Answering(((ICommand) Activator.CreateInstance(start, second)).Execute, null));
+            Assert.Empty(WinFormsInput.Answering(((ICommand) Activator.CreateInstance(start, first)).Execute));
+            Assert.Equal(new[] {"Информация"}, WinFormsInput.Answering(((ICommand) Activator.CreateInstance(start, second)).Execute));
 
             var states = DataManager.DataFactory.GetClientGroupTasks().Where(t => t.TaskId.ToString() == first.Params.Tag || t.TaskId.ToString() == second.Params.Tag);
             Assert.Equal("P,N", string.Join(",", states.OrderBy(t => t.TaskId).Select(t => t.TaskState)));

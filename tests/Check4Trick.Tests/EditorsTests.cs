@@ -1,20 +1,14 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
-using Branelix.Pelvono.GUI.ClientViews;
 using Branelix.Pelvono.GUI.Container.Viewers;
-using Branelix.Pelvono.GUI.DataFactory;
 using Branelix.Pelvono.GUI.Dialogs.Editors;
 using Branelix.Pelvono.GUI.Objects;
 using Branelix.Pelvono.GUI.Reports;
-using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.Tools;
 using Branelix.Tools.Components.ModifyControl;
-using Branelix.Zalsazo.LogicalRepresentation;
 using Xunit;
 using static Check4Trick.Tests.WinFormsInput;
 
@@ -25,28 +19,11 @@ namespace Check4Trick.Tests
     /// signed in to the gateway of stubs/backend.sh as c4t_br with GlobalSettings set as EntryPoint
     /// sets them.
     /// </summary>
-    [Collection("WinForms")]
     public class EditorsTests
     {
         public EditorsTests()
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
-            string url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("C4T_PORT") ?? "18080") + "/safranadmin/";
-            GlobalSettings.StartupPath = dir;
-            GlobalSettings.DataDir = Path.Combine(dir, "Data") + Path.DirectorySeparatorChar;
-            GlobalSettings.DefaultConfigFile = GlobalSettings.DataDir + "DefaultConfig.xml";
-            GlobalSettings.DbConnector = "XML2SQL";
-            GlobalSettings.PreLoginUrl = url + "Login2AdminDB.do";
-            GlobalSettings.LoginSendUrl = url + "connect2db.noform.do";
-            GlobalSettings.RequestSendUrl = url + "ShowForm.do";
-            GlobalSettings.UserLogin = "c4t_br";
-            GlobalSettings.UserPasswd = "c4tbr-pass";
-            GlobalSettings.Market = new Market("safraneq_cl", "Фондовый рынок", "EQ");
-            GlobalSettings.Sdbc = new Xml2SqlConnector();
-            GlobalSettings.UserId = Number("SELECT User_ID AS N FROM PELVONO.UG_USERS WHERE USER_CODE = 'c4t_br'");
-            if (DataManager.DataFactory == null)
-                DataManager.DataFactory = new Branelix.Pelvono.GUI.ClientViews.DataFactory();
-            GlobalSettings.StateTree = SystemState.Load();
+            TestProgram.SignIn();
             GlobalSettings.StateTree.FindByGuid(GlobalSettings.MetricsGuid).Initialize();
             GlobalSettings.StateTree.FindByGuid(GlobalSettings.CritereaGuid).Initialize();
         }
@@ -54,23 +31,6 @@ namespace Check4Trick.Tests
         private static int Number(string sql)
         {
             return (int) GlobalSettings.Sdbc.ExecuteSelectSql(sql, new[] {"N"}, new[] {typeof(int)}).Scalar;
-        }
-
-        /// <summary>Runs the action answering each message box it shows; the number of boxes is returned.</summary>
-        private static int Answering(DialogResult answer, Action action)
-        {
-            var shown = new HashSet<Form>();
-            using (var timer = new Timer {Interval = 50})
-            {
-                timer.Tick += delegate
-                {
-                    foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal && shown.Add(f)).ToList())
-                        box.DialogResult = answer;
-                };
-                timer.Start();
-                action();
-            }
-            return shown.Count;
         }
 
         [Fact]
@@ -101,6 +61,8 @@ namespace Check4Trick.Tests
             shown.SetParamData(loaded.ReportParams);
             Assert.Equal("\"Причина=\"+\"Крупный объём\"", shown.GetReportParams());
             Assert.Equal("nstnot.dot", shown.GetReportName(ReportKind.RepNotify));
+            GlobalSettings.Sdbc.ExecuteQueries(new[]
+                {"DELETE FROM FRC_METRICS WHERE Metrics_ID = " + metric.Id, "DELETE FROM FRC_CRITERIA WHERE Criteria_ID = " + criterion.Id});
         }
 
         /// <summary>Types the name into the dialog's grid, as the user does, and presses "OK".</summary>
@@ -113,7 +75,7 @@ namespace Check4Trick.Tests
             TextBox text = grid.Controls.OfType<TextBox>().Single();
             text.Text = name;
             PressKey(text, Keys.Enter);
-            Assert.Equal(0, Answering(DialogResult.Cancel, () => ((Button) dialog.Controls["_butOk"]).PerformClick()));
+            Assert.Empty(Answering(((Button) dialog.Controls["_butOk"]).PerformClick));
             return dialog.MModifyObject.Id;
         }
 
@@ -125,6 +87,7 @@ namespace Check4Trick.Tests
 
             Assert.Equal(id, SaveNamed(new ModifyDialog(new CriteriaGroups(id)), "Переименованная группа"));
             Assert.Equal("Переименованная группа", new CriteriaGroups(id).Name);
+            GlobalSettings.Sdbc.ExecuteQueries(new[] {"DELETE FROM FRC_CRITERIAGROUPS WHERE CriteriaGroups_ID = " + id});
         }
 
         [Fact]
@@ -141,10 +104,10 @@ namespace Check4Trick.Tests
 
             // "На эту метрику ссылаются задачи ... Продолжить?": "Нет" keeps the metric.
             bool refused = false;
-            Assert.Equal(1, Answering(DialogResult.No, () => refused = (bool) prohibit.Invoke(view, new object[] {"FRC_METRICS", metric.Id.ToString()})));
+            Assert.Single(Answering(() => refused = (bool) prohibit.Invoke(view, new object[] {"FRC_METRICS", metric.Id.ToString()}), DialogResult.No));
             Assert.True(refused);
 
-            Assert.Equal(1, Answering(DialogResult.Yes, () => refused = (bool) prohibit.Invoke(view, new object[] {"FRC_METRICS", metric.Id.ToString()})));
+            Assert.Single(Answering(() => refused = (bool) prohibit.Invoke(view, new object[] {"FRC_METRICS", metric.Id.ToString()}), DialogResult.Yes));
             Assert.False(refused);
             Assert.Equal("", TableView.Delete("FRC_METRICS", "Metrics_ID", metric.Id.ToString()));
             Assert.Equal(0, Number("SELECT count(*) AS N FROM FRC_METRICS WHERE Metrics_ID = " + metric.Id));

@@ -13,7 +13,7 @@ namespace Check4Trick.Tests
     /// </summary>
     public class GatewayTests
     {
-        private static readonly string Url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("C4T_PORT") ?? "18080") + "/safranadmin/";
+        private static readonly string Url = TestProgram.Url;
 
         private static string SignIn(WebBrowser browser, string login, string password)
         {
@@ -24,14 +24,14 @@ namespace Check4Trick.Tests
             return browser.SendRequest(Url + "connect2db.noform.do");
         }
 
-        internal static WebBrowser SignedIn()
+        private static WebBrowser SignedIn()
         {
             var browser = new WebBrowser(true);
             Assert.Equal("", SignIn(browser, "c4t_br", "c4tbr-pass"));
             return browser;
         }
 
-        internal static DbResponse Send(WebBrowser browser, params SqlBranch[] branches)
+        private static DbResponse Send(WebBrowser browser, params SqlBranch[] branches)
         {
             var request = new XmlRequest(branches, "aaa_new");
             browser.AddParam("inputxml", request.ToXml());
@@ -95,15 +95,17 @@ namespace Check4Trick.Tests
         {
             var browser = SignedIn();
             var badQuery = Query("SELECT no_such_column FROM FRC_Tasks", "no_such_column", typeof(string));
-            var signal = Query("SELECT QryNo FROM FRC_SignalReport_hist WHERE Signal_ID = 7", "QryNo", typeof(string));
+            var signal = Query("SELECT QryNo FROM FRC_SignalReport_hist WHERE Signal_ID = 1007", "QryNo", typeof(string));
             var logged = Query("SELECT count(*) AS cnt FROM FRC_ACTION_CLIENT_LOG WHERE REC_NOTE = 'проверка шлюза' AND UPDATEDT <= LOCALTIMESTAMP", "cnt", typeof(int));
 
             var response = Send(browser,
                 new SqlBranch("UPDATE FRC_NO_SUCH_TABLE SET X = 1"),
                 new SqlBranch("INSERT INTO FRC_ACTION_CLIENT_LOG (ID,UPDATEDT,USER_NAME,REC_TYPE,REC_NOTE) VALUES (FRC_ACTION_CLIENT_LOG_ID_SEQ.NextVal,SYSDATE,'c4t_br',1,'проверка шлюза')"),
                 badQuery,
-                new SqlBranch("begin nvp_TaskUtils.UpdateSignal(7,'H','01.02.2026','З-1;2','','','','','',''); end;"),
-                signal, logged);
+                new SqlBranch("INSERT INTO FRC_CustomSignals (CustomSignals_ID, TaskID) VALUES (1007, 3)"),
+                new SqlBranch("begin nvp_TaskUtils.UpdateSignal(1007,'H','01.02.2026','З-1;2','','','','','',''); end;"),
+                signal, logged,
+                new SqlBranch("DELETE FROM FRC_CustomSignals WHERE CustomSignals_ID = 1007"));
 
             Assert.Equal(0, response.GetTable(badQuery.TableName).Rows.Count);
             Assert.Equal("З-1;2", response.GetTable(signal.TableName).Rows[0]["QryNo"]);

@@ -3,7 +3,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Branelix.Zalsazo.GUI.Data;
 using Branelix.Pelvono.GUI.Tools;
 using Xunit;
 
@@ -15,9 +14,8 @@ namespace Check4Trick.Tests
 
         public MetricsTests()
         {
-            // The dictionaries ship beside the assemblies, as the program finds them in its data directory.
-            BaseMetricsDictionary.SetDirPath(Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory) + Path.DirectorySeparatorChar);
-            BaseMetricsDictionary.LoadTables();
+            // The dictionaries ship beside the assemblies, where the program loads them at its start.
+            TestProgram.Start();
         }
 
         /// <summary>
@@ -72,13 +70,14 @@ namespace Check4Trick.Tests
         /// The database holds the dictionaries' inner tables and built-in metrics, and its sample metrics and
         /// criteria, read through the gateway and put together as MetricsAnalyser.GetUsedMetrics does (a
         /// criterion gives four entries: signal, message, priority, report parameters), all check.
+        /// The sample's own rows are those below 100: the sequences start above.
         /// </summary>
         [Fact]
         public void SampleDatabaseAgreesWithTheDictionariesAndItsFormulasCheck()
         {
-            var browser = GatewayTests.SignedIn();
-            DataRow[] Rows(string sql, params string[] columns) => GatewayTests.Send(browser,
-                new SqlBranch(sql, columns, columns.Select(c => typeof(string)).ToArray())).Table.Rows.Cast<DataRow>().ToArray();
+            TestProgram.SignIn();
+            DataRow[] Rows(string sql, params string[] columns) => GlobalSettings.Sdbc.ExecuteSelectSql(sql, columns,
+                columns.Select(c => typeof(string)).ToArray()).Table.Rows.Cast<DataRow>().ToArray();
             string[] Lines(string sql) => Rows(sql, "line").Select(r => (string) r[0]).OrderBy(l => l, StringComparer.Ordinal).ToArray();
             string[][] Dictionary(string file) => File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file),
                 Encoding.GetEncoding("Windows-1251")).Skip(2).Select(l => l.Split(';')).ToArray();
@@ -88,10 +87,10 @@ namespace Check4Trick.Tests
                 Lines("SELECT TableID || ';' || MetricName || ';' || ColMetricName || ';' || ResultType AS line FROM FRC_BUILTINMETRICS"));
 
             var all = new MetricsParamBuilder();
-            foreach (var m in Rows("SELECT MetricName, RESULTTYPE, Formula, Filter, EvType, TableID FROM FRC_METRICS WHERE AuthorID = 3 or is_official>0",
+            foreach (var m in Rows("SELECT MetricName, RESULTTYPE, Formula, Filter, EvType, TableID FROM FRC_METRICS WHERE (AuthorID = 3 or is_official>0) AND Metrics_ID < 100",
                 "MetricName", "RESULTTYPE", "Formula", "Filter", "EvType", "TableID"))
                 all.Add((string) m[0], int.Parse((string) m[1]), (string) m[2], (string) m[3], int.Parse((string) m[4]), int.Parse((string) m[5]), 0);
-            foreach (var c in Rows("SELECT CritName, Formula, Filter, EvType, Message, Priority, ReportParams FROM FRC_CRITERIA",
+            foreach (var c in Rows("SELECT CritName, Formula, Filter, EvType, Message, Priority, ReportParams FROM FRC_CRITERIA WHERE Criteria_ID < 100",
                 "CritName", "Formula", "Filter", "EvType", "Message", "Priority", "ReportParams"))
             {
                 string name = (string) c[0], reportParams = (string) c[6];

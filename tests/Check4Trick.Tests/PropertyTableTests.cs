@@ -9,7 +9,6 @@ using static Check4Trick.Tests.WinFormsInput;
 
 namespace Check4Trick.Tests
 {
-    [Collection("WinForms")]
     public class PropertyTableTests
     {
         [Fact]

@@ -4,7 +4,6 @@ using System.Data;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml.Serialization;
@@ -16,7 +15,6 @@ using static Check4Trick.Tests.WinFormsInput;
 
 namespace Check4Trick.Tests
 {
-    [Collection("WinForms")]
     public class TableControlTests : IDisposable
     {
         private readonly List<Form> _forms = new List<Form>();
@@ -95,18 +93,20 @@ namespace Check4Trick.Tests
             ListBox list = OpenFilter(table, col);
             Assert.Equal("(Без фильтра)", list.Items[0]);
             Assert.Equal("(Выражение)", list.Items[1]);
-            WhenShown("CustomFilterDialog", dialog =>
+            list.SelectedIndex = 1;
+            Cursor.Position = list.PointToScreen(new Point(list.Width / 2, list.Height / 2));
+            int filters = table.TableDescriptor.RecordFilters.Count;
+            Answering(() =>
+                {
+                    Call(list, "OnClick", EventArgs.Empty);
+                    WaitFor(() => table.TableDescriptor.RecordFilters.Count > filters);
+                }, work: dialog =>
                 {
                     var compareBox = (ComboBox)dialog.Controls["_operatorComboBox1"];
                     compareBox.SelectedIndex = compareBox.FindStringExact(compare);
                     dialog.Controls["_valueComboBox1"].Text = value;
                     ((Button)dialog.Controls["_buttonOk"]).PerformClick();
                 });
-            list.SelectedIndex = 1;
-            Cursor.Position = list.PointToScreen(new Point(list.Width / 2, list.Height / 2));
-            int filters = table.TableDescriptor.RecordFilters.Count;
-            Call(list, "OnClick", EventArgs.Empty);
-            WaitFor(() => table.TableDescriptor.RecordFilters.Count > filters);
         }
 
         [Fact]
@@ -151,12 +151,11 @@ namespace Check4Trick.Tests
         public void ColumnSetHidesAnUncheckedColumnAndSavesTheShownOnes()
         {
             TableControl table = Show(Description());
-            WhenShown("ColumnDialog", dialog =>
+            Answering(table.ContextMenu.MenuItems[0].PerformClick, work: dialog =>
                 {
                     ((CheckedListBox)dialog.Controls["_columnListBox"]).SetItemChecked(2, false);
                     ((Button)dialog.Controls["_butSave"]).PerformClick();
                 });
-            table.ContextMenu.MenuItems[0].PerformClick();
 
             Assert.Equal(new[] {"ID", "SecCode"}, table.TableDescription.VisibleColumnOrder);
             Assert.Equal(2, table.TableDescriptor.VisibleColumns.Count);

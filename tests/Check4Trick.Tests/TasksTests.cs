@@ -1,19 +1,15 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Branelix.Auxiliary;
-using Branelix.Pelvono.GUI.ClientViews;
 using Branelix.Pelvono.GUI.DataFactory;
 using Branelix.Pelvono.GUI.Dialogs.MenuActionForms;
 using Branelix.Pelvono.GUI.Objects;
-using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.Tools;
-using Branelix.Pelvono.GUI.Tools.Security;
-using Branelix.Zalsazo.LogicalRepresentation;
 using Xunit;
+using static Check4Trick.Tests.WinFormsInput;
 
 namespace Check4Trick.Tests
 {
@@ -21,32 +17,11 @@ namespace Check4Trick.Tests
     /// Tasks, and metrics export and import, run through the program's classes signed in to the
     /// gateway of stubs/backend.sh as c4t_br, the way EntryPoint and LoginForm set them up.
     /// </summary>
-    [Collection("WinForms")]
     public class TasksTests
     {
-        static TasksTests()
+        public TasksTests()
         {
-            string dir = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory) + Path.DirectorySeparatorChar;
-            string url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("C4T_PORT") ?? "18080") + "/safranadmin/";
-            GlobalSettings.StartupPath = dir;
-            GlobalSettings.DataDir = dir + "Data" + Path.DirectorySeparatorChar;
-            GlobalSettings.DefaultConfigFile = GlobalSettings.DataDir + "DefaultConfig.xml";
-            GlobalSettings.DbConnector = "XML2SQL";
-            GlobalSettings.PreLoginUrl = url + "Login2AdminDB.do";
-            GlobalSettings.LoginSendUrl = url + "connect2db.noform.do";
-            GlobalSettings.RequestSendUrl = url + "ShowForm.do";
-            GlobalSettings.UserLogin = "c4t_br";
-            GlobalSettings.UserPasswd = "c4tbr-pass";
-            GlobalSettings.Market = new Market("safraneq_cl", "Фондовый рынок", "EQ");
-            GlobalSettings.LoadMethod = Branelix.Pelvono.GUI.Dialogs.LoginSettings.LoadMethodEnum.LocalFile;
-            GlobalSettings.Sdbc = new Xml2SqlConnector();
-            GlobalSettings.UserId = (int) GlobalSettings.Sdbc.ExecuteSelectSql("SELECT User_ID FROM PELVONO.UG_USERS WHERE USER_CODE = 'c4t_br'",
-                new[] {"User_ID"}, new[] {typeof(int)}).Scalar;
-            GlobalSettings.Security = new SecurityCheck();
-            if (DataManager.DataFactory == null)
-                DataManager.DataFactory = new DataFactory();
-            BaseMetricsDictionary.SetDirPath(dir);
-            BaseMetricsDictionary.LoadTables();
+            TestProgram.SignIn();
         }
 
         private static DataTable Select(string sql, params string[] columns)
@@ -57,39 +32,6 @@ namespace Check4Trick.Tests
         private static string[] Column(string sql)
         {
             return Select(sql, "V").Rows.Cast<DataRow>().Select(r => (string) r["V"]).ToArray();
-        }
-
-        /// <summary>
-        /// Runs the action while a timer answers each form it shows, as the user would; the
-        /// captions of the message boxes are returned.
-        /// </summary>
-        internal static List<string> Answering(Action action, Action<Form> answer)
-        {
-            var shown = new List<string>();
-            var timer = new Timer {Interval = 50};
-            timer.Tick += delegate
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
-                {
-                    if (form.GetType().Name != "MessageBoxForm")
-                        answer(form);
-                    else
-                    {
-                        shown.Add(form.Text);
-                        form.DialogResult = DialogResult.Cancel;
-                    }
-                }
-            };
-            timer.Start();
-            try
-            {
-                action();
-            }
-            finally
-            {
-                timer.Dispose();
-            }
-            return shown;
         }
 
         private static string Settings(TaskData t)
@@ -127,15 +69,14 @@ namespace Check4Trick.Tests
         public void StartingAndStoppingATaskSetsItsState()
         {
             // The tasks folder refreshes its table after each change, so its data must exist.
-            GlobalSettings.StateTree = SystemState.Load();
             var tasks = GlobalSettings.StateTree.FindByGuid(GlobalSettings.TasksGuid);
             tasks.Nodes.Clear();
             tasks.Initialize();
             string state = "SELECT State AS V FROM FRC_Tasks WHERE TaskID = 2";
 
-            Assert.Equal(new[] {"Информация"}, Answering(() => TaskDialogFactory.RunStartTask(2), null));
+            Assert.Equal(new[] {"Информация"}, Answering(() => TaskDialogFactory.RunStartTask(2)));
             Assert.Equal(new[] {"1"}, Column(state));
-            Assert.Equal(new[] {"Информация"}, Answering(() => TaskDialogFactory.RunStopTask(2), null));
+            Assert.Equal(new[] {"Информация"}, Answering(() => TaskDialogFactory.RunStopTask(2)));
             Assert.Equal(new[] {"0"}, Column(state));
         }
 
@@ -145,33 +86,46 @@ namespace Check4Trick.Tests
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
             const string all = "SELECT MetricName, TableID, cComment, EvType, Filter, Formula, Format, RESULTTYPE, Category FROM FRC_METRICS ORDER BY MetricName";
             string[] columns = {"MetricName", "TableID", "cComment", "EvType", "Filter", "Formula", "Format", "RESULTTYPE", "Category"};
-            GlobalSettings.Sdbc.ExecuteQueries(new[] {"UPDATE FRC_METRICS SET cComment = 'Количество & <десятки>' WHERE MetricName = 'BigQuantity'"});
-            var before = Select(all, columns).Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).ToList();
-
-            Answering(ImportExportProvider.ExportMetrics, form =>
-            {
-                // Sorted by name, the list no longer follows the rows.
-                var list = form.Controls.OfType<ListView>().Single();
-                WinFormsInput.Call(list, "OnColumnClick", new ColumnClickEventArgs(0));
-                foreach (ListViewItem item in list.Items)
-                    item.Checked = item.Text == "BigQuantity" || item.Text == "PriceGap";
-                form.Controls.OfType<TextBox>().Single().Text = file;
-                form.DialogResult = DialogResult.OK;
-            });
+            // Two metrics of the user's own, after the sample's rows and before them by name.
+            string insert = "INSERT INTO FRC_METRICS (Metrics_ID, AuthorID, UserID, MetricName, TableID, EvType, Filter, Formula, Format, cComment, ResultType, Category) VALUES (FRC_Metrics_seq.NextVal, " +
+                GlobalSettings.UserId + ", " + GlobalSettings.UserId + ", ";
             GlobalSettings.Sdbc.ExecuteQueries(new[]
             {
-                "UPDATE FRC_METRICS SET Formula = 'Количество*100', cComment = '' WHERE MetricName = 'BigQuantity'",
-                "DELETE FROM FRC_METRICS WHERE MetricName = 'PriceGap'"
+                insert + "'AskPrice', 1, '4', 'Цена > 0', 'Цена', '0.00', 'Цена & <лучшая>', 7, 'Цена')",
+                insert + "'AskVolume', 1, '4', '', 'Количество*10', '0', 'Объём', 6, 'Объём')"
             });
-            Answering(ImportExportProvider.ImportMetrics, form =>
+            try
             {
-                form.Controls.OfType<TextBox>().Single().Text = file;
-                ((Button) form.AcceptButton).PerformClick();
-            });
+                var before = Select(all, columns).Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).ToList();
 
-            Assert.Equal(before, Select(all, columns).Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).ToList());
-            GlobalSettings.Sdbc.ExecuteQueries(new[] {"UPDATE FRC_METRICS SET cComment = 'Количество в десятках' WHERE MetricName = 'BigQuantity'"});
-            File.Delete(file);
+                Answering(ImportExportProvider.ExportMetrics, work: form =>
+                {
+                    // Sorted by name, the list no longer follows the rows.
+                    var list = form.Controls.OfType<ListView>().Single();
+                    Call(list, "OnColumnClick", new ColumnClickEventArgs(0));
+                    foreach (ListViewItem item in list.Items)
+                        item.Checked = item.Text.StartsWith("Ask");
+                    form.Controls.OfType<TextBox>().Single().Text = file;
+                    form.DialogResult = DialogResult.OK;
+                });
+                GlobalSettings.Sdbc.ExecuteQueries(new[]
+                {
+                    "UPDATE FRC_METRICS SET Formula = 'Цена*100', cComment = '' WHERE MetricName = 'AskPrice'",
+                    "DELETE FROM FRC_METRICS WHERE MetricName = 'AskVolume'"
+                });
+                Answering(ImportExportProvider.ImportMetrics, work: form =>
+                {
+                    form.Controls.OfType<TextBox>().Single().Text = file;
+                    ((Button) form.AcceptButton).PerformClick();
+                });
+
+                Assert.Equal(before, Select(all, columns).Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).ToList());
+            }
+            finally
+            {
+                GlobalSettings.Sdbc.ExecuteQueries(new[] {"DELETE FROM FRC_METRICS WHERE MetricName IN ('AskPrice', 'AskVolume')"});
+                File.Delete(file);
+            }
         }
     }
 }

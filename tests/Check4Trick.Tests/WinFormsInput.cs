@@ -1,17 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using Syncfusion.Windows.Forms.Grid;
-using Xunit;
 
 namespace Check4Trick.Tests
 {
-    [CollectionDefinition("WinForms", DisableParallelization = true)]
-    public class WinFormsCollection
-    {
-    }
-
     /// <summary>Plays the user's mouse and keys into shown controls, as the window system would.</summary>
     internal static class WinFormsInput
     {
@@ -47,21 +43,32 @@ namespace Check4Trick.Tests
             throw new ArgumentException("cell " + row + "," + col + " is not shown");
         }
 
-        /// <summary>Works the dialog named <paramref name="name"/> once it is shown (modal, so from a timer).</summary>
-        public static void WhenShown(string name, Action<Form> work)
+        /// <summary>
+        /// Runs the action while a timer answers each modal form that it shows, as the user would: a
+        /// form other than a message box is worked by <paramref name="work"/> if it is given, the rest
+        /// get <paramref name="reply"/>, and their captions are returned.
+        /// </summary>
+        public static List<string> Answering(Action action, DialogResult reply = DialogResult.Cancel, Action<Form> work = null)
         {
-            var timer = new Timer {Interval = 50};
-            timer.Tick += (s, e) =>
+            var shown = new HashSet<Form>();
+            var captions = new List<string>();
+            using (var timer = new Timer {Interval = 50})
+            {
+                timer.Tick += delegate
                 {
-                    foreach (Form form in Application.OpenForms)
-                        if (form.Name == name && form.Visible)
-                        {
-                            timer.Dispose();
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal && shown.Add(f)).ToList())
+                        if (work != null && form.GetType().Name != "MessageBoxForm")
                             work(form);
-                            return;
+                        else
+                        {
+                            captions.Add(form.Text);
+                            form.DialogResult = reply;
                         }
                 };
-            timer.Start();
+                timer.Start();
+                action();
+            }
+            return captions;
         }
 
         public static void WaitFor(Func<bool> done)
