@@ -101,6 +101,9 @@ FROM frc_tradesview t
      JOIN dd_security s ON s.seccode = t.seccode LEFT JOIN dd_firm f ON f.partcode = t.cpfirmcode
 WHERE i.code = CASE WHEN i.isfirm AND side.p = '' THEN t.firmcode WHEN i.isfirm THEN t.cpfirmcode
                     WHEN side.p = '' THEN t.clientcode ELSE t.cpclientcode END;
+-- The day before, the insider CL001 sold SBER to CL003, from whom it buys today (EQNE).
+INSERT INTO frc_ins_report VALUES ('SBER', 1990, to_char(current_date - 1, 'YYYYMMDD')::bigint, 143000, 'CL001', 'MC0001', 'S', 249.5, 500,
+    'CL003', 'MC0002', 'АО "Инвест Бета"', '7702000002', 'client', '771234567890', '7707083893', '4510 123456');
 
 -- Rests: each trade is a leg for the client on either side; clients without a code are left out.
 CREATE TEMP TABLE legs AS
@@ -149,7 +152,10 @@ INSERT INTO frc_metrics (metrics_id, authorid, userid, metricname, tableid, evty
 INSERT INTO frc_criteria (criteria_id, userid, authorid, critname, filter, formula, evtype, priority, message, category,
                           reportparams, repnotify, reprequest, repreport, reportparamsex, ccomment, is_official) VALUES
     (1, 1, 1, 'BigTrade', '', 'TradeValue > 20000', 4, '1', '"Крупная сделка на " + СТРОКА(TradeValue)', 'Объём',
-     '"Причина="+"Крупный объём сделки"+"\nСумма="+СТРОКА(TradeValue)', 'nstnot.dot', 'nstreq.dot', 'nstrep.dot', '', 'Сделка дороже 20000', 1),
+     '"Причина="+"Крупный объём сделки"+"\nСумма="+СТРОКА(TradeValue)', 'nstnot.dot', 'nstreq.dot', 'nstrep.dot',
+     '"CriteriaGroup="+"2"+"\nSecTypeI="+СТРОКА(ВидБумаги)+"\nFVal1="+СТР(МОДУЛЬ(Цена/Инстр:ЦенаПредпослСделки-1)*100,2)+"%"+"\nVal1="+"0.3%"'
+     '+"\nPrevTradePrice="+СТРОКА(Инстр:ЦенаПредпослСделки)+"\nOrderCount="+СТРОКА(КлиентИнстр:КолвоЗаявок)+"\nTradeCount="+СТРОКА(КлиентИнстр:КолвоСделок)',
+     'Сделка дороже 20000', 1),
     (2, 3, 3, 'OddLot', '', 'Количество < 10', 4, '2', '"Сделка малым лотом: " + СТРОКА(Количество) + " шт."', 'Лоты', '', '', '', '', '',
      'Менее 10 бумаг', 0),
     (3, 3, 3, 'CheapTrade', 'ВидБумаги = "Акция"', 'Цена < 1', 4, '3', '"Сделка по цене ниже 1"', 'Цена', '', '', '', '', '',
@@ -196,14 +202,15 @@ SELECT 2, count(*), sum(value), (array_agg(price ORDER BY id DESC))[2], sum(valu
 INSERT INTO frc_usermonitorcharts (chartid, recdate, evtime, usermetric_0)
 SELECT 1, evdate, tradetime, price * quantity FROM frc_tradesview WHERE seccode = 'SBER' ORDER BY id;
 -- Signals: BigTrade on the trades above 20000 (task 2 and the official monitoring), OddLot on
--- trades of less than 10 shares (tasks 2 and 3).
+-- trades of less than 10 shares (tasks 2 and 3). ReportParamsEx holds the metric values, "name=value;"
+-- (OddLot's metric names its window, 2 hours, as the HFT reports read it).
 INSERT INTO frc_customsignals (customsignals_id, taskid, criteriaid, critname, evdate, evtime, microseconds, evno, evtype, transname,
     tsno, message, reportparams, reportparamsex, seccode, secboard, firmcode, specialcode, trdacc, clientcode, cpfirmid, price, quantity)
 SELECT row_number() OVER (ORDER BY c.taskid, t.id), c.taskid, c.criteria_id, c.critname, t.evdate, t.tradetime, t.microseconds,
        t.id, 4, 'Сделка', t.tradeno,
        CASE c.criteria_id WHEN 1 THEN 'Крупная сделка на ' || t.value ELSE 'Сделка малым лотом: ' || t.quantity || ' шт.' END,
        CASE c.criteria_id WHEN 1 THEN 'Причина=Крупный объём сделки' || chr(10) || 'Сумма=' || t.value ELSE '' END,
-       CASE c.criteria_id WHEN 1 THEN 'TradeValue=' || t.value ELSE 'Quantity=' || t.quantity END,
+       CASE c.criteria_id WHEN 1 THEN 'TradeValue=' || t.value ELSE 'Количество(' || t.seccode || ',2,2)=' || t.quantity END,
        t.seccode, t.secboard, t.firmcode, t.clientcode, t.trdacccode, t.clientcode, t.cpfirmcode, t.price, t.quantity
 FROM frc_tradesview t JOIN (SELECT tc.taskid, cr.* FROM frc_tasks_criteria tc JOIN frc_criteria cr ON cr.criteria_id = tc.criteriaid
                             WHERE tc.taskid > 1) c
@@ -217,6 +224,14 @@ FROM (SELECT row_number() OVER (ORDER BY evno) AS rn, 1 AS taskid, criteriaid, c
              tsno, message, reportparams, reportparamsex, seccode, secboard, firmcode, specialcode, trdacc, clientcode, cpfirmid, price, quantity
       FROM frc_customsignals WHERE taskid = 2 AND criteriaid = 1) s;
 UPDATE frc_officialmonitorsignals SET status = 1, aceptdate = :today, acepttime = 133000 WHERE usermonitorsignals_id = 1;
+-- The official signals hold BigTrade's Excel (FSFR) report parameters evaluated, a "name=value" line each.
+UPDATE frc_officialmonitorsignals s SET reportparamsex = concat_ws(chr(10), 'CriteriaGroup=2', 'SecTypeI=1',
+    'FVal1=' || round(abs(s.price / p.prev - 1)::numeric * 100, 2) || '%', 'Val1=0.3%', 'PrevTradePrice=' || p.prev,
+    'OrderCount=' || (SELECT count(*) FROM frc_ordersview o WHERE o.seccode = s.seccode AND o.firmcode = s.firmcode
+                                                              AND o.clientcode IS NOT DISTINCT FROM s.clientcode),
+    'TradeCount=' || (SELECT count(*) FROM frc_tradesview t WHERE t.seccode = s.seccode AND t.firmcode = s.firmcode
+                                                              AND t.clientcode IS NOT DISTINCT FROM s.clientcode))
+FROM (SELECT id, coalesce(lag(price) OVER (PARTITION BY seccode ORDER BY id), price) AS prev FROM frc_tradesview) p WHERE p.id = s.evno;
 
 -- Client groups and a finished client-group (FPG) task with the groups it found.
 INSERT INTO frc_clientgroups VALUES ('CG1', 'Клиенты Альфы', 'Связанные клиенты брокера Альфа'), ('CG2', 'Бета и Гамма', 'Клиенты разных брокеров');

@@ -63,7 +63,7 @@ namespace Check4Trick.Tests
         /// Runs the action while a timer answers each form it shows, as the user would; the
         /// captions of the message boxes are returned.
         /// </summary>
-        private static List<string> Answering(Action action, Action<Form> answer)
+        internal static List<string> Answering(Action action, Action<Form> answer)
         {
             var shown = new List<string>();
             var timer = new Timer {Interval = 50};

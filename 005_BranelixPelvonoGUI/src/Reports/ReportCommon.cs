@@ -199,7 +199,7 @@ namespace Branelix.Pelvono.GUI.Reports
                 IDictionary<string, string> tokens = ParseMetricReportParameters(signalData.Rows[0]);
 
                 string evDate = DateConverter.ZalsazoDateTimeToString(tokens["EvDate"]);
-                string groupCode = ClientViews.DataManager.DataFactory.GetClientGroup(tokens["FirmCode"], tokens["ClientCode"]);
+                string groupCode = ClientViews.DataManager.DataFactory.GetClientGroup(tokens["FirmCode"], tokens["SpecialCode"]);
                 var clients = ClientViews.DataManager.DataFactory.GetGroupClients(groupCode);
                 // The group list is written as "({firm,client}{firm,client})".
                 string groupClients = "(";
@@ -330,7 +330,7 @@ namespace Branelix.Pelvono.GUI.Reports
             string requestQuery = String.Format(
                     " SELECT TRADENO, EVDATE, TRADETIME, MICROSECONDS, SECCODE, PRICE, QUANTITY, BUYSELL, DETAILS, "+
                     " USERCODE, CPUSERCODE "+
-                    " FROM FRC_TRADESVIEW_DETAILS ft JOIN FRC_CLIENTGROUPS_DETAILS cl  on ft.FIRMCODE = ft.FIRMCODE and ft.SPECIALCODE = cl.SPECIALCODE "+
+                    " FROM FRC_TRADESVIEW_DETAILS ft JOIN FRC_CLIENTGROUPS_DETAILS cl  on ft.FIRMCODE = cl.FIRMCODE and ft.SPECIALCODE = cl.SPECIALCODE "+
                     " where ft.SECCODE = '{0}' and ft.SECBOARD = '{1}' and cl.GroupId = '{2}'"
                     + "  AND EVDATE * 1e+6 + TRADETIME + 1e-6*coalesce(MICROSECONDS,0) BETWEEN {3} AND {4}",
                     Quote(tokens["SecCode"]), Quote(tokens["SecBoard"]), Quote(groupCode),

@@ -289,8 +289,7 @@ namespace Branelix.Pelvono.GUI.Reports
             var reportFile = _reportPath + rdata.RepFilename + GetDtForFileName();
             // Rows are written starting at StartLine of the template copy, in the order of Drlist,
             // which follows the SIGNAL_ID order of the query.
-            RunExcel.FillReportFile(_templatePath + rdata.TmplFilename, reportFile, rdata.StartLine, data);
-            return "\n" + reportFile;
+            return RunExcel.FillReportFile(_templatePath + rdata.TmplFilename, reportFile, rdata.StartLine, data) ? "\n" + reportFile : "";
         }
 
 
@@ -943,8 +942,8 @@ namespace Branelix.Pelvono.GUI.Reports
             darr[ +5] = GetExtParam("CriteriaGroup", extfields);    // Критерий
             darr[ +6] = dr["TSNO"].ToString().Trim();           // Идентификатор сделки
             darr[ +7] = dr["QUANTITY"].ToString().Trim();       // Количество ценных бумаг
-            // A LastPrice starting with "0" is written as an empty cell.
-            darr[ +9] = GetExtParam("LastPrice", extfields).Substring(0, 1).Equals("0") ? "" : GetExtParam("LastPrice", extfields); // Цена последней сделки
+            // A PrevTradePrice starting with "0" is written as an empty cell.
+            darr[ +9] = GetExtParam("PrevTradePrice", extfields).Substring(0, 1).Equals("0") ? "" : GetExtParam("PrevTradePrice", extfields); // Цена последней сделки
             darr[+10] = GetExtParam("PrevClosePrice", extfields);// Цена закрытия в предыдущий день
             darr[+11] = dr["FIRMCODE"].ToString().Trim();                        // Код участника сделки
             darr[+12] = GetClient(dr["FIRMCODE"].ToString().Trim(), dr["CLIENTCODE"].ToString().Trim());  // Тип клиента
@@ -1043,7 +1042,7 @@ namespace Branelix.Pelvono.GUI.Reports
             darr[ +8] = GetExtParam("WithdrawDirect", extfields).Equals("1") ? "B" : "S";  // Направление снятой заявки
             darr[ +9] = dr["FIRMCODE"].ToString().Trim();                // Код участника сделки
             darr[+10] = GetClient(dr["FIRMCODE"].ToString().Trim(), dr["CLIENTCODE"].ToString().Trim());  // Тип клиента
-            darr[+12] = GetExtParam("Val1", extfields);           // Наименование критерия по сделке
+            darr[+12] = GetExtParam("Val1X", extfields);           // Наименование критерия по сделке
             darr[+13] = GetExtParam("FVal1", extfields);           // Значение критерия по сделке
             darr[+14] = GetExtParam("TradeCount", extfields);           // Сделок по балансу в указываемой сессии
             darr[+15] = GetExtParam("OrderCount", extfields);           // Значимых с точки зрения исполнения заявок
@@ -1384,9 +1383,9 @@ namespace Branelix.Pelvono.GUI.Reports
             darr[ + 7] = dr["PRICE"].ToString().Trim();          // Цена сделки
             darr[ + 8] = dr["QUANTITY"].ToString().Trim();       // Количество ценных бумаг
             darr[ + 9] = GetExtParam("PrevClosePrice", extfields);// Цена закрытия в предыдущий день
-            // PrevClosePrice is parsed as an integer here. When it is positive, it serves as the
+            // DaysFromPrev is parsed as an integer here. When it is positive, it serves as the
             // number of days back for the previous-date lookup.
-            string prpr = GetExtParam("PrevClosePrice", extfields);
+            string prpr = GetExtParam("DaysFromPrev", extfields);
             if (prpr != null && prpr.Length>0)
             {
                 try

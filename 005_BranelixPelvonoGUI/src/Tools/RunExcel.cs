@@ -23,6 +23,39 @@ namespace Branelix.Pelvono.GUI.Tools
     private const int xlDown = -4121;
 
     /// <summary>
+    /// The type of the automation server registered under progId, or null when there is none.
+    /// Mono activates no COM class and throws instead; there the managed class registered under
+    /// progId in the program's folder serves, as Interaction.CreateObject finds it.
+    /// </summary>
+    internal static Type GetTypeFromProgID(string progId)
+    {
+      try
+      {
+        return Type.GetTypeFromProgID(progId);
+      }
+      catch (NotImplementedException)
+      {
+        try
+        {
+          return Microsoft.VisualBasic.Interaction.CreateObject(progId).GetType();
+        }
+        catch (Exception)
+        {
+          return null;
+        }
+      }
+    }
+
+    /// <summary>
+    /// Releases a COM object's reference; a managed server holds none.
+    /// </summary>
+    internal static void ReleaseComObject(object o)
+    {
+      if (Marshal.IsComObject(o))
+        Marshal.ReleaseComObject(o);
+    }
+
+    /// <summary>
     /// Fills the active sheet of a new workbook built from docTemplate, one row per DataTable row
     /// from sheet row 3, and saves it as docReport. Errors are logged and shown in a message box,
     /// never thrown. On success the application is left running and visible.
@@ -30,7 +63,7 @@ namespace Branelix.Pelvono.GUI.Tools
     public static void FillDocument(string docTemplate, string docReport, DataTable dt)
     {
       //open Excel application
-      Type exType = Type.GetTypeFromProgID("Excel.Application");
+      Type exType = GetTypeFromProgID("Excel.Application");
       // A null type means no COM class is registered under this ProgID, so nothing can be
       // automated.
       if (exType == null)
@@ -66,7 +99,7 @@ namespace Branelix.Pelvono.GUI.Tools
           // Quit before release; releasing the last reference alone may leave a hidden process
           // running.
           exEx.GetType().InvokeMember("Quit", BindingFlags.InvokeMethod, null, exEx, null);
-          Marshal.ReleaseComObject(exEx);
+          ReleaseComObject(exEx);
         }
         GC.Collect();
         Log.Error("FillDocument(): Невозможно запустить приложение Microsoft Excel !");
@@ -89,7 +122,7 @@ namespace Branelix.Pelvono.GUI.Tools
         // and that step's message is reported.
         if (exCells != null)
         {
-          Marshal.ReleaseComObject(exCells);
+          ReleaseComObject(exCells);
           exCells = null;
         }
         else
@@ -100,7 +133,7 @@ namespace Branelix.Pelvono.GUI.Tools
         }
         if (exWS != null)
         {
-          Marshal.ReleaseComObject(exWS);
+          ReleaseComObject(exWS);
           exWS = null;
         }
         else
@@ -111,7 +144,7 @@ namespace Branelix.Pelvono.GUI.Tools
         }
         if (exWB != null)
         {
-          Marshal.ReleaseComObject(exWB);
+          ReleaseComObject(exWB);
           exWB = null;
         }
         else
@@ -120,18 +153,18 @@ namespace Branelix.Pelvono.GUI.Tools
           MessageBox.Show("Невозможно открыть шаблон \"" + docTemplate + "\" для документа.",
             "Ошибка при обработке документа", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
-        Marshal.ReleaseComObject(exWBs);
+        ReleaseComObject(exWBs);
         exWBs = null;
         // Alerts are off so Quit does not stop on a save prompt for the unsaved workbook.
         exEx.GetType().InvokeMember("DisplayAlerts", BindingFlags.SetProperty, null, exEx, new object[] { false });
         exEx.GetType().InvokeMember("Quit", BindingFlags.InvokeMethod, null, exEx, null);
-        Marshal.ReleaseComObject(exEx);
+        ReleaseComObject(exEx);
         exEx = null;
         GC.Collect();
         return;
       }
       // Only Cells is needed for writing, so the sheet is released at once.
-      Marshal.ReleaseComObject(exWS);
+      ReleaseComObject(exWS);
       exWS = null;
       // Переписать ячейки рабочей области
       try
@@ -211,7 +244,7 @@ namespace Branelix.Pelvono.GUI.Tools
             // no COM references pile up over a long table.
             exCell = exCells.GetType().InvokeMember("Item", BindingFlags.GetProperty, null, exCells, new object[] { iRow+2, i });
             exCell.GetType().InvokeMember("Value2", BindingFlags.SetProperty, null, exCell, new object[] { val });
-            Marshal.ReleaseComObject(exCell);
+            ReleaseComObject(exCell);
             exCell = null;
           }
           iRow++;
@@ -221,7 +254,7 @@ namespace Branelix.Pelvono.GUI.Tools
       {
         if (exCell != null)
         {
-          Marshal.ReleaseComObject(exCell);
+          ReleaseComObject(exCell);
           exCell = null;
         }
         Log.Error(ex.Message);
@@ -230,7 +263,7 @@ namespace Branelix.Pelvono.GUI.Tools
         // On a write failure the save step is skipped, but the cleanup below still runs.
         bRes = false;
       }
-      Marshal.ReleaseComObject(exCells);
+      ReleaseComObject(exCells);
       exCells = null;
       // Сохранили книгу
       if (bRes)
@@ -251,16 +284,16 @@ namespace Branelix.Pelvono.GUI.Tools
         }
       }
       // Закрыли и освободили на Interop'е
-      Marshal.ReleaseComObject(exWB);
+      ReleaseComObject(exWB);
       exWB = null;
-      Marshal.ReleaseComObject(exWBs);
+      ReleaseComObject(exWBs);
       exWBs = null;
       // The application is not quit. Alerts, interactivity and visibility are restored, so the
       // user gets a working window with the filled workbook.
       exEx.GetType().InvokeMember("DisplayAlerts", BindingFlags.SetProperty, null, exEx, new object[] { true });
       exEx.GetType().InvokeMember("Interactive", BindingFlags.SetProperty, null, exEx, new object[] { true });
       exEx.GetType().InvokeMember("Visible", BindingFlags.SetProperty, null, exEx, new object[] { true });
-      Marshal.ReleaseComObject(exEx);
+      ReleaseComObject(exEx);
       exEx = null;
       // Forces a full collection so RCWs still held by the runtime are finalised and the
       // application's reference count can drop.
@@ -275,7 +308,7 @@ namespace Branelix.Pelvono.GUI.Tools
     public static bool FillReportFile(string templateFileName, string reportFileName, int startLine, List<string[]> repData)
     {
       //open Excel application
-      Type exType = Type.GetTypeFromProgID("Excel.Application");
+      Type exType = GetTypeFromProgID("Excel.Application");
       if (exType == null)
       {
         Log.Error("FillDocument(): Приложение Microsoft Excel не установлено !");
@@ -305,7 +338,7 @@ namespace Branelix.Pelvono.GUI.Tools
         if (exEx != null)
         {
           exEx.GetType().InvokeMember("Quit", BindingFlags.InvokeMethod, null, exEx, null);
-          Marshal.ReleaseComObject(exEx);
+          ReleaseComObject(exEx);
           exEx = null;
         }
         GC.Collect();
@@ -325,7 +358,7 @@ namespace Branelix.Pelvono.GUI.Tools
       {
         if (exCells != null)
         {
-          Marshal.ReleaseComObject(exCells);
+          ReleaseComObject(exCells);
           exCells = null;
         }
         else
@@ -336,7 +369,7 @@ namespace Branelix.Pelvono.GUI.Tools
         }
         if (exWS != null)
         {
-          Marshal.ReleaseComObject(exWS);
+          ReleaseComObject(exWS);
           exWS = null;
         }
         else
@@ -347,7 +380,7 @@ namespace Branelix.Pelvono.GUI.Tools
         }
         if (exWB != null)
         {
-          Marshal.ReleaseComObject(exWB);
+          ReleaseComObject(exWB);
           exWB = null;
         }
         else
@@ -356,16 +389,16 @@ namespace Branelix.Pelvono.GUI.Tools
           MessageBox.Show("Невозможно открыть шаблон \"" + templateFileName + "\" для документа.",
             "Ошибка при обработке документа", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
-        Marshal.ReleaseComObject(exWBs);
+        ReleaseComObject(exWBs);
         exWBs = null;
         exEx.GetType().InvokeMember("DisplayAlerts", BindingFlags.SetProperty, null, exEx, new object[] { false });
         exEx.GetType().InvokeMember("Quit", BindingFlags.InvokeMethod, null, exEx, null);
-        Marshal.ReleaseComObject(exEx);
+        ReleaseComObject(exEx);
         exEx = null;
         GC.Collect();
         return false;
       }
-      Marshal.ReleaseComObject(exWS);
+      ReleaseComObject(exWS);
       exWS = null;
       // Переписать ячейки рабочей области
       try
@@ -384,7 +417,7 @@ namespace Branelix.Pelvono.GUI.Tools
             // startLine.
             exCell.GetType().InvokeMember("Insert", BindingFlags.InvokeMethod, null, exCell, new object[] { xlDown });
           }
-          Marshal.ReleaseComObject(exCell);
+          ReleaseComObject(exCell);
           exCell = null;
         }
         foreach (string[] row in repData)
@@ -397,7 +430,7 @@ namespace Branelix.Pelvono.GUI.Tools
               object val = row[i];
               exCell = exCells.GetType().InvokeMember("Item", BindingFlags.GetProperty, null, exCells, new object[] { iRow, (i + 1) });
               exCell.GetType().InvokeMember("Value2", BindingFlags.SetProperty, null, exCell, new object[] { val });
-              Marshal.ReleaseComObject(exCell);
+              ReleaseComObject(exCell);
               exCell = null;
             }
           }
@@ -410,7 +443,7 @@ namespace Branelix.Pelvono.GUI.Tools
       {
         if (exCell != null)
         {
-          Marshal.ReleaseComObject(exCell);
+          ReleaseComObject(exCell);
           exCell = null;
         }
         Log.Error(ex.Message);
@@ -418,7 +451,7 @@ namespace Branelix.Pelvono.GUI.Tools
           "Ошибка при обработке документа", MessageBoxButtons.OK, MessageBoxIcon.Error);
         bRes = false;
       }
-      Marshal.ReleaseComObject(exCells);
+      ReleaseComObject(exCells);
       exCells = null;
       // Сохранили книгу
       if (bRes)
@@ -440,16 +473,16 @@ namespace Branelix.Pelvono.GUI.Tools
         }
       }
       // Закрыли и освободили на Interop'е
-      Marshal.ReleaseComObject(exWB);
+      ReleaseComObject(exWB);
       exWB = null;
-      Marshal.ReleaseComObject(exWBs);
+      ReleaseComObject(exWBs);
       exWBs = null;
       // Alerts stay off for Quit, because after a failed write or save the workbook is still
       // unsaved and would prompt.
       exEx.GetType().InvokeMember("DisplayAlerts", BindingFlags.SetProperty, null, exEx, new object[] { false });
       exEx.GetType().InvokeMember("Visible", BindingFlags.SetProperty, null, exEx, new object[] { true });
       exEx.GetType().InvokeMember("Quit", BindingFlags.InvokeMethod, null, exEx, null);
-      Marshal.ReleaseComObject(exEx);
+      ReleaseComObject(exEx);
       exEx = null;
       GC.GetTotalMemory(true);
       return bRes;

@@ -14,7 +14,7 @@ namespace Branelix.Pelvono.GUI.Tools
         public static void CreateDoc(string docTemplate, string[] paramName, string[] paramValue)
         {
             // Returns null when the ProgID is not registered, meaning Word is not installed.
-            Type wordApp = Type.GetTypeFromProgID("Word.Application");
+            Type wordApp = RunExcel.GetTypeFromProgID("Word.Application");
             if (wordApp == null)
             {
                 Log.Error("CreateDoc(): Приложение Microsoft Word не установлено !");
@@ -74,7 +74,7 @@ namespace Branelix.Pelvono.GUI.Tools
                     wordAppObj.GetType().InvokeMember("Quit",
                         System.Reflection.BindingFlags.InvokeMethod,
                         null, wordAppObj, new object[] { 0, missingObject, missingObject });
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(wordAppObj);
+                    RunExcel.ReleaseComObject(wordAppObj);
                     wordAppObj = null;
                 }
 
@@ -120,19 +120,19 @@ namespace Branelix.Pelvono.GUI.Tools
             {
                 if (replaceObj != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(replaceObj);
+                    RunExcel.ReleaseComObject(replaceObj);
                     replaceObj = null;
                 }
 
                 if (findObj != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(findObj);
+                    RunExcel.ReleaseComObject(findObj);
                     findObj = null;
                 }
 
                 if (contentObj != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(contentObj);
+                    RunExcel.ReleaseComObject(contentObj);
                     contentObj = null;
                 }
 
@@ -141,7 +141,7 @@ namespace Branelix.Pelvono.GUI.Tools
                 // document stays open in the visible window.
                 if (docObj != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(docObj);
+                    RunExcel.ReleaseComObject(docObj);
                     docObj = null;
                 }
                 else
@@ -153,9 +153,9 @@ namespace Branelix.Pelvono.GUI.Tools
                                                           System.Windows.Forms.MessageBoxIcon.Hand);
                 }
 
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(docsObj);
+                RunExcel.ReleaseComObject(docsObj);
                 docsObj = null;
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(wordAppObj);
+                RunExcel.ReleaseComObject(wordAppObj);
                 wordAppObj = null;
 
                 GC.Collect();
@@ -233,17 +233,17 @@ namespace Branelix.Pelvono.GUI.Tools
             }
             // Reached only on success. Child objects are released before the objects they came
             // from, ending with the application.
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(replaceObj);
+            RunExcel.ReleaseComObject(replaceObj);
             replaceObj = null;
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(findObj);
+            RunExcel.ReleaseComObject(findObj);
             findObj = null;
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(contentObj);
+            RunExcel.ReleaseComObject(contentObj);
             contentObj = null;
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(docObj);
+            RunExcel.ReleaseComObject(docObj);
             docObj = null;
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(docsObj);
+            RunExcel.ReleaseComObject(docsObj);
             docsObj = null;
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(wordAppObj);
+            RunExcel.ReleaseComObject(wordAppObj);
             wordAppObj = null;
 
             // Forces a full collection so any remaining COM wrappers release their Word
@@ -267,7 +267,7 @@ namespace Branelix.Pelvono.GUI.Tools
             if (wTasks == null || wTasks.Count == 0)
                 return;
 
-            Type wordApp = Type.GetTypeFromProgID("Word.Application");
+            Type wordApp = RunExcel.GetTypeFromProgID("Word.Application");
             if (wordApp == null)
             {
                 Log.Error("ProcessingDocs(): Приложение Microsoft Word не установлено !");
@@ -327,7 +327,7 @@ namespace Branelix.Pelvono.GUI.Tools
                     wordAppObj.GetType().InvokeMember("Quit",
                         System.Reflection.BindingFlags.InvokeMethod,
                         null, wordAppObj, new object[] { 0, missingObject, missingObject });
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(wordAppObj);
+                    RunExcel.ReleaseComObject(wordAppObj);
                     wordAppObj = null;
                 }
 
@@ -402,19 +402,19 @@ namespace Branelix.Pelvono.GUI.Tools
                 {
                     if (replaceObj != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(replaceObj);
+                        RunExcel.ReleaseComObject(replaceObj);
                         replaceObj = null;
                     }
 
                     if (findObj != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(findObj);
+                        RunExcel.ReleaseComObject(findObj);
                         findObj = null;
                     }
 
                     if (contentObj != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(contentObj);
+                        RunExcel.ReleaseComObject(contentObj);
                         contentObj = null;
                     }
 
@@ -424,7 +424,7 @@ namespace Branelix.Pelvono.GUI.Tools
                         System.Reflection.BindingFlags.InvokeMethod,
                         null, docObj, docCloseParam);
 
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(docObj);
+                    RunExcel.ReleaseComObject(docObj);
                     docObj = null;
 
                     Log.Error("ProcessingDocs(): Ошибка при подготовке операции замены в шаблоне \"" + wT.SrcDoc + "\" для документа \"" + wT.DestDoc + "\".");
@@ -497,13 +497,13 @@ namespace Branelix.Pelvono.GUI.Tools
                     null, docObj, docCloseParam);
 
                 // Released child-first after Close, which needs the live document reference.
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(replaceObj);
+                RunExcel.ReleaseComObject(replaceObj);
                 replaceObj = null;
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(findObj);
+                RunExcel.ReleaseComObject(findObj);
                 findObj = null;
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(contentObj);
+                RunExcel.ReleaseComObject(contentObj);
                 contentObj = null;
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(docObj);
+                RunExcel.ReleaseComObject(docObj);
                 docObj = null;
 
                 // Breaks only after this document's references are freed, so the Quit below runs
@@ -520,9 +520,9 @@ namespace Branelix.Pelvono.GUI.Tools
             wordAppObj.GetType().InvokeMember("Quit",
                 System.Reflection.BindingFlags.InvokeMethod,
                 null, wordAppObj, new object[] { 0, missingObject, missingObject });
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(docsObj);
+            RunExcel.ReleaseComObject(docsObj);
             docsObj = null;
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(wordAppObj);
+            RunExcel.ReleaseComObject(wordAppObj);
             wordAppObj = null;
 
             // Forces a full collection so any remaining COM wrappers release their Word
