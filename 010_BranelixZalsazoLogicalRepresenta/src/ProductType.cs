@@ -10,5 +10,6 @@ namespace Branelix.Zalsazo.LogicalRepresentation
 		Supervise,
 		novice,
 		AVFM,
+		Client,
 	}
 }
