@@ -618,10 +618,8 @@ namespace Branelix.Tools.Components.TableControl
             // The clipboard is used as a scratch buffer for the grid's copy. Its first available
             // format is saved and put back at the end. Any other formats are lost, and if nothing
             // is readable, nothing is restored.
-            IDataObject iData = Clipboard.GetDataObject();
-            // If the clipboard cannot be read at all, no file is written.
-            if (iData == null)
-                return;
+            // Under Mono an empty clipboard reads as null: there is then nothing to put back.
+            IDataObject iData = Clipboard.GetDataObject() ?? new DataObject();
 
             // save clipboard
             var dataObj = new DataObject(iData);

@@ -448,7 +448,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
         {
             // A task with no criteria gets no signals node.
             if (mTask.Critereas.Count == 0) return;            
-            SystemStateNode signalsNode = new SystemStateNode("Сигналы", "Branelix.Pelvono.GUI.SystemStateTree.UpdatableTableData", "Branelix.Pelvono.GUI.Container.Viewers.TableView")
+            SystemStateNode signalsNode = new SystemStateNode("Сигналы", "Branelix.Pelvono.GUI.SystemStateTree.SignalTableData", "Branelix.Pelvono.GUI.Container.Viewers.TableView")
             {
                 ImageIndex = 12,
                 RefreshTime = GlobalSettings.DefaultTableRefreshTime

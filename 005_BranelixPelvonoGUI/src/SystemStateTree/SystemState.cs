@@ -319,6 +319,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
             {
                 if (taskNode.GetTaskId() == taskId)
                 {
+                    _visualTree.SelectedNode = taskNode.VisualNode;
                     break;
                 }
             }

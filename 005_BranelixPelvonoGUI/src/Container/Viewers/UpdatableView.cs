@@ -124,8 +124,11 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 				}
 				if ( ao == null )
 				{
+					// Thrown here, on the worker thread, it would end the process: the view stays empty.
 					ArgumentNullException ane = new ArgumentNullException( "У View'шки оказалась Data == null" );
-					throw ane;
+					Log.Error( ane );
+					_threadFinish = true;
+					return;
 				}
 			}
 			finally

@@ -21,6 +21,9 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
 	{
 		private int _connWaitTime = 1000; // default single request to database waiting time
 		private Thread _timerThread = null;
+		// Wakes the refresh thread from its pause. An interrupt would also land in a request the
+		// thread is making and leave its connection to the gateway taken.
+		private readonly AutoResetEvent _wake = new AutoResetEvent(false);
 
 		//lock object for shared fields
 		private object _objectForLock = new object();
@@ -425,7 +428,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
 			if (RefreshTime != 0)
 			{
 				if (_timerThread != null)
-					_timerThread.Interrupt();
+					_wake.Set();
 			}
 			else
 			{
@@ -445,15 +448,14 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
 		}
 
 		/// <summary>
-		/// Does nothing before SetParams has started the thread; the interrupt cuts its sleep
-		/// short.
+		/// Does nothing before SetParams has started the thread; the wake cuts its pause short.
 		/// </summary>
 		public void ForceUpdate()
 		{
 			if (_timerThread != null)
 			{
 				ForceDataUpdate = true;
-				_timerThread.Interrupt();
+				_wake.Set();
 			}
 		}
 
@@ -479,13 +481,13 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
 						// On-demand mode reloads only for the first load or after ForceUpdate.
 						if (UpdatesNumber == 0 || ForceDataUpdate)
 							DoUpdate1();
-						Thread.Sleep(_connWaitTime);
+						_wake.WaitOne(_connWaitTime);
 					}
 					else
 					{
 						if (!Paused)
 							DoUpdate1();
-						Thread.Sleep(RefreshTime);
+						_wake.WaitOne(RefreshTime);
 					}
 				}
 				catch (ThreadInterruptedException)

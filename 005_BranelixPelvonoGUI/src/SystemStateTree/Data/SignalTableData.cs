@@ -134,9 +134,9 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
                     for (int j = 0; j < rws.Count; j++)
                     {
                         if (values.Equals(""))
-                            values += tab.Rows[(int)rws[j]]["UserMonitorSignals_ID"].ToString();
+                            values += tab.Rows[(int)rws[j]]["CUSTOMSIGNALS_ID"].ToString();
                         else
-                            values += ", " + tab.Rows[(int)rws[j]]["UserMonitorSignals_ID"];
+                            values += ", " + tab.Rows[(int)rws[j]]["CUSTOMSIGNALS_ID"];
                     }
                 }
                 // With no signals selected, nothing is sent and the lists are kept.
@@ -173,6 +173,40 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
         static readonly ArrayList _allSignalTables = new ArrayList();
         private bool _started;
         event OnUpdateHandler OnUpdateDataEvent;
+
+        /// <summary>
+        /// Every signals table is registered, and started once its request is set, so new
+        /// official signals reach the dialog while their table refreshes.
+        /// </summary>
+        public SignalTableData()
+        {
+            OnUpdateDataEvent = NewSignals;
+            Monitor.Enter(_allSignalTables);
+            try { _allSignalTables.Add(this); }
+            finally { Monitor.Exit(_allSignalTables); }
+        }
+
+        public override void SetParams(Zalsazo.LogicalRepresentation.Parameters.BaseParams Params)
+        {
+            base.SetParams(Params);
+            Start();
+        }
+
+        /// <summary>
+        /// Hands the rows of the official signals not yet accepted (STATUS 0 or empty) to the new
+        /// signals dialog; the signals view gives them CUSTOMSIGNALS_ID = USERMONITORSIGNALS_ID.
+        /// </summary>
+        private void NewSignals()
+        {
+            var rows = new ArrayList();
+            for (int i = 0; i < MData.Rows.Count; i++)
+            {
+                object status = MData.Rows[i]["Status"];
+                if ("O".Equals(MData.Rows[i]["SignalType"]) && (status == DBNull.Value || Convert.ToInt32(status) == 0))
+                    rows.Add(i);
+            }
+            Signals.SetRows(this, rows);
+        }
         public static void StartAll()
         {
             Monitor.Enter(_allSignalTables);

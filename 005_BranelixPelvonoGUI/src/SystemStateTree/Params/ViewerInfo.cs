@@ -19,6 +19,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Params
 		[XmlElement(typeof(BaseParams))]
 		[XmlElement(typeof(TableParams))]
 		[XmlElement(typeof(ChartParams))]
+		[XmlElement(typeof(ScalarParams))]
 		[XmlElement(typeof(SecTradeTableParams))]
 		[XmlElement(typeof(SecSpreadParams))]
 		public BaseParams Params;
