@@ -102,11 +102,6 @@ namespace Check4Trick.Tests
                 }
         }
 
-        private static string[] Column(string sql)
-        {
-            return GlobalSettings.Sdbc.ExecuteSelectSql(sql, new[] {"V"}, new[] {typeof(string)}).Table.Rows.Cast<DataRow>().Select(r => (string) r["V"]).ToArray();
-        }
-
         [Fact]
         public void OrdersTableHoldsTheOrdersOfTheChosenDayAndFirm()
         {
@@ -152,7 +147,7 @@ namespace Check4Trick.Tests
 
                 Assert.Equal(new[] {"BigTrade", "SBER  Сбербанк России ао", "MC0003  Банк Гамма"}, new[] {shown[0], shown[2], shown[6]});
                 Assert.Equal(new[] {"MC0001", "MC0002", "MC0003"}, firms.Rows.Cast<DataRow>().Select(r => (string) r["FIRMID"]).OrderBy(f => f));
-                var saved = Column("SELECT QryNo AS V FROM FRC_SignalReport_online WHERE Signal_ID = 4");
+                var saved = TestProgram.Column("SELECT QryNo AS V FROM FRC_SignalReport_online WHERE Signal_ID = 4");
                 GlobalSettings.Sdbc.ExecuteQueries(new[] {"UPDATE FRC_OFFICIALMONITORSIGNALS SET QryNo = NULL WHERE USERMONITORSIGNALS_ID = 4"});
                 Assert.Equal(new[] {"З-4/1"}, saved);
             }
@@ -169,10 +164,16 @@ namespace Check4Trick.Tests
                 // The first update may come before the task nodes are there.
                 ((BaseUpdatableData) folder.Data).ForceUpdate();
                 WaitFor(() => task(3).ImageIndex == (int) TasksTableData.TaskStates.TaskNotRunning);
-                ClickRecord(grid, "ID", 2);
+                // The update that the tasks table refreshes with may clear the clicked row: the click is then made again.
+                Func<bool> selected = () => task(2).VisualNode.TreeView.SelectedNode == task(2).VisualNode;
+                WaitFor(() =>
+                {
+                    ClickRecord(grid, "ID", 2);
+                    return selected();
+                });
 
                 Assert.Equal((int) TasksTableData.TaskStates.TaskNotRunning, task(3).ImageIndex);
-                Assert.Same(task(2).VisualNode, task(2).VisualNode.TreeView.SelectedNode);
+                Assert.True(selected());
             });
         }
 
@@ -191,7 +192,7 @@ namespace Check4Trick.Tests
                 Assert.Equal("Голубые фишки", group.Text);
                 Assert.Empty(Answering(group.PerformClick));
                 Assert.Equal(new[] {"Информация"}, Answering(group.PerformClick));
-                var members = Column("SELECT SecCode AS V FROM FRC_SEC_SECGROUP WHERE SECGROUPID = 1 ORDER BY SecCode");
+                var members = TestProgram.Column("SELECT SecCode AS V FROM FRC_SEC_SECGROUP WHERE SECGROUPID = 1 ORDER BY SecCode");
                 GlobalSettings.Sdbc.ExecuteQueries(new[] {"DELETE FROM FRC_SEC_SECGROUP WHERE SECGROUPID = 1 AND SecCode = 'LKOH'"});
                 Assert.Equal(new[] {"GAZP", "LKOH", "SBER"}, members);
             });
@@ -211,8 +212,8 @@ namespace Check4Trick.Tests
                 panel.Controls.OfType<CheckBox>().Single().Checked = false;
                 panel.Controls.OfType<Button>().Single().PerformClick();
 
-                var status = Column("SELECT Status AS V FROM FRC_OFFICIALMONITORSIGNALS ORDER BY USERMONITORSIGNALS_ID");
-                var accepted = Column("SELECT DISTINCT AceptDate AS V FROM FRC_OFFICIALMONITORSIGNALS WHERE USERMONITORSIGNALS_ID > 1");
+                var status = TestProgram.Column("SELECT Status AS V FROM FRC_OFFICIALMONITORSIGNALS ORDER BY USERMONITORSIGNALS_ID");
+                var accepted = TestProgram.Column("SELECT DISTINCT AceptDate AS V FROM FRC_OFFICIALMONITORSIGNALS WHERE USERMONITORSIGNALS_ID > 1");
                 GlobalSettings.Sdbc.ExecuteQueries(new[] {"UPDATE FRC_OFFICIALMONITORSIGNALS SET Status = NULL, AceptDate = NULL, AceptTime = NULL WHERE USERMONITORSIGNALS_ID > 1"});
 
                 // The first signal was accepted before, by user 1.

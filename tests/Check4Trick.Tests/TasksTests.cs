@@ -24,16 +24,6 @@ namespace Check4Trick.Tests
             TestProgram.SignIn();
         }
 
-        private static DataTable Select(string sql, params string[] columns)
-        {
-            return GlobalSettings.Sdbc.ExecuteSelectSql(sql, columns, columns.Select(c => typeof(string)).ToArray()).Table;
-        }
-
-        private static string[] Column(string sql)
-        {
-            return Select(sql, "V").Rows.Cast<DataRow>().Select(r => (string) r["V"]).ToArray();
-        }
-
         private static string Settings(TaskData t)
         {
             return string.Join("|", t.IntStartTime, t.IntEndTime, t.History, t.ChangeDate, t.MetricTypePriority, t.NeedSend, t.NeedMail, t.EMail, t.NeedAttach, t.UserSeq);
@@ -56,11 +46,11 @@ namespace Check4Trick.Tests
             Assert.Equal(StringSerializer.Serialize(task), StringSerializer.Serialize(loaded));
             Assert.Equal(Settings(task), Settings(loaded));
             // BigTrade needs TradeValue (1); the table and the chart add theirs.
-            Assert.Equal(new[] {"1", "3", "4"}, Column("SELECT MetricID AS V FROM FRC_Tasks_Metrics WHERE TaskID = " + task.TaskId + " ORDER BY MetricID"));
+            Assert.Equal(new[] {"1", "3", "4"}, TestProgram.Column("SELECT MetricID AS V FROM FRC_Tasks_Metrics WHERE TaskID = " + task.TaskId + " ORDER BY MetricID"));
             int chart = ((GraphInfo) task.Graphs[0]).Id, copyChart = ((GraphInfo) copy.Graphs[0]).Id;
-            Assert.Equal(new[] {"3"}, Column("SELECT MetricID AS V FROM FRC_TASKS_CHARTS WHERE ChartID = " + chart));
+            Assert.Equal(new[] {"3"}, TestProgram.Column("SELECT MetricID AS V FROM FRC_TASKS_CHARTS WHERE ChartID = " + chart));
             Assert.Equal(new[] {task.TaskId.ToString(), copy.TaskId.ToString()},
-                Column("SELECT TaskID AS V FROM FRC_TASKS_CHARTINFO WHERE TASKS_CHARTINFO_ID IN (" + chart + ", " + copyChart + ") ORDER BY TaskID"));
+                TestProgram.Column("SELECT TaskID AS V FROM FRC_TASKS_CHARTINFO WHERE TASKS_CHARTINFO_ID IN (" + chart + ", " + copyChart + ") ORDER BY TaskID"));
             Assert.NotEqual(task.NodeId, copy.NodeId);
             GlobalSettings.Sdbc.ExecuteQueries(new[] {"begin nvp_TaskUtils.DeleteTask(" + task.TaskId + "); nvp_TaskUtils.DeleteTask(" + copy.TaskId + "); end;"});
         }
@@ -75,9 +65,9 @@ namespace Check4Trick.Tests
             string state = "SELECT State AS V FROM FRC_Tasks WHERE TaskID = 2";
 
             Assert.Equal(new[] {"Информация"}, Answering(() => TaskDialogFactory.RunStartTask(2)));
-            Assert.Equal(new[] {"1"}, Column(state));
+            Assert.Equal(new[] {"1"}, TestProgram.Column(state));
             Assert.Equal(new[] {"Информация"}, Answering(() => TaskDialogFactory.RunStopTask(2)));
-            Assert.Equal(new[] {"0"}, Column(state));
+            Assert.Equal(new[] {"0"}, TestProgram.Column(state));
         }
 
         [Fact]
@@ -96,7 +86,7 @@ namespace Check4Trick.Tests
             });
             try
             {
-                var before = Select(all, columns).Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).ToList();
+                var before = TestProgram.Select(all, columns).Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).ToList();
 
                 Answering(ImportExportProvider.ExportMetrics, work: form =>
                 {
@@ -119,7 +109,7 @@ namespace Check4Trick.Tests
                     ((Button) form.AcceptButton).PerformClick();
                 });
 
-                Assert.Equal(before, Select(all, columns).Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).ToList());
+                Assert.Equal(before, TestProgram.Select(all, columns).Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).ToList());
             }
             finally
             {

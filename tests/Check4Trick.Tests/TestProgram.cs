@@ -1,5 +1,7 @@
 using System;
+using System.Data;
 using System.IO;
+using System.Linq;
 using Branelix.Pelvono.GUI.ClientViews;
 using Branelix.Pelvono.GUI.DataFactory;
 using Branelix.Pelvono.GUI.Dialogs;
@@ -67,6 +69,18 @@ namespace Check4Trick.Tests
                 new[] {"User_ID"}, new[] {typeof(int)}).Scalar;
             GlobalSettings.Security = new SecurityCheck();
             GlobalSettings.StateTree = SystemState.Load();
+        }
+
+        /// <summary>The rows of a query through the signed-in connector, each column read as text.</summary>
+        public static DataTable Select(string sql, params string[] columns)
+        {
+            return GlobalSettings.Sdbc.ExecuteSelectSql(sql, columns, columns.Select(c => typeof(string)).ToArray()).Table;
+        }
+
+        /// <summary>The one column V of a query.</summary>
+        public static string[] Column(string sql)
+        {
+            return Select(sql, "V").Rows.Cast<DataRow>().Select(r => (string) r["V"]).ToArray();
         }
     }
 }
