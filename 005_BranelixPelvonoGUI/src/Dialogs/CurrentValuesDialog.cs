@@ -480,16 +480,11 @@ namespace Branelix.Pelvono.GUI.Dialogs
 
 			/// <summary>
 			/// May be raised from a non-UI thread, so the refresh is marshalled through the grid's
-			/// BeginInvoke. Before the grid has a handle (data already loaded is raised at once
-			/// from Init) the grid is filled directly.
+			/// BeginInvoke. The grid handle must exist at that point.
 			/// </summary>
 			public void OnUpdate()
 			{
-				GridGroupingControl grid = (GridGroupingControl)CurrentValuesDialog._gridGroupingControls[this.Index];
-				if (grid.IsHandleCreated)
-					grid.BeginInvoke(new UpdTable(CurrentValuesDialog.OnUpdateData), new object [] {Index});
-				else
-					CurrentValuesDialog.OnUpdateData(Index);
+				((GridGroupingControl)CurrentValuesDialog._gridGroupingControls[this.Index]).BeginInvoke(new UpdTable(CurrentValuesDialog.OnUpdateData), new object [] {Index});
 			}
 			private delegate void UpdTable(int newDt);
 		}
