@@ -10,6 +10,5 @@ namespace Branelix.Zalsazo.LogicalRepresentation
 		Supervise,
 		novice,
 		AVFM,
-		Client,
 	}
 }

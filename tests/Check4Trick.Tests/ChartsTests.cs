@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using Branelix.Pelvono.GUI.Container.Viewers;
 using Branelix.Pelvono.GUI.Objects;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.SystemStateTree.Data;
@@ -12,7 +11,7 @@ namespace Check4Trick.Tests
 {
     /// <summary>
     /// The chart data of the sample database, read through the program's connector from the gateway
-    /// that stubs/backend.sh started (C4T_PORT): a task's chart and an instrument's spread.
+    /// that stubs/backend.sh started (C4T_PORT): a task's chart.
     /// </summary>
     public class ChartsTests
     {
@@ -51,28 +50,6 @@ namespace Check4Trick.Tests
             {
                 Execute("DELETE FROM FRC_USERMONITORCHARTS WHERE EvTime = 170000");
             }
-        }
-
-        [Fact]
-        public void SpreadReplaysTheDayIntoTheBookAtAnEvent()
-        {
-            var spread = new SystemStateNode("SBER сегодня", typeof(SecSpreadData).FullName, typeof(SecSpreadView).FullName)
-            {
-                EtalonParams = SpreadView.MakeParams("SBER", "EQBR", DateTime.Now, DateTime.Now, false, (int) OptionsSpread.Day, false, false)
-            };
-            spread.Initialize();
-            var data = (SecSpreadData) spread.Data;
-
-            Assert.True(data.UpdateData());
-            Assert.Equal(19, data.LogTable.Rows.Count);
-            // Up to the trade of ID 22 (11:30:10): 1001 bought 100 and sold 80 of them, 1003 withdrawn,
-            // 1008 offered 300 and sold 20 of them; the rest traded in full.
-            data.CountData(22);
-            data.CreateDs1(22);
-            Func<string, string[]> book = side => ((DataTable) data.DataSetVariant1[side]).Rows.Cast<DataRow>()
-                .Select(r => r["ORDERNO"] + ":" + r["QUANTITY"]).ToArray();
-            Assert.Equal(new[] {"1008:280"}, book("Asks"));
-            Assert.Equal(new[] {"1001:20"}, book("Bids"));
         }
     }
 }

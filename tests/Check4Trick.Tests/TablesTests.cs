@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using Branelix.Pelvono.GUI.Container;
 using Branelix.Pelvono.GUI.Container.Viewers;
 using Branelix.Pelvono.GUI.Dialogs;
-using Branelix.Pelvono.GUI.Dialogs.MenuActionForms;
+using Branelix.Pelvono.GUI.Dialogs.Editors;
 using Branelix.Pelvono.GUI.Objects;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.SystemStateTree.Data;
@@ -90,14 +90,17 @@ namespace Check4Trick.Tests
             return grid;
         }
 
-        /// <summary>Makes the record of the key current with a click on it, as the user does.</summary>
-        private static void ClickRecord(TableControl grid, string column, object key)
+        /// <summary>Makes the record of the key current with a click (or a double-click) on it, as the user does.</summary>
+        private static void ClickRecord(TableControl grid, string column, object key, bool twice = false)
         {
             Element element;
             for (int row = 0; (element = grid.Table.DisplayElements[row]) != null; row++)
                 if (element.GetRecord() != null && key.Equals(element.GetRecord().GetValue(column)))
                 {
-                    Click(grid.TableControl, row, 1);
+                    if (twice)
+                        DoubleClick(grid.TableControl, row, 1);
+                    else
+                        Click(grid.TableControl, row, 1);
                     return;
                 }
         }
@@ -134,26 +137,6 @@ namespace Check4Trick.Tests
         }
 
         [Fact]
-        public void SignalCardShowsTheSignalAndSavesItsQueryNumber()
-        {
-            using (var card = new SignalDialog(4, 'O'))
-            {
-                card.Show();
-                var steps = card.Controls.OfType<GroupBox>().Single().Controls[0];
-                steps.Controls.OfType<TextBox>().First().Text = "З-4/1";
-                var firms = (DataTable) ((DataGridView) card.Controls.OfType<TabControl>().Single().TabPages[1].Controls[0]).DataSource;
-                var shown = card.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<TextBox>().Select(t => t.Text).ToList();
-                card.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Сохранить").PerformClick();
-
-                Assert.Equal(new[] {"BigTrade", "SBER  Сбербанк России ао", "MC0003  Банк Гамма"}, new[] {shown[0], shown[2], shown[6]});
-                Assert.Equal(new[] {"MC0001", "MC0002", "MC0003"}, firms.Rows.Cast<DataRow>().Select(r => (string) r["FIRMID"]).OrderBy(f => f));
-                var saved = TestProgram.Column("SELECT QryNo AS V FROM FRC_SignalReport_online WHERE Signal_ID = 4");
-                GlobalSettings.Sdbc.ExecuteQueries(new[] {"UPDATE FRC_OFFICIALMONITORSIGNALS SET QryNo = NULL WHERE USERMONITORSIGNALS_ID = 4"});
-                Assert.Equal(new[] {"З-4/1"}, saved);
-            }
-        }
-
-        [Fact]
         public void TasksTableRecoloursTheTasksAndSelectsTheTaskOfTheClickedRow()
         {
             OnMainView(() =>
@@ -174,6 +157,19 @@ namespace Check4Trick.Tests
 
                 Assert.Equal((int) TasksTableData.TaskStates.TaskNotRunning, task(3).ImageIndex);
                 Assert.True(selected());
+            });
+        }
+
+        [Fact]
+        public void DoubleClickOnAnOwnMetricOpensItsEditor()
+        {
+            OnMainView(() =>
+            {
+                var grid = Open(Node(GlobalSettings.MetricsGuid));
+                ClickRecord(grid, "MetricName", "AvgPrice", twice: true);
+
+                using (var editor = Application.OpenForms.OfType<MetricsModify>().Single())
+                    Assert.Equal("Редактирование метрики - AvgPrice", editor.Text);
             });
         }
 

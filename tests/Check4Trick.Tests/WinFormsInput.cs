@@ -25,6 +25,14 @@ namespace Check4Trick.Tests
             Call(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
         }
 
+        /// <summary>A click and then the double-click that the second press of the same button makes.</summary>
+        public static void DoubleClick(GridControlBase grid, int row, int col)
+        {
+            Click(grid, row, col);
+            Point p = CellPoint(grid, row, col);
+            Call(grid, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, p.X, p.Y, 0));
+        }
+
         public static void PressKey(Control control, Keys key)
         {
             Call(control, "OnKeyDown", new KeyEventArgs(key));

@@ -209,7 +209,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
                 if (DoubleClickIgnore)
                     return false;
 
-                return GlobalSettings.Product == ProductType.Client && 
+                return GlobalSettings.Product == ProductType.Check4Trick && 
                     (CurrentPage == "Задания"|| CurrentPage == "Критерии" ||
                     CurrentPage == "Метрики");
             }
@@ -691,7 +691,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
         protected void PrepareMenu(object sender, EventArgs e)
         {
             try {
-                if (GlobalSettings.Product != ProductType.Client)
+                if (GlobalSettings.Product != ProductType.Check4Trick)
                     return;
                 var menuRules = new Dictionary<string, List<string>>();
                 const string showgroup = "Идентификаторы пользователей...";
