@@ -44,8 +44,6 @@ namespace Check4TrickClient
                 GlobalSettings.RestsDayTablesGuid,
                 GlobalSettings.RestsHourTablesGuid,
                 GlobalSettings.RestsMinuteTablesGuid,
-                GlobalSettings.ClientGroupsGuid,
-                GlobalSettings.ClientGroupsTaskGuid,
                 // метрики задачи
                 GlobalSettings.TaskMetrics1Guid,
                 GlobalSettings.TaskMetrics2Guid
