@@ -202,7 +202,8 @@ SELECT 2, count(*), sum(value), (array_agg(price ORDER BY id DESC))[2], sum(valu
 INSERT INTO frc_usermonitorcharts (chartid, recdate, evtime, usermetric_0)
 SELECT 1, evdate, tradetime, price * quantity FROM frc_tradesview WHERE seccode = 'SBER' ORDER BY id;
 -- Signals: BigTrade on the trades above 20000 (task 2 and the official monitoring), OddLot on
--- trades of less than 10 shares (tasks 2 and 3). ReportParamsEx holds the metric values, "name=value;"
+-- trades of less than 10 shares (tasks 2 and 3); the official ones are numbered from 101, as the
+-- reports find a signal by its id alone. ReportParamsEx holds the metric values, "name=value;"
 -- (OddLot's metric names its window, 2 hours, as the HFT reports read it).
 INSERT INTO frc_customsignals (customsignals_id, taskid, criteriaid, critname, evdate, evtime, microseconds, evno, evtype, transname,
     tsno, message, reportparams, reportparamsex, seccode, secboard, firmcode, specialcode, trdacc, clientcode, cpfirmid, price, quantity)
@@ -218,12 +219,12 @@ FROM frc_tradesview t JOIN (SELECT tc.taskid, cr.* FROM frc_tasks_criteria tc JO
 INSERT INTO frc_officialmonitorsignals (usermonitorsignals_id, taskid, criteriaid, critname, evdate, evtime, microseconds, evno, evtype,
     transname, tsno, message, reportparams, reportparamsex, seccode, secboard, firmcode, specialcode, trdacc, clientcode, cpfirmid,
     price, quantity)
-SELECT rn, taskid, criteriaid, critname, evdate, evtime, microseconds, evno, evtype, transname, tsno, message, reportparams, reportparamsex,
+SELECT 100 + rn, taskid, criteriaid, critname, evdate, evtime, microseconds, evno, evtype, transname, tsno, message, reportparams, reportparamsex,
        seccode, secboard, firmcode, specialcode, trdacc, clientcode, cpfirmid, price, quantity
 FROM (SELECT row_number() OVER (ORDER BY evno) AS rn, 1 AS taskid, criteriaid, critname, evdate, evtime, microseconds, evno, evtype, transname,
              tsno, message, reportparams, reportparamsex, seccode, secboard, firmcode, specialcode, trdacc, clientcode, cpfirmid, price, quantity
       FROM frc_customsignals WHERE taskid = 2 AND criteriaid = 1) s;
-UPDATE frc_officialmonitorsignals SET status = 1, aceptdate = :today, acepttime = 133000 WHERE usermonitorsignals_id = 1;
+UPDATE frc_officialmonitorsignals SET status = 1, aceptdate = :today, acepttime = 133000 WHERE usermonitorsignals_id = 101;
 -- The official signals hold BigTrade's Excel (FSFR) report parameters evaluated, a "name=value" line each.
 UPDATE frc_officialmonitorsignals s SET reportparamsex = concat_ws(chr(10), 'CriteriaGroup=2', 'SecTypeI=1',
     'FVal1=' || round(abs(s.price / p.prev - 1)::numeric * 100, 2) || '%', 'Val1=0.3%', 'PrevTradePrice=' || p.prev,

@@ -47,10 +47,10 @@ namespace Check4Trick.Tests
         public void FsfrReportOfAnOfficialSignalWritesItsRow()
         {
             DateTime start = DateTime.Now.AddSeconds(-1);
-            // Official signal 3: BigTrade on SBER trade 2003 (MC0001 buys 100 at 251 from CL005 of MC0003),
+            // Official signal 103: BigTrade on SBER trade 2003 (MC0001 buys 100 at 251 from CL005 of MC0003),
             // with the values of FSFR parameter set 2.
             Assert.Equal(new[] {"Уведомление при формировании отчёта о нестандартных сделках (в MS Excel)"},
-                WinFormsInput.Answering(() => ReportSignalsExcel.Instance.MakeReports(new[] {new SignalId(3, 'O')})));
+                WinFormsInput.Answering(() => ReportSignalsExcel.Instance.MakeReports(new[] {new SignalId(103, 'O')})));
             string file = Directory.GetFiles(Reports, "ReportCrit_2-*.xlsx").Single(f => File.GetLastWriteTime(f) >= start);
 
             var row = Enumerable.Range(1, 28).Select(col => Cell(file, 3, col)).ToArray();
@@ -63,9 +63,9 @@ namespace Check4Trick.Tests
         [Fact]
         public void WordNoticeOfANonStandardDealFillsEveryPlaceOfItsTemplate()
         {
-            Assert.True(ReportAssist.Instance.SaveReports(new[] {new SignalId(3, 'O')}, ReportKind.RepNotify));
-            // Official signal 3 is dated the day the sample database was loaded, at 11:00:08.
-            string file = Path.Combine(Reports, DateTime.Today.ToString("yyyyMMdd") + "_110008_MC0001_SBER_BigTrade_3_not.doc");
+            Assert.True(ReportAssist.Instance.SaveReports(new[] {new SignalId(103, 'O')}, ReportKind.RepNotify));
+            // Official signal 103 is dated the day the sample database was loaded, at 11:00:08.
+            string file = Path.Combine(Reports, DateTime.Today.ToString("yyyyMMdd") + "_110008_MC0001_SBER_BigTrade_103_not.doc");
             string text = File.ReadAllText(file);
 
             Assert.DoesNotContain("$", text);

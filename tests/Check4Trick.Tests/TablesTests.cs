@@ -136,7 +136,7 @@ namespace Check4Trick.Tests
         [Fact]
         public void SignalCardShowsTheSignalAndSavesItsQueryNumber()
         {
-            using (var card = new SignalDialog(4, 'O'))
+            using (var card = new SignalDialog(104, 'O'))
             {
                 card.Show();
                 var steps = card.Controls.OfType<GroupBox>().Single().Controls[0];
@@ -147,8 +147,8 @@ namespace Check4Trick.Tests
 
                 Assert.Equal(new[] {"BigTrade", "SBER  Сбербанк России ао", "MC0003  Банк Гамма"}, new[] {shown[0], shown[2], shown[6]});
                 Assert.Equal(new[] {"MC0001", "MC0002", "MC0003"}, firms.Rows.Cast<DataRow>().Select(r => (string) r["FIRMID"]).OrderBy(f => f));
-                var saved = TestProgram.Column("SELECT QryNo AS V FROM FRC_SignalReport_online WHERE Signal_ID = 4");
-                GlobalSettings.Sdbc.ExecuteQueries(new[] {"UPDATE FRC_OFFICIALMONITORSIGNALS SET QryNo = NULL WHERE USERMONITORSIGNALS_ID = 4"});
+                var saved = TestProgram.Column("SELECT QryNo AS V FROM FRC_SignalReport_online WHERE Signal_ID = 104");
+                GlobalSettings.Sdbc.ExecuteQueries(new[] {"UPDATE FRC_OFFICIALMONITORSIGNALS SET QryNo = NULL WHERE USERMONITORSIGNALS_ID = 104"});
                 Assert.Equal(new[] {"З-4/1"}, saved);
             }
         }
@@ -213,8 +213,8 @@ namespace Check4Trick.Tests
                 panel.Controls.OfType<Button>().Single().PerformClick();
 
                 var status = TestProgram.Column("SELECT Status AS V FROM FRC_OFFICIALMONITORSIGNALS ORDER BY USERMONITORSIGNALS_ID");
-                var accepted = TestProgram.Column("SELECT DISTINCT AceptDate AS V FROM FRC_OFFICIALMONITORSIGNALS WHERE USERMONITORSIGNALS_ID > 1");
-                GlobalSettings.Sdbc.ExecuteQueries(new[] {"UPDATE FRC_OFFICIALMONITORSIGNALS SET Status = NULL, AceptDate = NULL, AceptTime = NULL WHERE USERMONITORSIGNALS_ID > 1"});
+                var accepted = TestProgram.Column("SELECT DISTINCT AceptDate AS V FROM FRC_OFFICIALMONITORSIGNALS WHERE USERMONITORSIGNALS_ID > 101");
+                GlobalSettings.Sdbc.ExecuteQueries(new[] {"UPDATE FRC_OFFICIALMONITORSIGNALS SET Status = NULL, AceptDate = NULL, AceptTime = NULL WHERE USERMONITORSIGNALS_ID > 101"});
 
                 // The first signal was accepted before, by user 1.
                 Assert.Equal(new[] {"1"}.Concat(Enumerable.Repeat(GlobalSettings.UserId.ToString(), 4)), status);
