@@ -223,6 +223,27 @@ namespace Check4Trick.Tests
         }
 
         [Fact]
+        public void SignalsOfATaskNodeGoneWithTheTasksReloadLeaveTheNewSignalsDialog()
+        {
+            OnMainView(() =>
+            {
+                var official = (BaseUpdatableData) Node(GlobalSettings.TasksGuid).Nodes.Cast<SystemStateNode>().Single(t => t.GetTaskId() == 1)
+                                                                                 .Nodes.Cast<SystemStateNode>().Single(n => n.Name == "Сигналы").Data;
+                var sources = (System.Collections.ArrayList) typeof(SeveralTablesData).GetField("Tables", BindingFlags.Instance | BindingFlags.NonPublic)
+                                                                                      .GetValue(SignalTableData.Signals);
+                official.ForceUpdate();
+                WaitFor(() => sources.Contains(official));
+                bool shown = sources.Contains(official);
+                // A task saved in its dialog reloads the tasks, with new nodes.
+                GlobalSettings.StateTree.TasksOnChanges();
+                WaitFor(() => !sources.Contains(official));
+
+                Assert.True(shown);
+                Assert.DoesNotContain(official, sources.Cast<object>());
+            });
+        }
+
+        [Fact]
         public void CurrentInstrumentDialogOpensOnTheInstruments()
         {
             using (var dialog = new CurrentValuesDialog(ChooseCurrentDialogMode.Security, new CurrentSettings()))

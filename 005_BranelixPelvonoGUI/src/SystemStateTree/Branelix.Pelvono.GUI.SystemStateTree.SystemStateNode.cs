@@ -301,7 +301,8 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
         {
             if (_mNodes == null) return;
             // A node deleting itself first clears its whole subtree, each child recursing into
-            // itself. It then removes views of this node from the workspaces. The node is not
+            // itself. A signals table of the node takes its signals out of the new signals dialog.
+            // It then removes views of this node from the workspaces. The node is not
             // detached from its parent's list here; the parent's branch below does that.
             if (this == nodeToDelete)
             {
@@ -312,6 +313,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
                     currentNode?.DeleteNode(currentNode);
                 }
                 Nodes.Clear();
+                (_mData as Data.SignalTableData)?.Remove();
 
                 //Чистим состояния рабочего поля
                 _stateTree?.DeleteNodeViewsFromWorkspaces(nodeToDelete);

@@ -229,6 +229,20 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
             finally { Monitor.Exit(_allSignalTables); }
         }
 
+        /// <summary>
+        /// The node of this table is gone (the tree was rebuilt): the table is no longer started
+        /// and its signals leave the new signals dialog, queued behind rows it may have sent
+        /// already, so that those do not bring it back.
+        /// </summary>
+        public void Remove()
+        {
+            Monitor.Enter(_allSignalTables);
+            try { _allSignalTables.Remove(this); }
+            finally { Monitor.Exit(_allSignalTables); }
+            Stop();
+            GlobalSettings.MUserInterface?.BeginInvoke(new MethodInvoker(() => Signals.SetRows(this, new ArrayList())));
+        }
+
         public void Start()
         {
             Monitor.Enter(_objectForLock);
