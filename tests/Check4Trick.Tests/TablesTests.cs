@@ -103,6 +103,21 @@ namespace Check4Trick.Tests
         }
 
         [Fact]
+        public void TradesTableOfTheCurrentInstrumentGroupHoldsTheTradesOfItsInstruments()
+        {
+            OnMainView(() =>
+            {
+                new CurrentSettings {CurrentSecurityAll = false, CurrentSecurityIsGroup = true, CurrentSecurityId = "1"}.CopyTo(GlobalSettings.CurrentSettings);
+                using (var dialog = new CreateDialog())
+                    Answering(dialog.CreateTradesTable, work: shown => ((CreateDialog) shown).CreateButton.PerformClick());
+
+                var trades = Created(GlobalSettings.TradesTablesGuid).Rows.Cast<DataRow>();
+                Assert.Equal(8, trades.Count());
+                Assert.Equal(new[] {"GAZP", "SBER"}, trades.Select(r => (string) r["SECCODE"]).Distinct().OrderBy(s => s));
+            });
+        }
+
+        [Fact]
         public void OrdersTableHoldsTheOrdersOfTheChosenDayAndFirm()
         {
             OnMainView(() =>

@@ -417,12 +417,15 @@ namespace Branelix.Pelvono.GUI.Dialogs
 
         private void CreateTable(SystemStateNode parentNode, string tableName, Column[] column, string mainTable, string fullBoardName, string fullPartFirmName, string fullPartTrAccName, string fullSecName, string fullDateName)
         {
-            // The array must not be empty, since column[0] is read without a check. The SysName
-            // values are joined as they stand, so an expression such as ORDERTIME + 1e-6*... goes
-            // into the select list unchanged.
-            string selectedRows = column[0].SysName;
+            // The array must not be empty, since column[0] is read without a check. A plain column
+            // is qualified with the view, as the rests dialog does, because a group filter adds a
+            // second table to FROM (FRC_SEC_SECGROUP has a SecCode too); an expression such as
+            // ORDERTIME + 1e-6*... goes into the select list unchanged, the connector naming its
+            // result by its text.
+            Func<Column, string> qualified = c => (c.SysName.Contains("(") ? "" : mainTable + ".") + c.SysName;
+            string selectedRows = qualified(column[0]);
             for (int i = 1; i < column.Length; i++)
-                selectedRows = selectedRows + ", " + column[i].SysName;
+                selectedRows = selectedRows + ", " + qualified(column[i]);
             // The node title records the mode and the dates chosen at creation time. It is not
             // updated when an online table later refreshes.
             string tname = "Таблица " + tableName;
