@@ -11,6 +11,7 @@ using Branelix.Pelvono.GUI.Dialogs.MenuActionForms;
 using Branelix.Pelvono.GUI.Objects;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.SystemStateTree.Data;
+using Branelix.Pelvono.GUI.SystemStateTree.Params.WhereTable;
 using Branelix.Pelvono.GUI.Tools;
 using Branelix.Tools.Components.TableControl;
 using Syncfusion.Grouping;
@@ -91,13 +92,13 @@ namespace Check4Trick.Tests
         }
 
         /// <summary>Makes the record of the key current with a click on it, as the user does.</summary>
-        private static void ClickRecord(TableControl grid, string column, object key)
+        private static void ClickRecord(GridGroupingControl grid, string column, object key, int clicks = 1)
         {
             Element element;
             for (int row = 0; (element = grid.Table.DisplayElements[row]) != null; row++)
                 if (element.GetRecord() != null && key.Equals(element.GetRecord().GetValue(column)))
                 {
-                    Click(grid.TableControl, row, 1);
+                    Click(grid.TableControl, row, 1, clicks);
                     return;
                 }
         }
@@ -256,6 +257,24 @@ namespace Check4Trick.Tests
                 Assert.True(shown);
                 Assert.DoesNotContain(official, sources.Cast<object>());
             });
+        }
+
+        [Fact]
+        public void TradingAccountChosenAsCurrentParticipantTakesTheAccountType()
+        {
+            var settings = new CurrentSettings();
+            using (var dialog = new CurrentValuesDialog(ChooseCurrentDialogMode.Participant, settings))
+            {
+                dialog.Show();
+                var tabs = dialog.Controls.OfType<TabControl>().Single();
+                tabs.SelectedIndex = 1;
+                var grid = tabs.TabPages[1].Controls.OfType<GridGroupingControl>().Single();
+                WaitFor(() => (grid.DataSource as DataTable)?.Rows.Count == 3 && grid.Table.DisplayElements[2] != null);
+                ClickRecord(grid, "PartCode", "L01-00000F02", 2);
+            }
+
+            Assert.Equal("L01-00000F02", settings.CurrentParticipantId);
+            Assert.Equal((int) ParticipantType.TrAccount, settings.CurrentParticipantType);
         }
 
         [Fact]

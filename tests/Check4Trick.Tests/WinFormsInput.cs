@@ -18,11 +18,13 @@ namespace Check4Trick.Tests
             Application.DoEvents();
         }
 
-        public static void Click(GridControlBase grid, int row, int col)
+        public static void Click(GridControlBase grid, int row, int col, int clicks = 1)
         {
             Point p = CellPoint(grid, row, col);
             Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
             Call(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+            if (clicks == 2)
+                Call(grid, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, p.X, p.Y, 0));
         }
 
         public static void PressKey(Control control, Keys key)

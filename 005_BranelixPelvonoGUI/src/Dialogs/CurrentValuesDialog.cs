@@ -416,14 +416,15 @@ namespace Branelix.Pelvono.GUI.Dialogs
 						_currentSettings.CurrentParticipantName = text;
 						_currentSettings.CurrentParticipantIsGroup = t.IsGroup;
 						_currentSettings.CurrentParticipantAll = false;
-						// Only the group tabs set a participant type: firm groups give 0,
-						// trading-account groups give 2. Picking a single firm or account leaves
-						// the previous type in place.
+						// The tab chosen sets the participant type: firms and firm groups give 0,
+						// trading accounts and their groups give 2.
 						switch(t.Index)
 						{
+							case 0:
 							case 2:
 								_currentSettings.CurrentParticipantType = 0;
 								break;
+							case 1:
 							case 3:
 								_currentSettings.CurrentParticipantType = 2;
 								break;

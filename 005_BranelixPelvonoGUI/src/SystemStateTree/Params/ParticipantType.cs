@@ -2,7 +2,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Params.WhereTable
 {
     /// <summary>
     /// Participant kind of the current settings (CurrentSettings.CurrentParticipantType): the
-    /// firm groups tab gives 0, the trading account groups tab 2.
+    /// firms and firm groups tabs give 0, the trading accounts and their groups tabs 2.
     /// </summary>
     public enum ParticipantType
     {
