@@ -176,6 +176,14 @@ CREATE TABLE frc_tasks (
     tasktype integer DEFAULT 1, needsend integer DEFAULT 0, changedate bigint DEFAULT 0, metrictypepriority varchar DEFAULT '0',
     needmail integer DEFAULT 0, email varchar DEFAULT '', needattach integer DEFAULT 0, userseq varchar DEFAULT ''
 );
+-- The task engine's mark: a task set running has run, at LastUpdateTime (yyyymmddhhmmss).
+CREATE FUNCTION frc_tasks_started() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+    NEW.lastupdatetime := to_char(localtimestamp, 'YYYYMMDDHH24MISS')::bigint;
+    RETURN NEW;
+END $$;
+CREATE TRIGGER frc_tasks_started BEFORE UPDATE OF state ON frc_tasks FOR EACH ROW WHEN (NEW.state = 1)
+    EXECUTE FUNCTION frc_tasks_started();
 CREATE VIEW frc_tasksview AS
     SELECT taskid AS id, taskname, userid, authorid, tasktype,
            CASE WHEN state = 1 THEN 'Запущено' WHEN lastupdatetime = 0 THEN 'Не запускалось'
