@@ -11,6 +11,7 @@ using Branelix.Pelvono.GUI.Dialogs.Editors;
 using Branelix.Pelvono.GUI.Objects;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.SystemStateTree.Data;
+using Branelix.Pelvono.GUI.SystemStateTree.Params.WhereTable;
 using Branelix.Pelvono.GUI.Tools;
 using Branelix.Tools.Components.TableControl;
 using Syncfusion.Grouping;
@@ -90,19 +91,31 @@ namespace Check4Trick.Tests
             return grid;
         }
 
-        /// <summary>Makes the record of the key current with a click (or a double-click) on it, as the user does.</summary>
-        private static void ClickRecord(TableControl grid, string column, object key, bool twice = false)
+        /// <summary>Makes the record of the key current with a click (two: a double-click) on it, as the user does.</summary>
+        private static void ClickRecord(GridGroupingControl grid, string column, object key, int clicks = 1)
         {
             Element element;
             for (int row = 0; (element = grid.Table.DisplayElements[row]) != null; row++)
                 if (element.GetRecord() != null && key.Equals(element.GetRecord().GetValue(column)))
                 {
-                    if (twice)
-                        DoubleClick(grid.TableControl, row, 1);
-                    else
-                        Click(grid.TableControl, row, 1);
+                    Click(grid.TableControl, row, 1, clicks);
                     return;
                 }
+        }
+
+        [Fact]
+        public void TradesTableOfTheCurrentInstrumentGroupHoldsTheTradesOfItsInstruments()
+        {
+            OnMainView(() =>
+            {
+                new CurrentSettings {CurrentSecurityAll = false, CurrentSecurityIsGroup = true, CurrentSecurityId = "1"}.CopyTo(GlobalSettings.CurrentSettings);
+                using (var dialog = new CreateDialog())
+                    Answering(dialog.CreateTradesTable, work: shown => ((CreateDialog) shown).CreateButton.PerformClick());
+
+                var trades = Created(GlobalSettings.TradesTablesGuid).Rows.Cast<DataRow>();
+                Assert.Equal(8, trades.Count());
+                Assert.Equal(new[] {"GAZP", "SBER"}, trades.Select(r => (string) r["SECCODE"]).Distinct().OrderBy(s => s));
+            });
         }
 
         [Fact]
@@ -166,7 +179,7 @@ namespace Check4Trick.Tests
             OnMainView(() =>
             {
                 var grid = Open(Node(GlobalSettings.MetricsGuid));
-                ClickRecord(grid, "MetricName", "AvgPrice", twice: true);
+                ClickRecord(grid, "MetricName", "AvgPrice", 2);
 
                 using (var editor = Application.OpenForms.OfType<MetricsModify>().Single())
                     Assert.Equal("Редактирование метрики - AvgPrice", editor.Text);
@@ -209,13 +222,52 @@ namespace Check4Trick.Tests
                 panel.Controls.OfType<Button>().Single().PerformClick();
 
                 var status = TestProgram.Column("SELECT Status AS V FROM FRC_OFFICIALMONITORSIGNALS ORDER BY USERMONITORSIGNALS_ID");
-                var accepted = TestProgram.Column("SELECT DISTINCT AceptDate AS V FROM FRC_OFFICIALMONITORSIGNALS WHERE USERMONITORSIGNALS_ID > 1");
-                GlobalSettings.Sdbc.ExecuteQueries(new[] {"UPDATE FRC_OFFICIALMONITORSIGNALS SET Status = NULL, AceptDate = NULL, AceptTime = NULL WHERE USERMONITORSIGNALS_ID > 1"});
+                var accepted = TestProgram.Column("SELECT DISTINCT AceptDate AS V FROM FRC_OFFICIALMONITORSIGNALS WHERE USERMONITORSIGNALS_ID > 101");
+                GlobalSettings.Sdbc.ExecuteQueries(new[] {"UPDATE FRC_OFFICIALMONITORSIGNALS SET Status = NULL, AceptDate = NULL, AceptTime = NULL WHERE USERMONITORSIGNALS_ID > 101"});
 
                 // The first signal was accepted before, by user 1.
                 Assert.Equal(new[] {"1"}.Concat(Enumerable.Repeat(GlobalSettings.UserId.ToString(), 4)), status);
                 Assert.Equal(new[] {DateTime.Today.ToString("yyyyMMdd")}, accepted);
             });
+        }
+
+        [Fact]
+        public void SignalsOfATaskNodeGoneWithTheTasksReloadLeaveTheNewSignalsDialog()
+        {
+            OnMainView(() =>
+            {
+                var official = (BaseUpdatableData) Node(GlobalSettings.TasksGuid).Nodes.Cast<SystemStateNode>().Single(t => t.GetTaskId() == 1)
+                                                                                 .Nodes.Cast<SystemStateNode>().Single(n => n.Name == "Сигналы").Data;
+                var sources = (System.Collections.ArrayList) typeof(SeveralTablesData).GetField("Tables", BindingFlags.Instance | BindingFlags.NonPublic)
+                                                                                      .GetValue(SignalTableData.Signals);
+                official.ForceUpdate();
+                WaitFor(() => sources.Contains(official));
+                bool shown = sources.Contains(official);
+                // A task saved in its dialog reloads the tasks, with new nodes.
+                GlobalSettings.StateTree.TasksOnChanges();
+                WaitFor(() => !sources.Contains(official));
+
+                Assert.True(shown);
+                Assert.DoesNotContain(official, sources.Cast<object>());
+            });
+        }
+
+        [Fact]
+        public void TradingAccountChosenAsCurrentParticipantTakesTheAccountType()
+        {
+            var settings = new CurrentSettings();
+            using (var dialog = new CurrentValuesDialog(ChooseCurrentDialogMode.Participant, settings))
+            {
+                dialog.Show();
+                var tabs = dialog.Controls.OfType<TabControl>().Single();
+                tabs.SelectedIndex = 1;
+                var grid = tabs.TabPages[1].Controls.OfType<GridGroupingControl>().Single();
+                WaitFor(() => (grid.DataSource as DataTable)?.Rows.Count == 3 && grid.Table.DisplayElements[2] != null);
+                ClickRecord(grid, "PartCode", "L01-00000F02", 2);
+            }
+
+            Assert.Equal("L01-00000F02", settings.CurrentParticipantId);
+            Assert.Equal((int) ParticipantType.TrAccount, settings.CurrentParticipantType);
         }
 
         [Fact]

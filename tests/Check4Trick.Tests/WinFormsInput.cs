@@ -18,19 +18,13 @@ namespace Check4Trick.Tests
             Application.DoEvents();
         }
 
-        public static void Click(GridControlBase grid, int row, int col)
+        public static void Click(GridControlBase grid, int row, int col, int clicks = 1)
         {
             Point p = CellPoint(grid, row, col);
             Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
             Call(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
-        }
-
-        /// <summary>A click and then the double-click that the second press of the same button makes.</summary>
-        public static void DoubleClick(GridControlBase grid, int row, int col)
-        {
-            Click(grid, row, col);
-            Point p = CellPoint(grid, row, col);
-            Call(grid, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, p.X, p.Y, 0));
+            if (clicks == 2)
+                Call(grid, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, p.X, p.Y, 0));
         }
 
         public static void PressKey(Control control, Keys key)
