@@ -189,7 +189,9 @@ namespace Check4Trick.Gateway
                 check.Parameters.AddWithValue("schema", schema);
                 if ((long) check.ExecuteScalar() == 0)
                     throw new Exception("нет схемы " + schema);
-                new NpgsqlCommand("SET search_path TO \"" + schema.ToLowerInvariant().Replace("\"", "\"\"") + "\", public", connection).ExecuteNonQuery();
+                var path = new NpgsqlCommand("SELECT set_config('search_path', quote_ident(lower(@schema)) || ', public', false)", connection);
+                path.Parameters.AddWithValue("schema", schema);
+                path.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
