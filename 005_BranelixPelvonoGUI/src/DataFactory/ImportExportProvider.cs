@@ -284,12 +284,13 @@ namespace Branelix.Pelvono.GUI.DataFactory
 					}
 					else
 					{
-						// New criteria take their id from FRC_CRITERIA_seq, as the criterion editor does.
+						// New criteria take their id from FRC_Metrics_seq, the same sequence that
+						// is used for metrics.
 						sql = String.Format(
 							"INSERT INTO FRC_CRITERIA (" +
 							" CRITERIA_ID, AuthorID, UserID, CRITNAME, EvType, cComment, Filter, Formula, MESSAGE, PRIORITY, MERGETIME, INITIATOR, Category, COMPARINGFIELDS, ReportParams, RepNotify, RepRequest, RepReport)" +
 							"VALUES (" +
-							" FRC_CRITERIA_seq.NextVal, {11}, {11}, " +
+							" FRC_Metrics_seq.NextVal, {11}, {11}, " +
 							"'{0}', {1}, '{2}', '{3}', '{4}', '{5}', '{6}', {7}, '{8}', '{9}', '{10}'," +
 							"'{12}','{13}','{14}','{15}')",
 							SqlText(currRow[0]), SqlNumber(currRow[1]), SqlText(currRow[2]), SqlText(currRow[3]), SqlText(currRow[4]), SqlText(currRow[5]), SqlText(currRow[6]), SqlNumber(currRow[7]), SqlText(currRow[8]), SqlText(currRow[9]), SqlText(currRow[10]), GlobalSettings.UserId
