@@ -43,9 +43,12 @@ namespace Branelix.Zalsazo.Client.Objects
         public void ApplyUserChanges()
         {
             // The editor's data (DatObj) copies its cells into the rows first, by name, as this
-            // assembly does not know its type; then the subclass reads the rows.
-            MethodInfo mi = DatObj == null ? null : DatObj.GetType().GetMethod("Synchonize");
-            if (mi != null) mi.Invoke(DatObj, null);
+            // assembly does not know its type; then the subclass reads the rows. Its type must
+            // declare a public parameterless instance method with exactly this name, looked up at
+            // run time; without it the lookup yields null and the call below throws.
+            Type type = DatObj.GetType();
+            MethodInfo mi = type.GetMethod("Synchonize");
+            mi.Invoke(DatObj, null);
             ApplyUserChanges_();
         }
 

@@ -74,9 +74,6 @@ namespace Branelix.Pelvono.GUI.Reports
     private void LoadReports(string path)
     {
       DirectoryInfo di = new DirectoryInfo(path);
-      // Without the folder no template is offered, and the instance is still made.
-      if (!di.Exists)
-        return;
       // Each "nst*.dot" template must have a matching ".cfg" file. A template name repeated in the
       // dictionary throws, which aborts construction.
       foreach (FileInfo fi in di.GetFiles("nst*.dot"))

@@ -1540,15 +1540,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 				}
 				if (e.Button == _btPrint)
 				{
-					try
-					{
-						Chart.Print();
-					}
-					catch (System.Drawing.Printing.InvalidPrinterException ex)
-					{
-						// No printer is installed: the print job is refused, the view stays.
-						SystemMessage.Post("Печать невозможна: " + ex.Message);
-					}
+					Chart.Print();
 				}
 				if (e.Button == _btSelectMode)
 				{

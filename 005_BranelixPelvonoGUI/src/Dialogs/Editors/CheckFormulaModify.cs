@@ -737,16 +737,8 @@ namespace Branelix.Pelvono.GUI.Dialogs.Editors
             String result = CheckMetric();
             if (result == "")
             {
-                try
-                {
-                    Save();
-                    return true;
-                }
-                catch (Exception ex)
-                {
-                    // A save refused by the database is reported like a failed check.
-                    result = "Ошибка при сохранении данных!\n" + ex.Message;
-                }
+                Save();
+                return true;
             }
 
             MessageBox.Show(result, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
