@@ -124,11 +124,8 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 				}
 				if ( ao == null )
 				{
-					// Thrown here, on the worker thread, it would end the process: the view stays empty.
 					ArgumentNullException ane = new ArgumentNullException( "У View'шки оказалась Data == null" );
-					Log.Error( ane );
-					_threadFinish = true;
-					return;
+					throw ane;
 				}
 			}
 			finally
