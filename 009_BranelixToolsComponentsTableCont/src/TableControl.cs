@@ -537,11 +537,8 @@ namespace Branelix.Tools.Components.TableControl
                 return;
             // The update is posted to the UI thread with BeginInvoke, so it can be called from a
             // worker thread. It returns before the update runs, and newDt must not be changed
-            // afterwards. A control not shown yet has no thread to post to and is updated at once.
-            if (!IsHandleCreated)
-                UpdateDataSourceInv(newDt);
-            else
-                BeginInvoke(new UpdTable(UpdateDataSourceInv), newDt);
+            // afterwards.
+            BeginInvoke(new UpdTable(UpdateDataSourceInv), newDt);
         }
 
         #region операции с таблицей
