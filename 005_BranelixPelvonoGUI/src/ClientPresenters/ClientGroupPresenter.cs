@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using Branelix.Pelvono.GUI.ClientViews;
 using Branelix.Zalsazo.LogicalRepresentation;
 using static Branelix.Pelvono.GUI.ClientViews.DataManager;
@@ -20,8 +19,8 @@ namespace Branelix.Pelvono.GUI.ClientPresenters
         public ClientGroup ShowDialog()
         {
             _view = ViewManager.ViewFactory.CreateClientGroupView(this);
-            // Generates an id with the prefix "CG" from the ids already stored in the database.
-            _view.Id = NameGenerator.Generate(Branelix.Pelvono.GUI.ClientViews.DataManager.DataFactory.GetClientGroups().Select(g => g.Id), "CG");
+            // Generates an id with the prefix "CG" from the ids already present in the state tree.
+            _view.Id = NameGenerator.Generate(StateAuxiliary.GetAllIds(NodeType.ClientGroup), "CG");
             _view.GroupName = "Новая группа";
             _view.GroupDescription = "Описание группы";
             
