@@ -128,8 +128,8 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
             {
               DataRow dr = MData[i].NewRow();
               MData[i].Rows.Add(dr);
-              // The last column is the service id and is not copied; decimals are narrowed to
-              // Int32 and overflow raises an exception.
+              // When the SQL reads FRC_USERMONITORCHARTS, the last column is the service id and is
+              // not copied; decimals are narrowed to Int32 and overflow raises an exception.
               for (int k = 0; k < MData[i].Columns.Count; k++) //без последнего служебного
               {
                 if (tbl.Columns[k].DataType == typeof(Decimal))
