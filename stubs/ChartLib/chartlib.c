@@ -203,18 +203,6 @@ int CL_DataLines(int *slide, const char *lines)
 	return result;
 }
 
-int CL_DataFile(int *slide, const char *filename)
-{
-	FILE *f = fopen(filename, "r");
-	char line[65536];
-	if (!f)
-		return -1;
-	while (fgets(line, sizeof line, f))
-		CL_DataLine(slide, line);
-	fclose(f);
-	return 0;
-}
-
 /* mode 1 selects, 2 unselects, 3 inverts (TSelectMode). */
 static void select_point(Table *t, int row, int mode)
 {
@@ -394,18 +382,12 @@ int CL_WorkDebug(const char *filename, void *handler)
 }
 
 int CL_SlideRefresh(int slide) { return 0; }
-int CL_SlideReload(int slide) { return 0; }
 int CL_SlideDraw(int slide) { return 0; }
 int CL_SlideBeginDraw(int slide, int stage) { return 0; }
 int CL_SlideContinueDraw(int slide, int stage) { return 0; }
 int CL_SlideCallBack(int slide, void *callback, void *recipient) { return 0; }
 
-int CL_AreaGetSize(int slide, const char *area, int *l, int *t, int *r, int *b) { *l = *t = *r = *b = 0; return -1; }
-int CL_AreaDraw(int slide, const char *area) { return 0; }
-
 /* No point lies under the mouse and none is active. */
-int CL_ChartRealToScreen(int slide, double x, double y, int *sx, int *sy) { *sx = *sy = 0; return -1; }
-int CL_ChartGetXYInfo(int slide, int x, int y, const char *series, const char *expr, void *buffer) { return -1; }
 int CL_ChartDrawPoint(int slide, TPointInfo *info, int stage) { return 0; }
 int CL_ChartGetPointInfo(int slide, TPointInfo *info, int what) { info->text = NULL; return -1; }
 int CL_ChartSetActivePoint(int slide, TPointInfo *info, int dir) { return -1; }
@@ -415,9 +397,3 @@ int CL_OnMouseDown(int slide, int x, int y, int buttons) { return 0; }
 int CL_OnMouseMove(int slide, int x, int y, int buttons) { return 0; }
 int CL_OnMouseUp(int slide, int x, int y, int buttons) { return 1; }
 int CL_OnKeyPress(int slide, int keys, int buttons) { return 0; }
-
-/* Vector, matrix and single-value data are not taken. */
-int CL_DataVector(int slide, void *data) { return -1; }
-int CL_DataMatrix(int slide, int rows, const char *fields, void *func, void *obj) { return -1; }
-int CL_DataGetValue(int slide, int row, const char *col, void *data) { return -1; }
-int CL_DataSetValue(int slide, int row, const char *col, void *data) { return -1; }

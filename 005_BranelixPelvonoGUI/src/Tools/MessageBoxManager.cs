@@ -11,13 +11,10 @@ namespace Branelix.Pelvono.GUI.Tools
     /// </summary>
     public static class MessageBoxManager
     {
-        public static string OK = "OK";
         public static string Cancel = "Cancel";
         public static string Retry = "Retry";
         public static string Yes = "Yes";
         public static string No = "No";
-        public static string Abort = "Abort";
-        public static string Ignore = "Ignore";
 
         private static Timer _timer;
 
@@ -71,13 +68,10 @@ namespace Branelix.Pelvono.GUI.Tools
         {
             switch (text.Replace("&", ""))
             {
-                case "OK": return OK;
                 case "Cancel": return Cancel;
                 case "Retry": return Retry;
                 case "Yes": return Yes;
                 case "No": return No;
-                case "Abort": return Abort;
-                case "Ignore": return Ignore;
                 default: return text;
             }
         }
