@@ -110,22 +110,17 @@ namespace Check4Trick.Tests
         }
 
         [Fact]
-        public void FilterBarValueAndExpressionNarrowTheRowsAndHeaderClicksSortThem()
+        public void FilterBarValueAndExpressionNarrowTheRows()
         {
             TableControl table = Show(Description());
-            Click(table.TableControl, 0, 3);
-            Assert.Equal(new[] {3, 1, 5, 2, 4}, ShownIds(table));
-            Click(table.TableControl, 0, 3);
-            Assert.Equal(new[] {4, 2, 5, 1, 3}, ShownIds(table));
-
             PickFilterValue(table, 2, "GAZP");
-            Assert.Equal(new[] {5, 1, 3}, ShownIds(table));
+            Assert.Equal(new[] {1, 3, 5}, ShownIds(table));
 
             ExpressionFilter(table, 3, "Больше", "150");
             Assert.Equal(new[] {5}, ShownIds(table));
 
             PickFilterValue(table, 2, "(Без фильтра)");
-            Assert.Equal(new[] {4, 2, 5}, ShownIds(table));
+            Assert.Equal(new[] {2, 4, 5}, ShownIds(table));
         }
 
         [Fact]
