@@ -373,7 +373,7 @@ select t.cpfirmcode, count(1) as cc, sum(t.value) as sm from frc_tradesview t
 where evdate={0} and id<={1} and t.seccode ='{2}'
 {3} and t.TradeType='T'
 group by t.cpfirmcode
-) f
+)
 group by firmcode
 order by sum(sm) desc", EvDateZalsazo, EvNo, EscapeSql(SecCode), b);
             return LoadSql(sql, cols, types);
