@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Branelix.Pelvono.GUI.Dialogs;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.SystemStateTree.Params;
 using Branelix.Pelvono.GUI.Tools;
 using Branelix.Pelvono.GUI.Tools.Security;
+using Branelix.Pelvono.GUI.Tools.ViewManager;
 using Branelix.Zalsazo.LogicalRepresentation;
 using Xunit;
 
@@ -70,6 +72,31 @@ namespace Check4Trick.Tests
                     Assert.Equal(granted, allowed);
                     Assert.Equal(granted ? 0 : 1, boxes.Count);
                 }
+            }
+        }
+
+        [Fact]
+        public void ClosingTheActiveTabShowsTheViewOfTheTabTakingItsPlace()
+        {
+            using (var form = new Form())
+            {
+                var panel = new DockPanel {Dock = DockStyle.Fill};
+                form.Controls.Add(panel);
+                form.Show();
+                var views = new[] {new Label(), new Label(), new Label()};
+                var contents = views.Select(view =>
+                {
+                    var content = new DockContent();
+                    content.Controls.Add(view);
+                    content.Show(panel);
+                    return content;
+                }).ToArray();
+                contents[1].Activate();
+
+                contents[1].DockHandler.Close();
+                Application.DoEvents();
+
+                Assert.True(views[2].Visible);
             }
         }
 

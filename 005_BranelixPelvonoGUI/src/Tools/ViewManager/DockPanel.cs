@@ -35,8 +35,14 @@ namespace Branelix.Pelvono.GUI.Tools.ViewManager
             {
                 var content = ActiveContent;
                 if (content == null) return;
-                _tabs.ContextMenuStrip = content.TabPageContextMenuStrip;
                 content.Activate();
+            };
+            // The window list opens over the tabs only; as the tab control's own menu it also
+            // opened over a right click inside a view, which passes the click up to its parents.
+            _tabs.MouseUp += (s, e) =>
+            {
+                if (e.Button == MouseButtons.Right && ActiveContent != null)
+                    ActiveContent.TabPageContextMenuStrip?.Show(_tabs, e.Location);
             };
         }
 
@@ -99,6 +105,11 @@ namespace Branelix.Pelvono.GUI.Tools.ViewManager
             var page = PageOf(content);
             if (page == null) return null;
             _tabs.TabPages.Remove(page);
+            // Mono keeps the removed page's index selected without showing the page now at it,
+            // so the index is selected anew.
+            var index = _tabs.SelectedIndex;
+            _tabs.SelectedIndex = -1;
+            _tabs.SelectedIndex = index;
             var next = ActiveContent;
             if (next != null) next.Activate();
             return page;
