@@ -595,11 +595,13 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
 		}
 
 		/// <summary>
-		/// The finalizer aborts the refresh thread and waits up to 2 seconds for it.
+		/// The finalizer aborts the refresh thread and waits up to 2 seconds for it. Not at exit:
+		/// Mono then finalizes every object, with the threads already suspended, so each wait took
+		/// its full 2 seconds and an abort could meet a thread object finalized before.
 		/// </summary>
 		~BaseUpdatableData()
 		{
-			if (_timerThread != null)
+			if (_timerThread != null && !Environment.HasShutdownStarted)
 			{
 				_timerThread.Abort();
 				_timerThread.Join(2000);
