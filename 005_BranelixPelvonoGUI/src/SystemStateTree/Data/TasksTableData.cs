@@ -15,11 +15,15 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
       LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
     /// <summary>
-    /// Recoloring runs after every data update through the OnUpdate event.
+    /// Recoloring runs after every data update through the OnUpdate event. The handler is attached
+    /// once the request is built: the refresh thread, started first, loads only while someone
+    /// listens, and would have sent a request not yet made.
     /// </summary>
-    public TasksTableData()
+    public override void SetParams(BaseParams Params)
     {
+      base.SetParams(Params);
       OnUpdate += OnUpdateData;
+      ForceUpdate();
     }
 
     /// <summary>
