@@ -134,7 +134,7 @@ CREATE TABLE frc_action_client_log (id integer PRIMARY KEY, updatedt timestamp, 
 CREATE SEQUENCE frc_st_clientdblog_seq;
 CREATE TABLE frc_st_clientdblog (recid integer PRIMARY KEY, usid varchar, cusr varchar, sqlreq varchar(3999), ip varchar);
 -- Saved state trees; UserID is not unique, so the client's INSERT before its UPDATE never fails.
-CREATE TABLE frc_usersettings (userid integer NOT NULL, userxml text, upddate bigint, updtime bigint);
+CREATE TABLE frc_usersettings (userid integer PRIMARY KEY, userxml text, upddate bigint, updtime bigint);
 
 -- Metrics, criteria and groups.
 CREATE SEQUENCE frc_metrics_seq START 1000;
