@@ -127,5 +127,18 @@ namespace Check4Trick.Tests
                 File.Delete(GlobalSettings.DataFileFull);
             }
         }
+
+        [Fact]
+        public void ATasksChartAndTablesAreTheSameNodesAtTheNextStart()
+        {
+            // A workspace finds its views by their nodes' guids in the next start's tree.
+            Assert.True(SignIn("c4t_br", "c4tbr-pass"));
+            var task = SystemState.Load().FindByGuid(GlobalSettings.TasksGuid).Nodes.Cast<SystemStateNode>().First(n => n.Name == "Контроль крупных сделок");
+            var views = task.Nodes.Cast<SystemStateNode>().SelectMany(n => n.Nodes.Cast<SystemStateNode>()).ToList();
+
+            var next = SystemState.Load();
+
+            Assert.Equal(new[] {"Стоимость сделок SBER", "События", "Инстр"}, views.Select(v => next.FindByGuid(v.Id)?.Name));
+        }
     }
 }

@@ -607,7 +607,8 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
                 "Branelix.Pelvono.GUI.SystemStateTree.UpdatableTableData", "Branelix.Pelvono.GUI.Container.Viewers.TableView")
             {
                 ImageIndex = 13,
-                RefreshTime = GlobalSettings.DefaultTableRefreshTime
+                RefreshTime = GlobalSettings.DefaultTableRefreshTime,
+                Id = GuidHelper.GiveOrNew1(tableInfo.NodeId)
             };
 
             TableParams curTableNodeParams = new TableParams();
@@ -713,7 +714,8 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
                 "Branelix.Pelvono.GUI.SystemStateTree.UpdatableChartData", "Branelix.Pelvono.GUI.Container.ChartView")
             {
                 RefreshTime = GlobalSettings.DefaultGraphRefreshTime,
-                ImageIndex = 0
+                ImageIndex = 0,
+                Id = GuidHelper.GiveOrNew1(graphInfo.NodeId)
             };
 
             var chartParams = new ChartParams();

@@ -106,6 +106,10 @@ namespace Branelix.Pelvono.GUI.Dialogs.MenuActionForms
             metrics.UnionWith(MetricsAnalyser.GetUsedMetrics(Task.Critereas, Task.UseOfficialPriority));
 
             bool isNew = Task.TaskId == 0;
+            // The tree nodes of the task's tables and charts keep these guids from start to start,
+            // so a workspace finds their views again; a copy's are its own.
+            foreach (TableInfo table in Task.Tables)
+                table.NodeId = isNew ? Guid.NewGuid() : GuidHelper.GiveOrNew1(table.NodeId);
             try
             {
                 if (isNew)
@@ -116,6 +120,7 @@ namespace Branelix.Pelvono.GUI.Dialogs.MenuActionForms
                     var old = isNew ? null : _original.Graphs.Cast<GraphInfo>().FirstOrDefault(g => g.Id == graph.Id);
                     if (old == null || graph.MustReCreate(old))
                         graph.Id = NextId("FRC_TASKS_CHARTINFO_seq");
+                    graph.NodeId = isNew ? Guid.NewGuid() : GuidHelper.GiveOrNew1(graph.NodeId);
                 }
 
                 int id = Task.TaskId;
