@@ -98,12 +98,12 @@ FROM frc_tradesview t
      JOIN (VALUES ('CL004', 'SBER', '7705123456', NULL, false), ('CL001', 'SBER', '771234567890', '4510 123456', false),
                   ('MC0002', 'GAZP', '7702000002', NULL, true)) i(code, seccode, inn, passport, isfirm) ON i.seccode = t.seccode
      CROSS JOIN (VALUES (''), ('cp')) side(p)
-     JOIN dd_security s ON s.seccode = t.seccode LEFT JOIN dd_firm f ON f.partcode = t.cpfirmcode
+     JOIN dd_security s ON s.seccode = t.seccode LEFT JOIN dd_firm f ON f.partcode = CASE side.p WHEN '' THEN t.firmcode ELSE t.cpfirmcode END
 WHERE i.code = CASE WHEN i.isfirm AND side.p = '' THEN t.firmcode WHEN i.isfirm THEN t.cpfirmcode
                     WHEN side.p = '' THEN t.clientcode ELSE t.cpclientcode END;
 -- The day before, the insider CL001 sold SBER to CL003, from whom it buys today (EQNE).
 INSERT INTO frc_ins_report VALUES ('SBER', 1990, to_char(current_date - 1, 'YYYYMMDD')::bigint, 143000, 'CL001', 'MC0001', 'S', 249.5, 500,
-    'CL003', 'MC0002', 'АО "Инвест Бета"', '7702000002', 'client', '771234567890', '7707083893', '4510 123456');
+    'CL003', 'MC0002', 'ООО "Брокер Альфа"', '7701000001', 'client', '771234567890', '7707083893', '4510 123456');
 
 -- Rests: each trade is a leg for the client on either side; clients without a code are left out.
 CREATE TEMP TABLE legs AS

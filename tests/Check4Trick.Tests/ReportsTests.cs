@@ -74,5 +74,33 @@ namespace Check4Trick.Tests
             Assert.Contains("Причина: Крупный объём сделки", text);
             File.Delete(file);
         }
+
+        [Fact]
+        public void InsiderReportsNameTheFirmOfTheInsidersSide()
+        {
+            // Official signal 104 (SBER, 12:00:11): before and after it the insider CL001 of MC0001 trades on either side.
+            var firms = new Dictionary<string, string>
+            {
+                {"MC0001", "ООО \"Брокер Альфа\",7701000001"}, {"MC0002", "АО \"Инвест Бета\",7702000002"},
+                {"MC0003", "ПАО \"Банк Гамма\",7703000003"}
+            };
+            var trades = new List<object>();
+            for (int type = 1; type <= 3; type++)
+            {
+                DateTime start = DateTime.Now.AddSeconds(-1);
+                WinFormsInput.Answering(() => ReportInsiders.Instance.GenerateReport(new SignalId(104, 'O'), type));
+                foreach (string file in Directory.GetFiles(Reports, "InsiderReport" + type + "_SBER_*.xlsx").Where(f => File.GetLastWriteTime(f) >= start))
+                {
+                    for (int row = 3; Cell(file, row, 1) != null; row++)
+                    {
+                        string firm = (string) Cell(file, row, 7);
+                        Assert.Equal(firms[firm.Split(',')[0]], firm.Substring(7));
+                        trades.Add(Cell(file, row, 2));
+                    }
+                    File.Delete(file);
+                }
+            }
+            Assert.Equal(new object[] {"1990", "2001", "2009"}, trades.Distinct().OrderBy(t => t));
+        }
     }
 }
