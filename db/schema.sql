@@ -133,7 +133,7 @@ CREATE SEQUENCE frc_action_client_log_id_seq;
 CREATE TABLE frc_action_client_log (id integer PRIMARY KEY, updatedt timestamp, user_name varchar, rec_type integer, rec_note varchar);
 CREATE SEQUENCE frc_st_clientdblog_seq;
 CREATE TABLE frc_st_clientdblog (recid integer PRIMARY KEY, usid varchar, cusr varchar, sqlreq varchar(3999), ip varchar);
--- Saved state trees; UserID is not unique, so the client's INSERT before its UPDATE never fails.
+-- Saved state trees, one row per user: the client's INSERT fails once the row is there, and its UPDATE writes it.
 CREATE TABLE frc_usersettings (userid integer PRIMARY KEY, userxml text, upddate bigint, updtime bigint);
 
 -- Metrics, criteria and groups.
