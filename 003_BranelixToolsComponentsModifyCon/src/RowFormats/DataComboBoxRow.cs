@@ -207,6 +207,8 @@ namespace Branelix.Tools.Components.ModifyControl.RowFormats
     public override void ApplyFormat() {
       base.ApplyFormat ();
       GridStyleInfo valueCell = ValueCell;
+      if (null == valueCell)
+        return;
       valueCell.CellType = MEditType;
       // The list shows the Value column and stores the Key column.
       valueCell.DataSource = _mData;

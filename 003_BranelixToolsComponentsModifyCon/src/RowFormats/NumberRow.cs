@@ -71,6 +71,8 @@ namespace Branelix.Tools.Components.ModifyControl.RowFormats {
 
     public override void ApplyFormat() {
       base.ApplyFormat();
+      if (null == ValueCell)
+        return;
       GridNumericUpDownCellInfo info = new GridNumericUpDownCellInfo();
 
       info.StartValue = Value;

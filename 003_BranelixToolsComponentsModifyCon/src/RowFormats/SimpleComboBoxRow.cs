@@ -179,6 +179,8 @@ namespace Branelix.Tools.Components.ModifyControl.RowFormats {
     public override void ApplyFormat() {
       base.ApplyFormat ();
       GridStyleInfo valueCell = ValueCell;
+      if (null == valueCell)
+        return;
       valueCell.CellType = MEditType;
 
       // The grid gets the live collection, so later changes to Data affect this cell's choices.

@@ -56,8 +56,9 @@ namespace Branelix.Tools.Components.ModifyControl.RowFormats
         public override void ApplyFormat()
         {
             base.ApplyFormat();
-            // Runs after base.ApplyFormat, which is expected to set up ValueCell; unlike SetValue
-            // there is no null check here, so ValueCell must exist by this point.
+            // Runs after base.ApplyFormat; a row not yet in a linked grid has no ValueCell and is
+            // left as it is, as in SetValue.
+            if (ValueCell == null) return;
             ValueCell.CellValue = Value;
         }
     }

@@ -41,6 +41,8 @@ namespace Branelix.Tools.Components.PropertyTable.RowFormats {
     public override void ApplyFormat() {
       base.ApplyFormat();
       GridStyleInfo valueCell = ValueCell;
+      if (null == valueCell || null == MRoot || null == MRoot.LinkedControl)
+        return;
 
       // The checked and unchecked values are set on the shared table style, so every check box row
       // in the grid uses the same pair of strings.
