@@ -16,8 +16,8 @@ namespace Branelix.Tools.Components.ModifyControl {
 
 
     /// <summary>
-    /// The first assignment only stores the data without attaching it; later it swaps and attaches
-    /// only when the current data is linked to another table. AttachToPropertyTable sets this
+    /// The first assignment only stores the data without attaching it; later it swaps and attaches,
+    /// first detaching the current data when it is linked to this table. AttachToPropertyTable sets this
     /// property back, and that call falls through the same checks.
     /// </summary>
     public PropertyTableData DataSource {
@@ -29,10 +29,11 @@ namespace Branelix.Tools.Components.ModifyControl {
           _mData = value;
         } else {
           if (_mData != value) {
-            if (_mData.LinkedControl != this) {
-              _mData = value;
-              _mData.AttachToPropertyTable(this);
+            if (_mData.LinkedControl == this) {
+              _mData.DetachFromPropertyTable();
             }
+            _mData = value;
+            if (_mData != null) _mData.AttachToPropertyTable(this);
           }
         }
       }
