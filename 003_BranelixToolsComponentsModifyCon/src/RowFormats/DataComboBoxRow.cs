@@ -130,20 +130,19 @@ namespace Branelix.Tools.Components.ModifyControl.RowFormats
             if (attr.Name == "DropDownStyle") DropDownStyle = attr.Value;
             if (attr.Name == "ShowButtons") ShowButtons = attr.Value;
           }
-          // Option items are read only from an attribute named Data that has children.
-          if (attr == null || attr.Name != "Data")
-            continue;
-          if (!attr.HasChildNodes)
-            continue;
+        }
+
+      // Option items are read only from a child element named Data that has children.
+      XmlNode dataNode = node["Data"];
+      if (dataNode != null && dataNode.HasChildNodes)
           {
             _dataInXml = true;
             _mData.Clear();
-            for (int i = 0; i < attr.ChildNodes.Count; i++) {
-              // This test is on the Data attribute's own name, not on its child, so no item passes
-              // it.
-              if (attr.Name != "elem")
+            for (int i = 0; i < dataNode.ChildNodes.Count; i++) {
+              // Only child items named elem are read.
+              if (dataNode.ChildNodes[i].Name != "elem")
                 continue;
-              XmlAttributeCollection attrs = attr.ChildNodes[i].Attributes;
+              XmlAttributeCollection attrs = dataNode.ChildNodes[i].Attributes;
               if (attrs == null)
                 continue;
               string value = attrs["Value"].Value;
@@ -151,7 +150,6 @@ namespace Branelix.Tools.Components.ModifyControl.RowFormats
               AddRow(key, value);
             }
           }
-        }
 
       // The default is read last, after the options.
       if (node["Default"] != null) Value = node["Default"].InnerText;
@@ -201,6 +199,7 @@ namespace Branelix.Tools.Components.ModifyControl.RowFormats
             data.AppendChild(dataElem);
           }
         }
+        N.AppendChild(data);
       }
     }
 
