@@ -109,11 +109,17 @@ namespace Branelix.Tools.Components.ModifyControl.RowFormats {
     }
 
     /// <summary>
-    /// Unlike DataComboBoxRow, the options here are read from child elements, not attributes. Init
-    /// must run before the setters are called.
+    /// The options are read from the Data child element, as in DataComboBoxRow; Nullable,
+    /// DropDownStyle and ShowButtons from attributes, as ToXmlNode writes them. Init must run
+    /// before the setters are called.
     /// </summary>
     public SimpleComboBoxRow(XmlNode node): base(node) {
       Init();
+      if (node.Attributes != null) {
+        if (node.Attributes["Nullable"] != null) Nullable = int.Parse(node.Attributes["Nullable"].Value) == 1;
+        if (node.Attributes["DropDownStyle"] != null) DropDownStyle = node.Attributes["DropDownStyle"].Value;
+        if (node.Attributes["ShowButtons"] != null) ShowButtons = node.Attributes["ShowButtons"].Value;
+      }
       foreach (XmlNode nd in node) {
         if(nd != null) {
           if(nd.Name == "Nullable") Nullable = int.Parse(nd.InnerText) == 1;
