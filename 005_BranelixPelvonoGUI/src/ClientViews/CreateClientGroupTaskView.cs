@@ -151,13 +151,12 @@ namespace Branelix.Pelvono.GUI.ClientViews
 		{
 			get
 			{
-				// With a culture whose decimal separator is a comma, an invariant value such as
-				// "0.5" written by the setter may fail to parse or parse differently here.
+				// Parsed with the current culture, as the user types it and as the setter writes it.
 				return Single.Parse( txtThreshold.Text );
 			}
 			set
 			{
-				txtThreshold.Text = value.ToString( CultureInfo.InvariantCulture );
+				txtThreshold.Text = value.ToString();
 			}
 		}
 
