@@ -170,7 +170,7 @@ namespace Branelix.Pelvono.GUI.Container
             // 
             DateTimePickerCurTimeIntervalFrom.Anchor = ((AnchorStyles.Top | AnchorStyles.Left)
                         | AnchorStyles.Right);
-            DateTimePickerCurTimeIntervalFrom.CustomFormat = "dd.MM.yyyy hh:mm:ss";
+            DateTimePickerCurTimeIntervalFrom.CustomFormat = "dd.MM.yyyy HH:mm:ss";
             DateTimePickerCurTimeIntervalFrom.Format = DateTimePickerFormat.Custom;
             DateTimePickerCurTimeIntervalFrom.Location = new System.Drawing.Point(20, 16);
             DateTimePickerCurTimeIntervalFrom.Name = "DateTimePickerCurTimeIntervalFrom";
