@@ -243,10 +243,11 @@ namespace Branelix.Pelvono.GUI.Container {
                 securityCheckBox_CheckedChanged(null, null);
 
 
-                // Final-rests mode reads the inverted groups flag, the other mode reads
-                // CurrentParticipantAll as is, so the meaning of a checked box differs between the
-                // two modes.
-                _participantsGroupCheckBox.Checked = CurrentSettings.IsRestsFinal ? !CurrentSettings.CurrentParticipantsGroupsAll : CurrentSettings.CurrentParticipantAll;
+                // Final-rests mode reads the inverted groups flag, the other mode reads the
+                // inverted CurrentParticipantsAll (no single participant chosen), the flags that
+                // the change handler checks, so a checked box means a specific selection in both
+                // modes.
+                _participantsGroupCheckBox.Checked = CurrentSettings.IsRestsFinal ? !CurrentSettings.CurrentParticipantsGroupsAll : !CurrentSettings.CurrentParticipantsAll;
 
 
                 _textBoxCurParticipantsGroup.Text = CurrentSettings.ParticipantsGroups;
@@ -277,9 +278,9 @@ namespace Branelix.Pelvono.GUI.Container {
 
 
         private void dateTimePickerCurTime_ValueChanged(object sender, EventArgs e) {
-            // Also reached during InitializeComponent, when CurrentSettings is still null; the
-            // flag does not guard that case.
-            if (_suspendEvents) return;
+            // Also reached during InitializeComponent, when CurrentSettings is still null; that
+            // case is skipped as well.
+            if (_suspendEvents || CurrentSettings == null) return;
             CurrentSettings.CurrentTimeIntervalFrom = DateTimePickerCurTimeIntervalFrom.Value;
             CurrentSettings.CurrentTimeIntervalTo = DateTimePickerCurTimeIntervalTo.Value;
         }
