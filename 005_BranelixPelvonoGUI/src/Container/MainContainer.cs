@@ -150,7 +150,7 @@ namespace Branelix.Pelvono.GUI.Container
 			// The type name comes from the node; Type.GetType returns null for a name it cannot
 			// resolve.
 			Type typeView = Type.GetType( node.ViewerTypeFullName );
-			if ( !typeView.IsSubclassOf( typeof ( ABaseView ) ) ) return;
+			if ( typeView == null || !typeView.IsSubclassOf( typeof ( ABaseView ) ) ) return;
 
 			// Show replaces every open view with a single new one, whereas drag and drop adds a
 			// view next to the existing ones.
@@ -167,7 +167,7 @@ namespace Branelix.Pelvono.GUI.Container
 		}
 		public void AddView(Type typeView, string caption, SystemStateNode node, BaseParams Params)
 		{
-			if (!typeView.IsSubclassOf(typeof (ABaseView))) return;
+			if (typeView == null || !typeView.IsSubclassOf(typeof (ABaseView))) return;
 			SuspendDockingManager();
 			// Views are built only through a public parameterless constructor.
 			ConstructorInfo cInfo = typeView.GetConstructor(Type.EmptyTypes);
