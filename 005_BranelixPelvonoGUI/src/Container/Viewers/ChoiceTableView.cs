@@ -128,9 +128,12 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 
 		    // The check column is rebuilt on a fresh copy of the data. Ticks carry over by row
 		    // position, not by key: row i keeps old row i's flag, and any extra new rows stay
-		    // unset.
+		    // unticked (false).
 		    DataTable tmp1 = ((DataTable) MData.Data).Copy();
-		    tmp1.Columns.Add(CheckColName, typeof (bool));
+		    DataColumn checkCol = new DataColumn(CheckColName, typeof (bool));
+		    checkCol.AllowDBNull = false;
+		    checkCol.DefaultValue = false;
+		    tmp1.Columns.Add(checkCol);
 		    int newCol = tmp1.Columns.IndexOf(CheckColName);
             
 			// Сохраняем старые флаги выделения строк
