@@ -72,10 +72,9 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 				{
 					if (value > PointsTable.Columns.Count)
 					{
-						// Each added column is named from the target count, not from its own
-						// position.
+						// Each added column is named from its own position.
 						while (value > PointsTable.Columns.Count)
-							PointsTable.Columns.Add("Column" + value);
+							PointsTable.Columns.Add("Column" + PointsTable.Columns.Count);
 					}
 					else if (value < PointsTable.Columns.Count)
 					{
@@ -107,7 +106,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 		{
 			get
 			{
-				return Col;
+				return -1;
 			}
 			set
 			{
