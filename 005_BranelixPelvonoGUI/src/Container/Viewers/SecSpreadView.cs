@@ -353,7 +353,10 @@ namespace Branelix.Pelvono.GUI.Container.Viewers {
 			else
 				base.OnUpdateData();
 			if ((Params as SecSpreadParams).CurVariant == 1) {
-				UpdateTabPage_1();
+				if (InvokeRequired)
+					Invoke(new DOnUpdate(UpdateTabPage_1));
+				else
+					UpdateTabPage_1();
 			}
 		}
 
