@@ -191,7 +191,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 				// True when the setter changed the requested state while this pass ran; in that
 				// case another pass follows.
 				threadIsDisplayed = !( base.IsDisplayed == _threadIsDisplayed );
-				_threadFinish = true;
+				_threadFinish = !threadIsDisplayed;
 			}
 			finally
 			{ 
