@@ -103,7 +103,8 @@ namespace Branelix.Pelvono.GUI.DataFactory
             using (OracleCommand cmd = _conn.CreateCommand())
             {
                 cmd.CommandText = query;
-                cmd.Connection.Open();
+                if (cmd.Connection.State != ConnectionState.Open)
+                    cmd.Connection.Open();
                 using (OracleDataReader rd = cmd.ExecuteReader())
                     while (rd.Read())
                         yield return selector(rd);
@@ -267,10 +268,12 @@ namespace Branelix.Pelvono.GUI.DataFactory
         private DataTable GetDataTableViaReader(string sql, SqlBranch sb, BaseUpdatableData dataInst)
         {
             var dataTable = new DataTable(sb.TableName);
+            OracleCommand oraCmd = null;
+            OracleDataReader odr = null;
             try
             {
-                var oraCmd = new OracleCommand(sql, _conn);
-                OracleDataReader odr = oraCmd.ExecuteReader();
+                oraCmd = new OracleCommand(sql, _conn);
+                odr = oraCmd.ExecuteReader();
                 // sbIndex[i] holds the reader field for declared column i, or -1 when no field
                 // matches; a missing column is filled with DBNull in every row.
                 var sbIndex = new int[sb.SqlColumns.Length];
@@ -417,6 +420,11 @@ namespace Branelix.Pelvono.GUI.DataFactory
             catch (Exception ex)
             {
                 Log.Error("Ошибка при создании DataTable по запросу '" + sb.Sql + "':", ex);
+            }
+            finally
+            {
+                if (odr != null) odr.Close();
+                if (oraCmd != null) oraCmd.Dispose();
             }
             // -2 is passed as the row count after loading ends, whether or not it succeeded.
             ShowLoadind(-2L, dataInst);
