@@ -54,9 +54,10 @@ namespace Branelix.Pelvono.GUI.DataFactory
 			{
 				gui = new SomethingReadyNotifier();
 				gui.SomethingReady += Gui_SomethingReady;
-				// This is a foreground thread with an endless loop, so it can keep the process
-				// alive after the forms close.
+				// This is a background thread with an endless loop, so it does not keep the
+				// process alive after the forms close.
 				_timer = new Thread(Callback);
+				_timer.IsBackground = true;
 				_timer.Start();
 			}
 		}
