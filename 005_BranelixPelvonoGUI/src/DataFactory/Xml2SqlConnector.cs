@@ -215,6 +215,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
             }
             finally
             {
+                Working = false;
                 Log.Debug("[SQL](i=" + InstanceCounter + ";r=" + RequestsCounter + ";silent) total time: " +
                           DateTime.Now.Subtract(t1).TotalSeconds +
                           "; mem allocated (bytes): " + GC.GetTotalMemory(false));
