@@ -336,7 +336,7 @@ namespace Branelix.Pelvono.GUI.Dialogs
             CurrentSettings cs = _currentVarsPanel.CurrentSettings;
             if (!cs.CurrentParticipantAll)
             {
-                if (cs.CurrentParticipantIsGroup)
+                if (cs.CurrentParticipantIsGroup && (cs.CurrentParticipantType == 0 || cs.CurrentParticipantType == 2))
                 {
                     // Filtering by a group adds the membership table to the FROM list as an
                     // implicit join. The join condition goes into WHERE here, and the group id

@@ -194,11 +194,10 @@ namespace Branelix.Pelvono.GUI.Dialogs
             // A group filter joins the group table and needs two conditions: this join condition,
             // and the group id condition added later by SettingsToString. If either is dropped,
             // the join becomes a cross product or the filter is lost.
-            if (!settings.CurrentParticipantAll && settings.CurrentParticipantIsGroup)
+            if (!settings.CurrentParticipantAll && settings.CurrentParticipantIsGroup &&
+                (settings.CurrentParticipantType == (int)ParticipantType.Firm || settings.CurrentParticipantType == (int)ParticipantType.TrAccount))
             {
                 sql += ", FRC_PART_PARTGROUP";
-                // A participant type other than Firm or TrAccount adds the group table with no
-                // join condition.
                 switch (settings.CurrentParticipantType)
                 {
                     case (int)ParticipantType.Firm:
