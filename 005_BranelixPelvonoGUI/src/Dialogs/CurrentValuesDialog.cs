@@ -390,6 +390,7 @@ namespace Branelix.Pelvono.GUI.Dialogs
 			// поэтому переходим к третьей ипостаси
 		
 			int newPos = e.TableControl.Table.UnsortedRecords.IndexOf(newCurrentElement.ParentRecord);
+			if (newPos < 0) return;
 
 			TagStruct t = (TagStruct)(e.TableControl.GroupingControl.Tag);
 
