@@ -182,7 +182,21 @@ namespace Check4Trick.Tests
                 ClickRecord(grid, "MetricName", "AvgPrice", 2);
 
                 using (var editor = Application.OpenForms.OfType<MetricsModify>().Single())
+                {
                     Assert.Equal("Редактирование метрики - AvgPrice", editor.Text);
+
+                    // Operators and functions from the menus go one after another at the caret.
+                    var formula = (TextBox) editor.Controls.Find("_textBoxFormula", true).Single();
+                    editor.ActiveControl = formula;
+                    formula.Text = "КолвоСделок";
+                    formula.SelectionStart = formula.Text.Length;
+                    Func<string, string, MenuItem> item = (menu, text) => editor.Menu.MenuItems.Cast<MenuItem>()
+                        .Single(m => m.Text == menu).MenuItems.Cast<MenuItem>().Single(m => m.Text == text);
+                    item("Операции", "*").PerformClick();
+                    item("Функции", "КОРЕНЬ").PerformClick();
+                    item("Операции", "--").PerformClick();
+                    Assert.Equal("КолвоСделок* КОРЕНЬ() -", formula.Text);
+                }
             });
         }
 

@@ -660,15 +660,18 @@ namespace Branelix.Pelvono.GUI.Dialogs.Editors
                     String i = InFocus.Text;
                     // The "--" menu entry inserts a single minus sign. Every other operator is
                     // inserted exactly as its menu text.
+                    int pos = InFocus.SelectionStart;
                     if (minusLog.Text == "--")
                     {
-                        // Inserts at the caret. Assigning Text moves the caret, so repeated
-                        // inserts do not chain after each other.
-                        InFocus.Text = i.Insert(InFocus.SelectionStart, "-");
+                        // Inserts at the caret and moves the caret past the inserted text, so
+                        // repeated inserts chain after each other.
+                        InFocus.Text = i.Insert(pos, "-");
+                        InFocus.SelectionStart = pos + 1;
                     }
                     else
                     {
-                        InFocus.Text = i.Insert(InFocus.SelectionStart, minusLog.Text);
+                        InFocus.Text = i.Insert(pos, minusLog.Text);
+                        InFocus.SelectionStart = pos + minusLog.Text.Length;
                     }
                 }
             }
@@ -703,7 +706,9 @@ namespace Branelix.Pelvono.GUI.Dialogs.Editors
                     String i = InFocus.Text;
                     // Spaces around the inserted function and its empty parentheses keep it apart
                     // from neighbouring tokens.
-                    InFocus.Text = i.Insert(InFocus.SelectionStart, " "+minusLog.Text + "() ");
+                    int pos = InFocus.SelectionStart;
+                    InFocus.Text = i.Insert(pos, " "+minusLog.Text + "() ");
+                    InFocus.SelectionStart = pos + minusLog.Text.Length + 4;
                 }
             }
         }
