@@ -621,7 +621,7 @@ SELECT FRC_CRITERIA.CRITNAME , Formula || ' ' || Message || ' ' || Filter as src
                 }
                 else
                 {
-                    return Convert.ToInt32(_comboBoxTable.SelectedValue);
+                    return _comboBoxTable.SelectedValue == null ? (int?)null : Convert.ToInt32(_comboBoxTable.SelectedValue);
                 }
             }
         }
