@@ -91,12 +91,12 @@ namespace Branelix.Pelvono.GUI.Dialogs
     public LoadMethodEnum LoadMethod { get; set; } = LoadMethodEnum.BD;
 
     /// <summary>
-    /// Resets Default to 0 when it is outside the range. Default equal to Markets.Length still
-    /// passes, so a value of 4 with four markets is kept.
+    /// Resets Default to 0 when it is outside the range. Default equal to Markets.Length is
+    /// also reset, so a value of 4 with four markets becomes 0.
     /// </summary>
     public void CheckDefault()
     {
-      if (Default < 0 || Default > Markets.Length) Default = 0;
+      if (Default < 0 || Default >= Markets.Length) Default = 0;
     }
 
     /// <summary>
