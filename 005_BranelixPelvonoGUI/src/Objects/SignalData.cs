@@ -161,7 +161,7 @@ namespace Branelix.Pelvono.GUI.Objects
             set
             {
                 if (value)
-                    _queryDate = "";
+                    SmartUpdate(ref _queryDate, "");
             }
         }
 
@@ -199,7 +199,7 @@ namespace Branelix.Pelvono.GUI.Objects
             set
             {
                 if (value)
-                    _replyDate = "";
+                    SmartUpdate(ref _replyDate, "");
             }
         }
 
@@ -237,7 +237,7 @@ namespace Branelix.Pelvono.GUI.Objects
             set
             {
                 if (value)
-                    _notifyDate = "";
+                    SmartUpdate(ref _notifyDate, "");
             }
         }
 
@@ -275,7 +275,7 @@ namespace Branelix.Pelvono.GUI.Objects
             set
             {
                 if (value)
-                    _reportDate = "";
+                    SmartUpdate(ref _reportDate, "");
             }
         }
 
