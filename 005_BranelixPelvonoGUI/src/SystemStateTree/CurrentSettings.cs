@@ -53,7 +53,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
                     return "<Все>";
                 if (!IsRestsFinal && CurrentParticipantsAll)
                     return "<Все>";
-                if (CurrentParticipantsGroups.Length == 0)
+                if (IsRestsFinal && CurrentParticipantsGroups.Length == 0)
                     return "<Все>";
 
                 string groups = string.Join(", ", CurrentParticipantsGroups);
