@@ -502,7 +502,13 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
 					// Other errors are logged and the loop continues after a pause, so the thread
 					// stops only on abort.
 					Log.Error(e);
-					Thread.Sleep(_connWaitTime);
+					try
+					{
+						Thread.Sleep(_connWaitTime);
+					}
+					catch (ThreadInterruptedException)
+					{
+					}
 				}
 			}
 		}
