@@ -175,12 +175,12 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
 
 		public int GetMaxTableId(DataTable dt)
 		{
-			return dt.Rows.Count > 0 ? (int)dt.Rows[dt.Rows.Count - 1]["ID"] : 0;
+			return dt.Rows.Count > 0 ? (int)(long)dt.Rows[dt.Rows.Count - 1]["ID"] : 0;
 		}
 
 		public int GetMinTableId(DataTable dt)
 		{
-			return dt.Rows.Count > 0 ? (int)dt.Rows[0]["ID"] : 0;
+			return dt.Rows.Count > 0 ? (int)(long)dt.Rows[0]["ID"] : 0;
 		}
 
 		/// <summary>
@@ -295,11 +295,11 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
 			string selectString = string.Format("[ID] = {0}", eId);
 			DataRow[] selectedRows = null;
 			selectedRows = _orderHistory.Select(selectString);
-			if (selectedRows.Length != 0) return (int)selectedRows[0]["ID"];
+			if (selectedRows.Length != 0) return (int)selectedRows[0]["OrderTime"];
 			selectedRows = _tradeHistory.Select(selectString);
-			if (selectedRows.Length != 0) return (int)selectedRows[0]["ID"];
+			if (selectedRows.Length != 0) return (int)selectedRows[0]["TradeTime"];
 			selectedRows = _withDrawHistory.Select(selectString);
-			if (selectedRows.Length != 0) return (int)selectedRows[0]["ID"];
+			if (selectedRows.Length != 0) return (int)selectedRows[0]["WithdrawTime"];
 			return 0;
 		}
 
