@@ -298,7 +298,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
         }
 
         /// <summary>
-        /// A row matching eId gives back its ID, not a time value. Orders are checked first, then
+        /// A row matching eId gives back its event time. Orders are checked first, then
         /// trades, then withdrawals; the result is 0 when no table has that ID.
         /// </summary>
         public int GetEventTime(int eId)
@@ -308,15 +308,15 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
             
             timeCell = _orderHistory.Select(findExpr);
             if (timeCell.Length != 0)
-                return (int)timeCell[0]["ID"];
+                return (int)timeCell[0]["OrderTime"];
 
             timeCell = _tradeHistory.Select(findExpr);
             if (timeCell.Length != 0)
-                return (int)timeCell[0]["ID"];
+                return (int)timeCell[0]["TradeTime"];
 
             timeCell = _withDrawHistory.Select(findExpr);
             if (timeCell.Length != 0)
-                return (int)timeCell[0]["ID"];
+                return (int)timeCell[0]["WithdrawTime"];
 
             return 0;
         }
