@@ -33,10 +33,11 @@ namespace Branelix.Pelvono.GUI.Tools.Security
                 Log.Info("Получены права доступа. Считано записей: " + result.Table.Rows.Count);
                 foreach (System.Data.DataRow r in result.Table.Rows)
                 {
-                    // An Action_ID that has no entry in the default list makes the indexer throw,
-                    // which ends the loop and leaves later rows ungranted.
+                    // An Action_ID that has no entry in the default list is skipped.
                     var action = (Actions)r["Action_ID"];
-                    _actionRights[action].SetRight(true);
+                    ActionRightAttributes attrs;
+                    if (_actionRights.TryGetValue(action, out attrs))
+                        attrs.SetRight(true);
                 }
 
                 // Positions is derived rather than read: it is granted when any of the export or
