@@ -6,6 +6,7 @@ using System.ComponentModel;
 using Syncfusion.Grouping;
 using Syncfusion.Windows.Forms.Grid.Grouping;
 using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace Branelix.Tools.Components.TableControl
 {
@@ -418,7 +419,9 @@ namespace Branelix.Tools.Components.TableControl
                 // so "ab" becomes ^((?!ab).)*$ and a row passes only if "ab" appears nowhere in
                 // it.
                 if (_operatorComboBox1.Text == @"Не cодержит")
-                    return string.Format(@"^((?!{0}).)*$", _valueComboBox1.Text);
+                    return string.Format(@"^((?!{0}).)*$", Regex.Escape(_valueComboBox1.Text));
+                if (_operatorComboBox1.Text == @"Содержит")
+                    return Regex.Escape(_valueComboBox1.Text);
                 return _valueComboBox1.Text;
             }
         }
@@ -428,7 +431,9 @@ namespace Branelix.Tools.Components.TableControl
             get
             {
                 if (_operatorComboBox2.Text == @"Не cодержит")
-                    return string.Format(@"^((?!{0}).)*$", _valueComboBox2.Text);
+                    return string.Format(@"^((?!{0}).)*$", Regex.Escape(_valueComboBox2.Text));
+                if (_operatorComboBox2.Text == @"Содержит")
+                    return Regex.Escape(_valueComboBox2.Text);
                 return _valueComboBox2.Text;
             }
         }

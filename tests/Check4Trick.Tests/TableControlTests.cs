@@ -121,6 +121,12 @@ namespace Check4Trick.Tests
 
             PickFilterValue(table, 2, "(Без фильтра)");
             Assert.Equal(new[] {2, 4, 5}, ShownIds(table));
+
+            // A dot in the value is a dot, not any character: no code holds "S.E", so SBER stays.
+            ExpressionFilter(table, 2, "Не cодержит", "S.E");
+            Assert.Equal(new[] {2, 4, 5}, ShownIds(table));
+            ExpressionFilter(table, 2, "Не cодержит", "BER");
+            Assert.Equal(new[] {4, 5}, ShownIds(table));
         }
 
         [Fact]
