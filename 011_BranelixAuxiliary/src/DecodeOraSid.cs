@@ -29,7 +29,7 @@ namespace Branelix.Auxiliary
             int begPos = 0,
                 endPos = 0;
 
-            // Each pass reads the text between a '(' and the next ')', so only innermost pairs
+            // Each pass reads the text between the next ')' and the nearest '(' before it, so only innermost pairs
             // such as "(PROTOCOL = TCP)" produce entries. Outer headers like "(DESCRIPTION =" are
             // skipped because the ')' found belongs to an inner pair.
             while (begPos >= 0 && endPos >= 0)
@@ -38,6 +38,8 @@ namespace Branelix.Auxiliary
                 if (begPos >= 0)
                 {
                     endPos = sid.IndexOf(')', begPos);
+                    if (endPos >= 0)
+                        begPos = sid.LastIndexOf('(', endPos);
                     // Empty "()" pairs are skipped.
                     if (endPos >= 0 && (endPos - begPos > 1))
                         AddToVarVal(varVal, sid.Substring(begPos + 1, endPos - begPos - 1));
