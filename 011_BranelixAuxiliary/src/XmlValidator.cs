@@ -41,8 +41,8 @@ namespace Branelix.Auxiliary
                 settings.ValidationType = ValidationType.Schema;
                 settings.Schemas.Add(schema);
 
-                // With a handler attached through the schema only, validation errors in the XML
-                // throw XmlSchemaValidationException out of Read instead of being counted.
+                // Validation errors in the XML go to the same handler and are counted.
+                settings.ValidationEventHandler += ValidationHandler;
                 using (XmlReader reader = XmlReader.Create(xmlFilePath, settings))
                 {
                     // ReSharper disable EmptyEmbeddedStatement

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using System.Xml.Schema;
 using Branelix.Pelvono.GUI.ClientPresenters;
 using Branelix.Pelvono.GUI.ClientViews;
 using Branelix.Pelvono.GUI.SystemStateTree;
@@ -54,7 +53,7 @@ namespace Check4Trick.Tests
             Assert.Equal("TCG1|Пара «A&B»|две фирмы|MC0001/CL001,MC0003/CL005;TCG2|Пустая||", before);
             Assert.Equal(before, Groups("TCG"));
             File.WriteAllText(file, "<GroupsList><Group ID=\"X\"><List/></Group></GroupsList>");
-            Assert.Throws<XmlSchemaValidationException>(() => ClientGroupsUtils.Import(file));
+            Assert.Throws<InvalidDataException>(() => ClientGroupsUtils.Import(file));
             factory.DeleteClientGroup("TCG1");
             factory.DeleteClientGroup("TCG2");
             File.Delete(file);
