@@ -40,7 +40,7 @@ CREATE TABLE frc_usergroups_view (clgroupid varchar, firmid varchar, clientcode 
 CREATE TABLE frc_valuetypes (type_id integer PRIMARY KEY, typename varchar, cs_type varchar);
 CREATE TABLE frc_transactiontypes (transtype integer PRIMARY KEY, transname varchar);
 -- The inner tables of the metrics and their built-in metrics: the rows of the formula checker's
--- dictionaries (004_BranelixPelvonoGUITools/Data/tables.csv and BuiltInMetrics.csv). ViewName is
+-- dictionaries (Branelix.Pelvono.GUI.Tools/Data/tables.csv and BuiltInMetrics.csv). ViewName is
 -- the table that holds a task's results, with TaskID, the ColMetricName columns of its built-in
 -- metrics and UserMetric_0..4 (the task's metrics of that table by ascending id).
 CREATE TABLE frc_innertables (table_id integer PRIMARY KEY, uname varchar, viewname varchar);
