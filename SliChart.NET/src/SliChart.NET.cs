@@ -481,7 +481,7 @@ namespace SliChart.NET
                 /// </summary>
                 private void		reset_draw_window ()
                 {
-                        this.ddef.drtype = 4;
+                        this.ddef.drtype = CL_DRAWER_WIN;
                         this.ddef.hdc = this.control_HDC;
                         if (this.win_drawer < 0)
                                 this.win_drawer = CL_DrawerCreate(ref this.ddef);
@@ -496,7 +496,7 @@ namespace SliChart.NET
                 }
                 private void            reset_draw_buffer ()
                 {
-                        this.ddef.drtype = 4;
+                        this.ddef.drtype = CL_DRAWER_WIN;
                         this.ddef.hdc = this.buffer_mem_dc;
                         if (this.buffer_drawer < 0)
                                 this.buffer_drawer = CL_DrawerCreate(ref this.ddef);
@@ -544,18 +544,18 @@ namespace SliChart.NET
                                 this.buffer_bitmap.Dispose();
                         }
                         this.buffer_mem_dc = (IntPtr) 0;
-                        this.buffer_bitmap = (System.Drawing.Bitmap) null;
-                        this.buffer_graphics = (System.Drawing.Graphics) null;
+                        this.buffer_bitmap = null;
+                        this.buffer_graphics = null;
                 }
                 private void            buffer_show()
                 {
                         if (!buffered || this.buffer_mem_dc == (IntPtr) 0)
                                 return;
-                        // Copies the whole buffer to the window; 13369376 is SRCCOPY written in
-                        // decimal, so the bitmap replaces the window pixels. The active point is
+                        // Copies the whole buffer to the window; SRCCOPY makes the bitmap replace
+                        // the window pixels. The active point is
                         // then drawn straight onto the window from CL_STAGE_ACTPOINT, so it stays
                         // off the buffered image.
-                        TSliChart.BitBlt(this.control_HDC, 0, 0, this.ClientSize.Width, this.ClientSize.Height, this.buffer_mem_dc, 0, 0, 13369376U);
+                        TSliChart.BitBlt(this.control_HDC, 0, 0, this.ClientSize.Width, this.ClientSize.Height, this.buffer_mem_dc, 0, 0, SRCCOPY);
                         this.buffer_complete = true;
                         this.reset_draw_window();
                         CL_SlideBeginDraw(this.slide, CL_STAGE_ACTPOINT);
@@ -589,10 +589,10 @@ namespace SliChart.NET
                                         // Draws every stage up to stage 1 in one go before control
                                         // returns. The remaining stages are drawn step by step
                                         // from OnPaint through continue_draw.
-                                        while (CL_SlideContinueDraw(this.slide, 1) == 1)
+                                        while (CL_SlideContinueDraw(this.slide, CL_STAGE_BACKGROUND) == 1)
                                                 ;
                                         if (this.buffered && this.buffer_mem_dc != (IntPtr) 0)
-                                                TSliChart.BitBlt(this.control_HDC, 0, 0, this.ClientSize.Width, this.ClientSize.Height, this.buffer_mem_dc, 0, 0, 13369376U);
+                                                TSliChart.BitBlt(this.control_HDC, 0, 0, this.ClientSize.Width, this.ClientSize.Height, this.buffer_mem_dc, 0, 0, SRCCOPY);
                                         this.now_total_redraw = true;
                                 }
                                 this.continue_draw();
@@ -885,7 +885,7 @@ namespace SliChart.NET
                                                 case Keys.S             :
                                                         // Cycles through the five TSelectShape values 0..4;
                                                         // for example shStrip (4) wraps to shNone (0).
-                                                        this.SelectShape = (TSelectShape)(TSelectShape)(((int) this.select_shape + 1) % 5);
+                                                        this.SelectShape = (TSelectShape)(((int) this.select_shape + 1) % 5);
                                                         e.Handled = true;
                                                         break;
                                                 case Keys.C             :
@@ -952,13 +952,13 @@ namespace SliChart.NET
                         graphics.Dispose();
                         graphics = Graphics.FromImage((System.Drawing.Image) SlideshotEMF);
                         hdc = graphics.GetHdc();
-                        this.ddef.drtype = 4;
+                        this.ddef.drtype = CL_DRAWER_WIN;
                         this.ddef.hdc = hdc;
                         // A temporary window-type drawer is pointed at the metafile DC. If
                         // creation fails, the metafile is left empty and its Graphics and HDC are
                         // not released.
-                        int num = CL_DrawerCreate(ref this.ddef);
-                        if (num < 0)
+                        int drawer = CL_DrawerCreate(ref this.ddef);
+                        if (drawer < 0)
                                 return;
                         // now_internal_draw keeps callbacks from firing user events and keeps
                         // reset_draw from switching drawers while the slide is drawn off screen.
@@ -967,7 +967,7 @@ namespace SliChart.NET
                         this.last_error_code = CL_SlideDraw(this.slide);
                         this.now_internal_draw = false;
                         this.reset_draw();
-                        CL_DrawerDelete(num);
+                        CL_DrawerDelete(drawer);
                         graphics.ReleaseHdc(hdc);
                         graphics.Dispose();
                 }
@@ -1031,8 +1031,8 @@ namespace SliChart.NET
                         // The quality value goes to the drawer together with the file type; the
                         // JPG drawer, type 8, is one user.
                         this.ddef.quality = 90;
-                        int num = CL_DrawerCreate(ref this.ddef);
-                        if (num < 0)
+                        int drawer = CL_DrawerCreate(ref this.ddef);
+                        if (drawer < 0)
                                 return;
                         this.now_internal_draw = true;
                         CL_SlideRefresh(this.slide);
@@ -1042,7 +1042,7 @@ namespace SliChart.NET
                         // drawer is then deleted and the slide refreshed for the screen.
                         CL_DrawerSave();
                         this.reset_draw();
-                        CL_DrawerDelete(num);
+                        CL_DrawerDelete(drawer);
                         // The slide is refreshed again after the file drawer is deleted, so the
                         // next draw on screen uses the window drawer.
                         CL_SlideRefresh(this.slide);
@@ -1055,7 +1055,7 @@ namespace SliChart.NET
                         {
                                 // File type codes match the CL_DRAWER_* constants: 8 is JPG, 7
                                 // PNG, 3 GIF, 9 BMP and 6 EMF.
-                                this.save_as(filename, 8);
+                                this.save_as(filename, CL_DRAWER_JPG);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -1066,7 +1066,7 @@ namespace SliChart.NET
                         System.Threading.Monitor.Enter(this);
                         try
                         {
-                                this.save_as(filename, 7);
+                                this.save_as(filename, CL_DRAWER_PNG);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -1077,7 +1077,7 @@ namespace SliChart.NET
                         System.Threading.Monitor.Enter(this);
                         try
                         {
-                                this.save_as(filename, 3);
+                                this.save_as(filename, CL_DRAWER_GIF);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -1088,7 +1088,7 @@ namespace SliChart.NET
                         System.Threading.Monitor.Enter(this);
                         try
                         {
-                                this.save_as(filename, 9);
+                                this.save_as(filename, CL_DRAWER_BMP);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -1099,7 +1099,7 @@ namespace SliChart.NET
                         System.Threading.Monitor.Enter(this);
                         try
                         {
-                                this.save_as(filename, 6);
+                                this.save_as(filename, CL_DRAWER_EMF);
                         }
                         finally		{
                                 System.Threading.Monitor.Exit(this);
@@ -1187,20 +1187,20 @@ namespace SliChart.NET
                                 this.grid_set_cell(r, c, ref S);
                                 ++c;
                         }
-                        string str1 = line;
-                        int num2;
+                        string rest = line;
+                        int separatorPos;
                         // Splits on ';' and writes each field to the next column. A trailing ';'
                         // produces a final empty cell; for example "a;b;" fills three cells: "a",
                         // "b" and "".
                         do
                         {
-                                num2 = str1.IndexOf(';');
-                                string S = num2 != -1 ? str1.Substring(0, num2) : str1;
+                                separatorPos = rest.IndexOf(';');
+                                string S = separatorPos != -1 ? rest.Substring(0, separatorPos) : rest;
                                 this.grid_set_cell(r, c, ref S);
                                 ++c;
-                                str1 = str1.Substring(num2 + 1);
+                                rest = rest.Substring(separatorPos + 1);
                         }
-                        while (num2 != -1);
+                        while (separatorPos != -1);
                         if (this.grid_lines == 0)
                         {
                                 this.grid.FixedCols = 0;
@@ -1630,7 +1630,7 @@ namespace SliChart.NET
                                 // The draw runs synchronously, first up to stage 7 on the current
                                 // drawer. After that it runs to the end on the window, on the
                                 // drawer set by reset_draw_window.
-                                while (CL_SlideContinueDraw(this.slide, 7) == 1)
+                                while (CL_SlideContinueDraw(this.slide, CL_STAGE_POINTS) == 1)
                                 {
                                 }
                                 this.reset_draw_window();
@@ -1661,7 +1661,7 @@ namespace SliChart.NET
                                         // Only the area's rectangle is copied from the buffer to
                                         // the window. Math.Abs copes with corners given in either
                                         // order.
-                                        TSliChart.BitBlt(this.control_HDC, x1, y1, Math.Abs(x2 - x1), Math.Abs(y2 - y1), this.buffer_mem_dc, x1, y1, 13369376U);
+                                        TSliChart.BitBlt(this.control_HDC, x1, y1, Math.Abs(x2 - x1), Math.Abs(y2 - y1), this.buffer_mem_dc, x1, y1, SRCCOPY);
                                         this.now_internal_draw = false;
                                 }
                                 else
