@@ -50,8 +50,7 @@ namespace Branelix.Auxiliary
             message = message.Replace("\n", "\t");
             var methodName = TargetSite != null ? TargetSite.Name : "";
             // Source and method name are written with no separator between them.
-            var msg = string.Format("{0}  [{1}{2}] {3} \r\n {4}", ExceptionType.ToString(), Source, methodName, message, StackTrace);
-            return msg;
+            return string.Format("{0}  [{1}{2}] {3} \r\n {4}", ExceptionType.ToString(), Source, methodName, message, StackTrace);
         }
 	}
 }

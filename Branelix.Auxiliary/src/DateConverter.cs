@@ -77,8 +77,7 @@ namespace Branelix.Auxiliary
             int min = int.Parse(time2.Substring(2, 2));
             int sec = int.Parse(time2.Substring(4, 2));
             // The millisecond value must be between 0 and 999, or the DateTime constructor throws.
-            var recTime = new DateTime(year, month, day, hour, min, sec, int.Parse(miliseconds));
-            return recTime.AddMilliseconds(interval);
+            return new DateTime(year, month, day, hour, min, sec, int.Parse(miliseconds)).AddMilliseconds(interval);
         }
 
         public static DateTime GetDateTimeFromZalsazoTime(int date, int time)

@@ -11,9 +11,9 @@ namespace Branelix.Auxiliary
         {
             // A count of zero takes the backward branch, but with no remainder the date only moves
             // off a weekend.
-            var i = Math.Sign(businessDays);
+            var direction = Math.Sign(businessDays);
 
-            if (i == 1)
+            if (direction == 1)
             {
                 // Moving forward off a weekend lands on Monday and counts that as one business day
                 // used.
@@ -50,13 +50,13 @@ namespace Branelix.Auxiliary
 
             // Adds 2 when the remainder crosses a weekend. Forward from Thursday (4) with 2 days:
             // 2+4>5, so 4 calendar days, which lands on Monday.
-            if ((i == 1 && reminderDays + dayOfWeek > 5) || (i == -1 && reminderDays >= dayOfWeek))
+            if ((direction == 1 && reminderDays + dayOfWeek > 5) || (direction == -1 && reminderDays >= dayOfWeek))
             {
                 reminderDays += 2;
             }
 
             var totalDays = fullWeekCount * 7 + reminderDays;
-            return startDate.AddDays(totalDays * i);
+            return startDate.AddDays(totalDays * direction);
         }
 
 		public static int ToZalsazoDate(this DateTime d)
@@ -66,9 +66,9 @@ namespace Branelix.Auxiliary
 		public static DateTime IntToDate(int iDate)
 		{
 			// Splits yyyyMMdd: 20240305 gives 2024, 3 and 5.
-			int year = (int)iDate / 10000;
-			int month = (int)((iDate - year * (int)10000) / 100);
-			int day = (int)(iDate - year * (int)10000 - month * 100);
+			int year = iDate / 10000;
+			int month = (iDate - year * 10000) / 100;
+			int day = iDate - year * 10000 - month * 100;
 			return new DateTime(year, month, day);
 		}
 		public static int DateToInt(DateTime d)
@@ -81,9 +81,9 @@ namespace Branelix.Auxiliary
 		}
 		public static DateTime IntToTime(int iTime)
 		{
-			int hour = (int)iTime / 10000;
-			int min = (int)((iTime - hour * (int)10000) / 100);
-			int sec = (int)(iTime - hour * (int)10000 - min * 100);
+			int hour = iTime / 10000;
+			int min = (iTime - hour * 10000) / 100;
+			int sec = iTime - hour * 10000 - min * 100;
 			// The date part is a fixed 2000-01-01 placeholder; only the time fields matter.
 			return new DateTime(2000, 1, 1, hour, min, sec);
 		}
@@ -100,12 +100,12 @@ namespace Branelix.Auxiliary
 		}
 		public static DateTime IntToDateTime(int iDate, int iTime)
 		{
-			int year = (int)iDate / 10000;
-			int month = (int)((iDate - year * (int)10000) / 100);
-			int day = (int)(iDate - year * (int)10000 - month * 100);
-			int hour = (int)iTime / 10000;
-			int min = (int)((iTime - hour * (int)10000) / 100);
-			int sec = (int)(iTime - hour * (int)10000 - min * 100);
+			int year = iDate / 10000;
+			int month = (iDate - year * 10000) / 100;
+			int day = iDate - year * 10000 - month * 100;
+			int hour = iTime / 10000;
+			int min = (iTime - hour * 10000) / 100;
+			int sec = iTime - hour * 10000 - min * 100;
 			return new DateTime(year, month, day, hour, min, sec);
 		}
 	}
