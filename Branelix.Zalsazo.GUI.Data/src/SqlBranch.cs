@@ -178,18 +178,18 @@ namespace Branelix.Zalsazo.GUI.Data
             node.Attributes.Append(newAttr);
 
             if (!IsUpdate)
-                foreach (ColumnInfo s in _columns)
+                foreach (ColumnInfo columnInfo in _columns)
                 {
                     XmlElement element = doc.CreateElement("into");
-                    element.InnerText = s.ResName;                   
+                    element.InnerText = columnInfo.ResName;                   
                     elem.AppendChild(element);
 
                     XmlAttribute newAttr0 = doc.CreateAttribute("new");
-                    newAttr0.Value = s.New ? "true" : "false";
+                    newAttr0.Value = columnInfo.New ? "true" : "false";
                     element.Attributes.Append(newAttr0);
 
                     XmlAttribute colName = doc.CreateAttribute("colname");
-                    colName.Value = s.ColName;
+                    colName.Value = columnInfo.ColName;
                     element.Attributes.Append(colName);
                 }
         }

@@ -126,8 +126,7 @@ namespace Branelix.Zalsazo.GUI.Data
                 if (stream != null)
                 {
                     var reader = new StreamReader(stream, encoding);
-                    var result = reader.ReadToEnd();
-                    return result;
+                    return reader.ReadToEnd();
                 }
                 return "";
             }

@@ -26,12 +26,12 @@ namespace Branelix.Zalsazo.GUI.Data
         {
             var table = new DataTable(sql.TableName);
             
-            foreach (var s in sql.SqlColumns)
+            foreach (var columnInfo in sql.SqlColumns)
             {
-                var columns = new DataColumn(s.ColName, s.T) { AllowDBNull = true };
+                var column = new DataColumn(columnInfo.ColName, columnInfo.T) { AllowDBNull = true };
                 try
                 {
-                    table.Columns.Add(columns);
+                    table.Columns.Add(column);
                 }
                 catch (DuplicateNameException e)
                 {
