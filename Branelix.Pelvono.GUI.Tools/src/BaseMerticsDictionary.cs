@@ -292,7 +292,7 @@ namespace Branelix.Pelvono.GUI.Tools
 			using (var fs = new FileStream(metricsDirPath + fileName, FileMode.Open, FileAccess.Read))
 			using (var binReader = new BinaryReader(fs))
 			{
-				int skip5Rows = 0;
+				int rowCount = 0;
 
 				int startPos = 0;
 				var fullLoaded = new byte[binReader.BaseStream.Length];
@@ -300,14 +300,14 @@ namespace Branelix.Pelvono.GUI.Tools
 				int pos = 0;
 				while (pos < binReader.BaseStream.Length)
 				{
-					var lbl = binReader.ReadByte();
-					if (13 == lbl) // 13 = CR
+					var currentByte = binReader.ReadByte();
+					if (13 == currentByte) // 13 = CR
 					{
-						skip5Rows++; //считает строки
+						rowCount++; //считает строки
 					}
 
-					fullLoaded[pos] = lbl;
-					if (skip5Rows == linesToSkip && 0 == startPos)
+					fullLoaded[pos] = currentByte;
+					if (rowCount == linesToSkip && 0 == startPos)
 					{
 						// The +2 steps over the CR and the LF after it, so this assumes CRLF line
 						// endings. The 0 == startPos test fixes the first match only, so later CRs

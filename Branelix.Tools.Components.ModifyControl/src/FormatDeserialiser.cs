@@ -29,8 +29,8 @@ namespace Branelix.Tools.Components.ModifyControl {
       if (type != null && !type.IsSubclassOf(typeof(ARowFormat)))
         return null;
 
-      ConstructorInfo _instance = type?.GetConstructor(param);
-      return (ARowFormat)_instance?.Invoke(obj);
+      ConstructorInfo constructor = type?.GetConstructor(param);
+      return (ARowFormat)constructor?.Invoke(obj);
     }
   }
 }

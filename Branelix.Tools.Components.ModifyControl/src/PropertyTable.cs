@@ -122,9 +122,9 @@ namespace Branelix.Tools.Components.ModifyControl {
     /// For example, 312 wide with a 30-wide name column gives 282.
     /// </summary>
     public void FitColsWidth() {
-      int temp = _editor.ClientSize.Width;
+      int clientWidth = _editor.ClientSize.Width;
 
-      int newValueWidth = temp - _editor.ColWidths[1];
+      int newValueWidth = clientWidth - _editor.ColWidths[1];
 
       if (newValueWidth > 0) {
         _editor.ColWidths[2] = newValueWidth;

@@ -49,10 +49,10 @@ namespace Branelix.Tools.Components.ModifyControl {
     /// </summary>
     public PropertyTableData(XmlDocument doc) {
       foreach (XmlNode nd in doc.FirstChild.ChildNodes) {
-        ARowFormat _row = FormatDeserialiser.DeSerialisation(nd);
-        if (_row != null) {
-          if (_mRowsList.Add(_row) >= 0)
-            _row.Root = this;
+        ARowFormat row = FormatDeserialiser.DeSerialisation(nd);
+        if (row != null) {
+          if (_mRowsList.Add(row) >= 0)
+            row.Root = this;
         }
       }
 

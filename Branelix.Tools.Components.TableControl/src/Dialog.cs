@@ -521,8 +521,8 @@ namespace Branelix.Tools.Components.TableControl
             {
                 if (value != "")
                 {
-                    var attr = value.ToCharArray();
-                    return attr[0];
+                    var chars = value.ToCharArray();
+                    return chars[0];
                 }
                 // Empty input yields '_' as the character; otherwise only the first character is
                 // kept.

@@ -682,17 +682,17 @@ namespace Branelix.Tools.Components.TableControl
                     strFile += '\n';
                 }
                 //create the file
-                var samp = File.Create(filename.EndsWith(".csv") ? filename : filename + ".csv");
-                var unicode = Encoding.GetEncoding(65001);
+                var fileStream = File.Create(filename.EndsWith(".csv") ? filename : filename + ".csv");
+                var utf8 = Encoding.GetEncoding(65001);
                 var win = Encoding.GetEncoding(1251);
                 byte[] encodedBytes;
-                encodedBytes = unicode.GetBytes(strFile);
+                encodedBytes = utf8.GetBytes(strFile);
                 //cnovert from utf8 to win
-                byte[] convertedBytes = Encoding.Convert(unicode, win, encodedBytes);
+                byte[] convertedBytes = Encoding.Convert(utf8, win, encodedBytes);
                 //write the bytes
-                samp.Write(convertedBytes, 0, convertedBytes.Length);
-                samp.Flush();
-                samp.Close();
+                fileStream.Write(convertedBytes, 0, convertedBytes.Length);
+                fileStream.Flush();
+                fileStream.Close();
             }
             if (clipData != null)
                 Clipboard.SetDataObject(clipData, true);

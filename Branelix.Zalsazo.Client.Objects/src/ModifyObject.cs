@@ -46,8 +46,7 @@ namespace Branelix.Zalsazo.Client.Objects
             // assembly does not know its type; then the subclass reads the rows. Its type must
             // declare a public parameterless instance method with exactly this name, looked up at
             // run time; without it the lookup yields null and the call below throws.
-            Type type = DatObj.GetType();
-            MethodInfo mi = type.GetMethod("Synchonize");
+            MethodInfo mi = DatObj.GetType().GetMethod("Synchonize");
             mi.Invoke(DatObj, null);
             ApplyUserChanges_();
         }

@@ -62,8 +62,8 @@ namespace Check4TrickClient
 
             // The portfolio branch is built only when no node with RestsTablesGuid exists anywhere
             // in the tree, so running this twice cannot add a second copy.
-            var finTicksTablesGuid = GlobalSettings.StateTree.FindByGuid(GlobalSettings.RestsTablesGuid);
-            if (finTicksTablesGuid == null)
+            var restsTablesNode = GlobalSettings.StateTree.FindByGuid(GlobalSettings.RestsTablesGuid);
+            if (restsTablesNode == null)
             {
                 var tablesNode = GlobalSettings.StateTree.FindByGuid(GlobalSettings.TablesGuid);
                 // If the tables section is absent the portfolio tables are silently not added, and

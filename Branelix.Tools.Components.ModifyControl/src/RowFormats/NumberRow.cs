@@ -52,13 +52,13 @@ namespace Branelix.Tools.Components.ModifyControl.RowFormats {
     public override void ToXmlNode(XmlDocument doc, string defaultValue) {
       base.ToXmlNode(doc, defaultValue);
 
-      XmlAttribute nodeValue = doc.CreateAttribute("MaxValue");
-      nodeValue.Value = MaxValue.ToString();
+      XmlAttribute nodeMax = doc.CreateAttribute("MaxValue");
+      nodeMax.Value = MaxValue.ToString();
 
       // MaxValue is created before this check but appended only when the node has attributes.
       if (N.Attributes == null)
         return;
-      N.Attributes.Append(nodeValue);
+      N.Attributes.Append(nodeMax);
 
       XmlAttribute nodeMin = doc.CreateAttribute("MinValue");
       nodeMin.Value = MinValue.ToString();

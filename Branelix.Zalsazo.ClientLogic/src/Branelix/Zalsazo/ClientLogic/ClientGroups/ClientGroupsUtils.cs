@@ -50,9 +50,9 @@ namespace Branelix.Zalsazo.ClientLogic.ClientGroups
                 string description = xmlClientGroup.SelectSingleNode("Description").InnerText;
 
                 List<Client> clients = new List<Client>();
-                XmlNode client = xmlClientGroup.SelectSingleNode("List");
+                XmlNode clientList = xmlClientGroup.SelectSingleNode("List");
                 // An empty List element yields a group with zero clients.
-                foreach (XmlNode xClient in client.ChildNodes)
+                foreach (XmlNode xClient in clientList.ChildNodes)
                     clients.Add(new Client(xClient.Attributes["FirmID"].InnerText, xClient.Attributes["ClientCode"].InnerText));
 
                 clientGroups.Add(new ClientGroup(id, groupName, description, clients));
