@@ -259,8 +259,8 @@ namespace Branelix.Pelvono.GUI.Container {
         #region GUI Actions...
 
         private void buttonCurSecurity_Click(object sender, EventArgs e) {
-            CurrentValuesDialog For = new CurrentValuesDialog(ChooseCurrentDialogMode.Security,CurrentSettings);
-            For.ShowDialog();
+            CurrentValuesDialog dlg = new CurrentValuesDialog(ChooseCurrentDialogMode.Security,CurrentSettings);
+            dlg.ShowDialog();
             // Reloaded whatever the dialog result, since the dialog edits CurrentSettings
             // directly.
             RefreshPanel();
@@ -270,9 +270,9 @@ namespace Branelix.Pelvono.GUI.Container {
 
 
         private void buttonCurParticipantsGroup_Click(object sender, EventArgs e) {
-            SelectParticipantsGroupsDialog Pgrf = new SelectParticipantsGroupsDialog(CurrentSettings);
+            SelectParticipantsGroupsDialog dlg = new SelectParticipantsGroupsDialog(CurrentSettings);
 
-            DialogResult DrPgr = Pgrf.ShowDialog();
+            DialogResult dialogResult = dlg.ShowDialog();
             RefreshPanel();
         }
 

@@ -503,8 +503,8 @@ namespace Branelix.Pelvono.GUI.Container {
             foreach (object o in dock) {
                 if (o is TableView)
                 {
-                    TableView cont = (TableView)o;
-                    cont.Data.DataNeeded();
+                    TableView tableView = (TableView)o;
+                    tableView.Data.DataNeeded();
                 }
                 else
                     continue;

@@ -17,7 +17,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
 		private static OracleConnection _conn = null;
 		private static Thread _timer = null;
 		private static SomethingReadyNotifier gui = null;
-		private static bool _act;
+		private static bool _disable;
 		public class SomethingReadyNotifier
         {
 			public event EventHandler SomethingReady;
@@ -99,18 +99,18 @@ namespace Branelix.Pelvono.GUI.DataFactory
 				}
 			}
 		}
-		private static WaitForm _wf = null;
+		private static WaitForm _waitForm = null;
 		private static void Go(bool aDisable)
 		{
-			// _act is handed to the UI thread through a static field, so a later Go can overwrite
+			// _disable is handed to the UI thread through a static field, so a later Go can overwrite
 			// it before the posted callback reads it.
-			_act = aDisable;
+			_disable = aDisable;
 			gui.NotifySomethingReady();
 		}
 
 		private static void Gui_SomethingReady(object sender, EventArgs e)
 		{
-			DisableAll(_act);			
+			DisableAll(_disable);			
 		}
 		public static bool Test()
 		{
@@ -137,14 +137,14 @@ namespace Branelix.Pelvono.GUI.DataFactory
 		private static void DisableAll(bool disable)
 		{
 			// The wait form is created lazily on the UI thread and reused afterwards.
-			if (_wf == null)
-				_wf = new WaitForm();
-			_wf.Visible = disable;
+			if (_waitForm == null)
+				_waitForm = new WaitForm();
+			_waitForm.Visible = disable;
 			foreach (Form f in Application.OpenForms)
 			{
 				// The wait form itself stays fully opaque while every other open form is dimmed to
 				// 80%.
-				if (f == _wf) continue;
+				if (f == _waitForm) continue;
 				f.Opacity = disable ? 0.8 : 1;
 			}
 		}

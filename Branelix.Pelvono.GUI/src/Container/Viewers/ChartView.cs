@@ -119,7 +119,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 		/// <summary>
 		/// Идентификатор графика, по которому выводится график
 		/// </summary>
-		private int _grafId = 0;
+		private int _graphId = 0;
 		/// <summary>
 		/// Номер панели легенды
 		/// </summary>
@@ -135,7 +135,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 		/// <summary>
 		/// Параметры "графиков"
 		/// </summary>
-		private const string Graf = "graph_";
+		private const string GraphPrefix = "graph_";
 
         /// <summary>
         /// Элемент разделения в контекстном меню
@@ -370,26 +370,26 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 				let = "#Relet";
 			else
 				let = "#Let";
-			string zon;
+			string whereClause;
 			// A series Where clause is joined by AND to the table filter; points that fail it
 			// become "empty" and are not drawn.
 			if (!ser.Where.Equals(""))
 			{
-				zon = " and (" + ser.Where + ")";
+				whereClause = " and (" + ser.Where + ")";
 			}
 			else
 			{
-				zon = "";
+				whereClause = "";
 			}
 
 			string strToChart;
 
 			// On a change, #Relet redefines variables that already exist; #Let is used only when a
 			// series is first created.
-			strToChart = let + " real Filtered_" + name + "_XName=if(" + tablename + "_Filter" + zon + "," + 
+			strToChart = let + " real Filtered_" + name + "_XName=if(" + tablename + "_Filter" + whereClause + "," + 
 				ser.XName + "," + empty + ")";
 			Chart.DataLine(strToChart);
-			strToChart = let + " real Filtered_" + name + "_YName=if(" + tablename + "_Filter" + zon + "," + 
+			strToChart = let + " real Filtered_" + name + "_YName=if(" + tablename + "_Filter" + whereClause + "," + 
 				ser.YName + "," + empty + ")";
 			Chart.DataLine(strToChart);
 
@@ -828,9 +828,9 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
                         // Panel names are expected as the "graph_" prefix followed by a number.
                         // TrimStart removes any of those characters from the left, not the exact
                         // prefix; a name that leaves no integer throws.
-                        _grafId = int.Parse(chartParams.Panels[i].Name.ToLower().TrimStart(Graf.ToLower().ToCharArray()));
+                        _graphId = int.Parse(chartParams.Panels[i].Name.ToLower().TrimStart(GraphPrefix.ToLower().ToCharArray()));
 
-                        string query = string.Format("select SECNAME from DD_SECURITY, FRC_TASKS_CHARTINFO where DD_SECURITY.SECCODE=FRC_TASKS_CHARTINFO.SECCODE and FRC_TASKS_CHARTINFO.TASKS_CHARTINFO_ID = {0}", _grafId);
+                        string query = string.Format("select SECNAME from DD_SECURITY, FRC_TASKS_CHARTINFO where DD_SECURITY.SECCODE=FRC_TASKS_CHARTINFO.SECCODE and FRC_TASKS_CHARTINFO.TASKS_CHARTINFO_ID = {0}", _graphId);
                         try
                         {
                             IDbConnector connector = ZalsazoDbConnector.GetInstance();
@@ -844,7 +844,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
                             log.Error(ex);
                         }
 
-                        _grafId = int.Parse(chartParams.Panels[i].Name.ToLower().TrimStart(Graf.ToLower().ToCharArray()));
+                        _graphId = int.Parse(chartParams.Panels[i].Name.ToLower().TrimStart(GraphPrefix.ToLower().ToCharArray()));
                         _metricName = "";
                         // Column 0 of the first table is skipped, and the titles of the remaining
                         // columns are joined with commas into the metric list shown in the title.

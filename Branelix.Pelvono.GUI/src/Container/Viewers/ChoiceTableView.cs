@@ -129,16 +129,16 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 		    // The check column is rebuilt on a fresh copy of the data. Ticks carry over by row
 		    // position, not by key: row i keeps old row i's flag, and any extra new rows stay
 		    // unticked (false).
-		    DataTable tmp1 = ((DataTable) MData.Data).Copy();
+		    DataTable newTable = ((DataTable) MData.Data).Copy();
 		    DataColumn checkCol = new DataColumn(CheckColName, typeof (bool));
 		    checkCol.AllowDBNull = false;
 		    checkCol.DefaultValue = false;
-		    tmp1.Columns.Add(checkCol);
-		    int newCol = tmp1.Columns.IndexOf(CheckColName);
+		    newTable.Columns.Add(checkCol);
+		    int newCol = newTable.Columns.IndexOf(CheckColName);
             
 			// Сохраняем старые флаги выделения строк
-			int minNumRows = Math.Min(tmp1.Rows.Count, _tmpDataTable.Rows.Count);
-			for (int i = 0; i < minNumRows; i++) tmp1.Rows[i][newCol] = _tmpDataTable.Rows[i][_checkColNum];
+			int minNumRows = Math.Min(newTable.Rows.Count, _tmpDataTable.Rows.Count);
+			for (int i = 0; i < minNumRows; i++) newTable.Rows[i][newCol] = _tmpDataTable.Rows[i][_checkColNum];
 		    
 			// The pending cell edit is dropped before the grid's data source is swapped.
 			GridGroupingControl.CancelEdit();
@@ -153,7 +153,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 
 				// The previous copy is released once it is replaced.
 				_tmpDataTable.Dispose();
-				_tmpDataTable = tmp1;
+				_tmpDataTable = newTable;
 				GridGroupingControl.DataSource = _tmpDataTable;
 					
             }

@@ -494,20 +494,20 @@ namespace Branelix.Pelvono.GUI.Container.Viewers {
 		/// nothing differs, nothing is recomputed or redrawn.
 		/// </summary>
 		private void SetCurrentTrade(DateTime iTime, long id, EventType eType) {
-			bool close = false;
+			bool changed = false;
 			if (SecParams.CurData != DateTimeFormat.DateToInt(iTime)) {
 				SecParams.CurData = DateTimeFormat.DateToInt(iTime);
 				SecParams.CurTime = DateTimeFormat.TimeToInt(iTime);
 				SecData.ReInitialise();
-				close = true;
+				changed = true;
 			} else if (SecParams.CurTime != DateTimeFormat.TimeToInt(iTime)
 				|| (SecParams.CurTransId != id && id >= 0)
 				|| SecParams.CurEventType != eType) {
 				SecParams.CurTime = DateTimeFormat.TimeToInt(iTime);
-				close = true;
+				changed = true;
 			}
 
-			if (close) {
+			if (changed) {
 				// A trade id is used only when one is given and the event is a trade. In every
 				// other case the current trade is the last one before the new time.
 				if (id >= 0 && eType == EventType.Trade)

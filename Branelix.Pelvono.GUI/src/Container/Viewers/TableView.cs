@@ -1524,7 +1524,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
         ///<returns>True, если удаление запрещено, False - иначе.</returns>
         private bool DeleteProhibit(string dbTableName, string idValue)
         {
-            bool afwer = false;
+            bool prohibited = false;
             string msg = "";
             var icon = MessageBoxIcon.Exclamation;
             MessageBoxButtons btns = MessageBoxButtons.OK;
@@ -1540,7 +1540,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
                     if (msg != "")
                     {
                         MessageBox.Show(msg, "Сообщение системы", btns, icon);
-                        afwer = true;
+                        prohibited = true;
                     }
                     break;
                 case "FRC_METRICS":
@@ -1549,30 +1549,30 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
                     icon = MessageBoxIcon.Question;
                     if (msg != "")
                         if (MessageBox.Show(msg, "Сообщение системы", btns, icon) == DialogResult.No) {
-                            afwer = true;
+                            prohibited = true;
                         }
-                    if (!afwer)
+                    if (!prohibited)
                     {
                         msg = DeletePromtMetrics2(idValue);
                         if (msg != "")
                             if (MessageBox.Show(msg, "Сообщение системы", btns, icon) == DialogResult.No)
                             {
-                                afwer = true;
+                                prohibited = true;
                             }
                     }
-                    if (!afwer)
+                    if (!prohibited)
                     {
                         msg = DeletePromtMetrics3(idValue);
                         if (msg != "")
                             if (MessageBox.Show(msg, "Сообщение системы", btns, icon) == DialogResult.No) {
-                                afwer = true;
+                                prohibited = true;
                             }
                     }
                     break;
             }
 
             Tools.MessageBoxManager.Unregister();
-            return afwer;
+            return prohibited;
         }
 
         
@@ -1629,24 +1629,23 @@ SELECT FRC_CRITERIA.CRITNAME , Formula || ' ' || Message || ' ' || Filter as src
             Type[] type = new[] { tCode, tCode, };
             IDbConnector c = ZalsazoDbConnector.GetInstance();
 
-            DbResponse ansher = c.ExecuteSelectSql(sql,
+            DbResponse ans = c.ExecuteSelectSql(sql,
                                              column,
                                              type);
-            var tabl = ansher.Table;
+            var t = ans.Table;
             var list = new System.Text.StringBuilder();
-            var allok = c;
-            string metricName = allok.ExecuteString(string.Format(@"
+            string metricName = c.ExecuteString(string.Format(@"
                     select METRICNAME res from FRC_METRICS
                       where METRICS_ID={0} and UserId={1}
                     ", idValue, GlobalSettings.UserId));
 
-            if (tabl.Rows.Count < 1)
+            if (t.Rows.Count < 1)
                 return "";
             {
                 bool fnd = false;
                 list.AppendLine("Данная метрика " + metricName + " используется в критериях:");
                 list.AppendLine("");
-                foreach (DataRow r in tabl.Rows)
+                foreach (DataRow r in t.Rows)
                 {
                     if (IsContain(r[1].ToString(), metricName))
                     {

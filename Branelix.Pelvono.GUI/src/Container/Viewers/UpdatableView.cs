@@ -124,8 +124,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 				}
 				if ( ao == null )
 				{
-					ArgumentNullException ane = new ArgumentNullException( "У View'шки оказалась Data == null" );
-					throw ane;
+					throw new ArgumentNullException( "У View'шки оказалась Data == null" );
 				}
 			}
 			finally

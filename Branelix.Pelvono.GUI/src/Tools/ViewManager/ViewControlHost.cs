@@ -66,12 +66,12 @@ namespace Branelix.Pelvono.GUI.Tools.ViewManager
         /// </summary>
         public void ShowDockedContent(object sender, EventArgs e)
         {
-            bool b = false;
+            bool becameVisible = false;
             if (DockHandler.IsFloat)
             {
                 if (!FloatContentVisible)
                 {
-                    b = true;
+                    becameVisible = true;
                     FloatContentVisible = true;
                 }
                 DockHandler.FloatPane.FloatWindow.Location = DockPanel.PointToScreen(new Point(0,0));
@@ -80,7 +80,7 @@ namespace Branelix.Pelvono.GUI.Tools.ViewManager
             Activate();
             
             // Refresh only when visibility changed, so the menu picks up the new icon.
-            if (b) DockHandler.DockManager.UpdateState();
+            if (becameVisible) DockHandler.DockManager.UpdateState();
         }
 
         /// <summary>
