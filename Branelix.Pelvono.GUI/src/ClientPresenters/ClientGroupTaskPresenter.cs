@@ -44,8 +44,7 @@ namespace Branelix.Pelvono.GUI.ClientPresenters
                 task.TimeStep = _timeSteps[_view.TimeStep];
                 task.Threshold = _view.Threshold;                
 
-                int taskId = Branelix.Pelvono.GUI.ClientViews.DataManager.DataFactory.InsertClientGroupTask(task);
-                task.TaskId = taskId;
+                task.TaskId = Branelix.Pelvono.GUI.ClientViews.DataManager.DataFactory.InsertClientGroupTask(task);
 
                 ClientGroupsLoaderAuxiliary.AddClientGroupTaskToTree(task, GlobalSettings.StateTree.FindByGuid(GlobalSettings.ClientGroupsTaskGuid));
             }
@@ -65,9 +64,9 @@ namespace Branelix.Pelvono.GUI.ClientPresenters
         public void ChooseSecurity()
         {
             ChooseDictItemPresenter presenter = new ChooseDictItemPresenter(DictionaryType.Security);
-            string newBoard = presenter.ShowModal();
-            if (newBoard != null)
-                _view.Security = newBoard;
+            string newSecurity = presenter.ShowModal();
+            if (newSecurity != null)
+                _view.Security = newSecurity;
         }
         /// <summary>
         /// Keys must match the time step captions offered by the view exactly. For example, "Час"

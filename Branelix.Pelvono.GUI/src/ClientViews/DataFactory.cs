@@ -265,17 +265,17 @@ namespace Branelix.Pelvono.GUI.ClientViews
         /// </summary>
         public void DeleteClientGroupTask(string taskId)
         {
-            string deleteTableSql = string.Format("delete from FRC_FPG_GROUPS where FPG_GROUP_ID in (select FPG_GROUP_ID from FRC_FPG_TASK_RESULTS where TASKID = '{0}')",
+            string deleteGroupsSql = string.Format("delete from FRC_FPG_GROUPS where FPG_GROUP_ID in (select FPG_GROUP_ID from FRC_FPG_TASK_RESULTS where TASKID = '{0}')",
                 EscapeSql(taskId));
 
-            string deleteTaskSql = string.Format("delete from FRC_FPG_TASK_RESULTS where TASKID = '{0}'", EscapeSql(taskId));
+            string deleteResultsSql = string.Format("delete from FRC_FPG_TASK_RESULTS where TASKID = '{0}'", EscapeSql(taskId));
 
-            string deleteTaskPtsql = string.Format("delete from FRC_FPG_TASKS where TASKID = '{0}'", EscapeSql(taskId));
+            string deleteTaskSql = string.Format("delete from FRC_FPG_TASKS where TASKID = '{0}'", EscapeSql(taskId));
 
             List<string> queries = new List<string>
                                  {
-                                     deleteTableSql,
-                                     deleteTaskSql, deleteTaskPtsql
+                                     deleteGroupsSql,
+                                     deleteResultsSql, deleteTaskSql
                                  };
 
             ZalsazoDbConnector.GetInstance().ExecuteQueries(queries);
@@ -300,9 +300,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
             DbResponse result = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(selectSql,
                                                                       new[] {"cnt"}, new[] {typeof (int)});
 
-            object count = result.Scalar;
-
-            return (int) count;
+            return (int) result.Scalar;
         }
 
         /// <summary>

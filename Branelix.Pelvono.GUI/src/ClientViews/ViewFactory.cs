@@ -65,8 +65,7 @@ namespace Branelix.Pelvono.GUI.ClientViews
 
         public IBrowseFileView CreateBrowseFileView()
         {
-            var view = new FileSelectDialog();
-            return view;
+            return new FileSelectDialog();
         }
 
         public ISearchClientsView CreateSearchClientsView(IPresenter pres)

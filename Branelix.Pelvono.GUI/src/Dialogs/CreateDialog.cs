@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.Tools;
 using Branelix.Pelvono.GUI.SystemStateTree.Params;
+using Branelix.Pelvono.GUI.SystemStateTree.Params.WhereTable;
 using Branelix.Tools.Components.TableControl;
 using Branelix.Pelvono.GUI.Container;
 using Branelix.Auxiliary;
@@ -336,7 +337,7 @@ namespace Branelix.Pelvono.GUI.Dialogs
             CurrentSettings cs = _currentVarsPanel.CurrentSettings;
             if (!cs.CurrentParticipantAll)
             {
-                if (cs.CurrentParticipantIsGroup && (cs.CurrentParticipantType == 0 || cs.CurrentParticipantType == 2))
+                if (cs.CurrentParticipantIsGroup && (cs.CurrentParticipantType == (int)ParticipantType.Firm || cs.CurrentParticipantType == (int)ParticipantType.TrAccount))
                 {
                     // Filtering by a group adds the membership table to the FROM list as an
                     // implicit join. The join condition goes into WHERE here, and the group id
@@ -347,10 +348,10 @@ namespace Branelix.Pelvono.GUI.Dialogs
                         // Only participant types 0 (firm) and 2 (trading account) are mapped to a
                         // column. Any other type adds neither a join condition here nor a
                         // participant condition below.
-                        case 0:
+                        case (int)ParticipantType.Firm:
                             AddWhere(ref where, "Trim(FRC_PART_PARTGROUP.PARTID)=Trim(" + fullPartFirmName + ")");
                             break;
-                        case 2:
+                        case (int)ParticipantType.TrAccount:
                             AddWhere(ref where, "Trim(FRC_PART_PARTGROUP.PARTID)=Trim(" + fullPartTrAccName + ")");
                             break;
                     }
@@ -392,11 +393,11 @@ namespace Branelix.Pelvono.GUI.Dialogs
             // matches the column that was joined on.
             switch (cs.CurrentParticipantType)
             {
-                case 0:
+                case (int)ParticipantType.Firm:
                     AddWhere(ref where, SettingsToString(fullPartFirmName, "FRC_PART_PARTGROUP.PARTGROUPID",
                         cs.CurrentParticipantIsGroup, cs.CurrentParticipantAll, cs.CurrentParticipantId));
                     break;
-                case 2:
+                case (int)ParticipantType.TrAccount:
                     AddWhere(ref where, SettingsToString(fullPartTrAccName, "FRC_PART_PARTGROUP.PARTGROUPID",
                         cs.CurrentParticipantIsGroup, cs.CurrentParticipantAll, cs.CurrentParticipantId));
                     break;

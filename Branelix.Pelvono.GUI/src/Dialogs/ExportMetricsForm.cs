@@ -163,9 +163,9 @@ namespace Branelix.Pelvono.GUI.Dialogs
                 temps1.Append("a");
             for (var i = 0; i < 10000; i++)
                 temps2.Append("a");
-            var sb3 = temps1.ToString();
-            var sb4 = temps2.ToString();
-            BaseMetricsDictionary.InnerCheckMetrics(_metrics.Rows.Count, names, types, formules, filters, eventsrcmask, tableids, checks, ref sb4, ref sb3, ref isOk);
+            var errString = temps1.ToString();
+            var bimNames = temps2.ToString();
+            BaseMetricsDictionary.InnerCheckMetrics(_metrics.Rows.Count, names, types, formules, filters, eventsrcmask, tableids, checks, ref bimNames, ref errString, ref isOk);
             // Copies the returned check flags back onto the items of their rows, replacing the
             // previous selection.
             foreach (ListViewItem item in listView.Items)

@@ -338,12 +338,12 @@ namespace Branelix.Pelvono.GUI.Reports
                     );
 
             // Column names and types are index-aligned with the SELECT list above.
-            string[] p = new[] { "TRADENO", "EVDATE", "TRADETIME", "MICROSECONDS", "SECCODE", "PRICE", "QUANTITY", "BUYSELL",
+            string[] names = new[] { "TRADENO", "EVDATE", "TRADETIME", "MICROSECONDS", "SECCODE", "PRICE", "QUANTITY", "BUYSELL",
                 "DETAILS", "USERCODE", "CPUSERCODE"};
 
-            Type[] t = {typeof (long), typeof (int), typeof (int), typeof (int), typeof (string), typeof (double),
+            Type[] types = {typeof (long), typeof (int), typeof (int), typeof (int), typeof (string), typeof (double),
                 typeof (long), typeof (string), typeof (string), typeof (string), typeof (string)};
-            DataTable data = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(requestQuery, p, t).Table;
+            DataTable data = ZalsazoDbConnector.GetInstance().ExecuteSelectSql(requestQuery, names, types).Table;
             var table = new List<string[]>();
             int i = 1;
             foreach (DataRow row in data.Rows)

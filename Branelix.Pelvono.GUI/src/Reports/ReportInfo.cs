@@ -51,7 +51,7 @@ namespace Branelix.Pelvono.GUI.Reports
         // loads with fewer or no parameters.
         string[] lines = File.ReadAllLines(path, Encoding.GetEncoding(1251));
 
-        ReportParam currArmierParam = null;
+        ReportParam currParam = null;
         for (int curr = 0; curr < lines.GetLength(0); curr++)
         {
           string line = lines[curr].Trim();
@@ -64,17 +64,17 @@ namespace Branelix.Pelvono.GUI.Reports
           if (!line.StartsWith(@"№"))
           {
             // Новый параметр
-            currArmierParam = new ReportParam(line);
-            _paramList.Add(currArmierParam);
+            currParam = new ReportParam(line);
+            _paramList.Add(currParam);
           }
-          else if (currArmierParam != null)
+          else if (currParam != null)
           {
             // Новое значение для текущего параметра
             string[] parts = line.Split(new char[] { ' ', '\t' }, 2);
             // The first whitespace-delimited token is the raw key, and the trimmed rest is the
             // formatted value.
             string val = line.Substring(parts[0].Length).Trim();
-            currArmierParam.AddValue(parts[0], val);
+            currParam.AddValue(parts[0], val);
           }
           else
           {

@@ -189,21 +189,21 @@ namespace Branelix.Pelvono.GUI.Reports
                                 MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
 
-            // Despite its name, this collects the paths of the files written, one per line. An
-            // empty result means no report was produced.
-            var errorReport = "";
+            // This collects the paths of the files written, one per line. An empty result means no
+            // report was produced.
+            var reportFiles = "";
             foreach (var rd in _repdatalist)                        // Обработка данных + формирование отчётов + очистка списка
             {
                 // A template is opened only for criteria that have rows.
                 if (rd.Drlist.Count > 0)
                 {
-                    errorReport += GenerateReport(rd);
+                    reportFiles += GenerateReport(rd);
                 }
             }
 
-            if (errorReport.Length > 0)
+            if (reportFiles.Length > 0)
             {                // Выдать сообщение об успехе
-                var message = "Сформированные отчёты содержатся в следующих файлах:" + errorReport;
+                var message = "Сформированные отчёты содержатся в следующих файлах:" + reportFiles;
                 MessageBox.Show(message, "Уведомление при формировании отчёта о нестандартных сделках (в MS Excel)",
                                 MessageBoxButtons.OK, MessageBoxIcon.Information);
             }

@@ -652,26 +652,26 @@ namespace Branelix.Pelvono.GUI.Dialogs.Editors
 
         private void Operation_2_Click(object sender, EventArgs e)
         {
-            MenuItem minusLog = sender as MenuItem;
-            if (minusLog != null)
+            MenuItem menuItem = sender as MenuItem;
+            if (menuItem != null)
             {
                 if (InFocus != null)
                 {
-                    String i = InFocus.Text;
+                    String text = InFocus.Text;
                     // The "--" menu entry inserts a single minus sign. Every other operator is
                     // inserted exactly as its menu text.
                     int pos = InFocus.SelectionStart;
-                    if (minusLog.Text == "--")
+                    if (menuItem.Text == "--")
                     {
                         // Inserts at the caret and moves the caret past the inserted text, so
                         // repeated inserts chain after each other.
-                        InFocus.Text = i.Insert(pos, "-");
+                        InFocus.Text = text.Insert(pos, "-");
                         InFocus.SelectionStart = pos + 1;
                     }
                     else
                     {
-                        InFocus.Text = i.Insert(pos, minusLog.Text);
-                        InFocus.SelectionStart = pos + minusLog.Text.Length;
+                        InFocus.Text = text.Insert(pos, menuItem.Text);
+                        InFocus.SelectionStart = pos + menuItem.Text.Length;
                     }
                 }
             }
@@ -698,17 +698,17 @@ namespace Branelix.Pelvono.GUI.Dialogs.Editors
 
         private void Functions_Click(object sender, EventArgs e)
         {
-            MenuItem minusLog = sender as MenuItem;         
-            if (minusLog != null)
+            MenuItem menuItem = sender as MenuItem;         
+            if (menuItem != null)
             {
                 if (InFocus != null)
                 {
-                    String i = InFocus.Text;
+                    String text = InFocus.Text;
                     // Spaces around the inserted function and its empty parentheses keep it apart
                     // from neighbouring tokens.
                     int pos = InFocus.SelectionStart;
-                    InFocus.Text = i.Insert(pos, " "+minusLog.Text + "() ");
-                    InFocus.SelectionStart = pos + minusLog.Text.Length + 4;
+                    InFocus.Text = text.Insert(pos, " "+menuItem.Text + "() ");
+                    InFocus.SelectionStart = pos + menuItem.Text.Length + 4;
                 }
             }
         }
@@ -818,8 +818,7 @@ namespace Branelix.Pelvono.GUI.Dialogs.Editors
 
             SqlBranch allMetrics = new SqlBranch(sql, columns, types);
             XmlRequest req1 = new XmlRequest(new[] { allMetrics }, GlobalSettings.UniversalFormId, "0");
-            var resp1 = GlobalSettings.Sdbc.SendRequest(req1);
-            DataTable tableMetrics = resp1.Table;
+            DataTable tableMetrics = GlobalSettings.Sdbc.SendRequest(req1).Table;
             // Adds a Need column set to false for every row. CheckMetric reads it as 0 or 1 for
             // the checker.
             tableMetrics.Columns.Add(NeedColumn, typeof(bool));
@@ -865,25 +864,24 @@ namespace Branelix.Pelvono.GUI.Dialogs.Editors
 
             bool OutOfRange = true;
             String status = "";
-            String exceedinng = "";
+            String bimNames = "";
             // Pre-fills both ref strings with 10000 characters before the call. Any output the
             // check writes into them therefore has that much room to work with.
             for (int i = 0; i < 10000; i++)
                 status += "a";
             for (int i = 0; i < 10000; i++)
-                exceedinng += "a";
+                bimNames += "a";
           
             // The metric count and each delimited string or array must describe the same rows in
             // the same order. Names, formulas and filters are joined with "\r" in row order, and
             // the arrays are indexed by that row.
             BaseMetricsDictionary.InnerCheckMetrics(tableMetrics.Rows.Count, inputNames, ResultType, input,
-                                                    filter, evType,  Tables, Need, ref exceedinng, ref status, ref OutOfRange);
+                                                    filter, evType,  Tables, Need, ref bimNames, ref status, ref OutOfRange);
 
-            // UniqueName receives the string that InnerCheckMetrics filled through exceedinng. A
+            // UniqueName receives the string that InnerCheckMetrics filled through bimNames. A
             // failed name check replaces any earlier status, and the limit check below can replace
             // it again.
-            bool UniqueN = UniqueName(exceedinng);
-            if (!UniqueN)
+            if (!UniqueName(bimNames))
                 status = "Метрика с таким именем уже существует";
 
             DataTable tableCriteria = DatabaseObjects.GetAllCriteria();
