@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using Branelix.Pelvono.GUI.DataFactory;
 using Branelix.Pelvono.GUI.Tools;
+using Branelix.Zalsazo.Client.Logic;
 
 namespace Branelix.Pelvono.GUI
 {
@@ -82,13 +83,13 @@ namespace Branelix.Pelvono.GUI
                 // An empty ReportParams becomes two double-quote characters, so the REPREP entry
                 // never carries an empty formula.
                 if (@"" == s) s = @"""""";
-                parambulider.Add((string)row["CritName"], 8, (string)row[FormulaColumn], (string)row[FilterColumn],
+                parambulider.Add((string)row["CritName"], (int)MetrType.Signal, (string)row[FormulaColumn], (string)row[FilterColumn],
                     (int)row[MaskColumn], 1, 1);
-                parambulider.Add((string)row["CritName"] + "MSGMSG", 1, (string)row["Message"], "", (int)row[MaskColumn],
+                parambulider.Add((string)row["CritName"] + "MSGMSG", (int)MetrType.String, (string)row["Message"], "", (int)row[MaskColumn],
                     1, 1);
-                parambulider.Add((string)row["CritName"] + "PRIORPRIOR", 3, (string)row["Priority"], "",
+                parambulider.Add((string)row["CritName"] + "PRIORPRIOR", (int)MetrType.Number, (string)row["Priority"], "",
                     (int)row[MaskColumn], 1, 1);
-                parambulider.Add((string)row["CritName"] + "REPREP", 1, s, "", (int)row[MaskColumn], 1, 1);
+                parambulider.Add((string)row["CritName"] + "REPREP", (int)MetrType.String, s, "", (int)row[MaskColumn], 1, 1);
             }
             bool state = false;
             int[] result = parambulider.Need; // - список, где все нули и только необходимые критерии имеют 1

@@ -126,12 +126,12 @@ namespace Branelix.Pelvono.GUI.Objects
         {
             var nameRow = new SimpleInputRow("Наименование", Name);
             var periodRow = new SimpleInputRow("Период", Period.ToString());
-            var megRow = new SimpleInputRow("Сообщение", Message);
+            var messageRow = new SimpleInputRow("Сообщение", Message);
             var filterRow = new SimpleInputRow("Фильтр", Filter);
             var formulaRow = new SimpleInputRow("Формула", Formula);
             var priorityRow = new SimpleInputRow("Приоритет", Priority);
 
-            ARowFormat[] rows = { nameRow, periodRow, megRow, filterRow, formulaRow, priorityRow };
+            ARowFormat[] rows = { nameRow, periodRow, messageRow, filterRow, formulaRow, priorityRow };
             DatObj = new PropertyTableData(rows);
 
             ModifyObjectGui.Data(this).NameColumnWidth = 100;

@@ -191,10 +191,10 @@ namespace Branelix.Pelvono.GUI.Objects
                 }          
             }
             // After saving, the metrics list node is told to reload, if that node exists.
-            SystemStateNode p = GlobalSettings.StateTree.FindByGuid(GlobalSettings.MetricsGuid);
-            if (p != null)
+            SystemStateNode metricsNode = GlobalSettings.StateTree.FindByGuid(GlobalSettings.MetricsGuid);
+            if (metricsNode != null)
             {
-                ((UpdatableTableData)p.Data).DataNeeded();
+                ((UpdatableTableData)metricsNode.Data).DataNeeded();
             }
         }
 

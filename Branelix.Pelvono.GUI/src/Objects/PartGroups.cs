@@ -5,6 +5,7 @@ using Branelix.Pelvono.GUI.Container;
 using Branelix.Pelvono.GUI.DataFactory;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.SystemStateTree.Params;
+using Branelix.Pelvono.GUI.SystemStateTree.Params.WhereTable;
 
 using System.Globalization;
 using Branelix.Pelvono.GUI.Tools;
@@ -50,8 +51,7 @@ namespace Branelix.Pelvono.GUI.Objects
             XmlRequest request = new XmlRequest(new[] { branch }, GlobalSettings.UniversalFormId, "0");
             DbResponse resp = GlobalSettings.Sdbc.SendRequest(request);
 
-            System.Data.DataTable firmTable = resp.Table;
-            System.Data.DataRow row = firmTable.Rows[0];
+            System.Data.DataRow row = resp.Table.Rows[0];
 
             _name = (string)row["Name"];
             _comment = (string)row["cComment"];
@@ -136,14 +136,14 @@ namespace Branelix.Pelvono.GUI.Objects
             }
 
             SystemStateNode parentNode = null;
-            TableParams ParTab = new TableParams();
+            TableParams tableParams = new TableParams();
             switch (_partType)
             {
-                case 0:
+                case (int)ParticipantType.Firm:
                     parentNode = GlobalSettings.StateTree.TreeRoot.FindByGuid(GlobalSettings.ParticipantsFirmGroupsGuid);
-                    ParTab.SqlAll = "select Part_PartGROUP_ID, null as ID, FRM.PARTCODE as ShortName, FRM.FirmName as FullName, FRM.Type, FRM.SUBTYPE as category from FRC_Part_PartGROUP "
+                    tableParams.SqlAll = "select Part_PartGROUP_ID, null as ID, FRM.PARTCODE as ShortName, FRM.FirmName as FullName, FRM.Type, FRM.SUBTYPE as category from FRC_Part_PartGROUP "
                     + "INNER JOIN  DD_FIRM frm on frm.PARTCODE = FRC_Part_PartGROUP.PARTID where PARTGROUPID=" + Id;
-                    ParTab.TableDescription.DataColumns = new[] 
+                    tableParams.TableDescription.DataColumns = new[] 
 							{
 								new TableColumn("Part_PartGROUP_ID", "Part_PartGROUP_ID", "System.Int32", true),
 								new TableColumn("ID", "ID", "System.Int32", true),
@@ -156,13 +156,13 @@ namespace Branelix.Pelvono.GUI.Objects
                 case 1:
                     parentNode = GlobalSettings.StateTree.TreeRoot.FindByGuid(GlobalSettings.ParticipantsGroupsGuid);
                     break;
-                case 2:
+                case (int)ParticipantType.TrAccount:
                     {
                         parentNode = GlobalSettings.StateTree.TreeRoot.FindByGuid(GlobalSettings.ParticipantsTrdAcctGroupsGuid);
                         string sql = "select Part_PartGROUP_ID, null as ID, acc.partcode, acc.FirmCode, acc.TrdAccType from FRC_Part_PartGROUP "+
                         "INNER JOIN DD_ACCOUNT acc on FRC_Part_PartGROUP.PARTID=acc.PartCODE where PARTGROUPID=" + Id;
-                    ParTab.SqlAll = sql;
-                     ParTab.TableDescription.DataColumns = new[] 
+                    tableParams.SqlAll = sql;
+                     tableParams.TableDescription.DataColumns = new[] 
 							{
 								new TableColumn("Part_PartGROUP_ID", "Part_PartGROUP_ID", "System.Int32", true),
 								new TableColumn("ID", "ID", "System.Int32", true),
@@ -197,21 +197,21 @@ namespace Branelix.Pelvono.GUI.Objects
                 index++;
             }
 
-            ParTab.FormId = GlobalSettings.UniversalFormId;
-            ParTab.Tag = Id.ToString(CultureInfo.InvariantCulture);
+            tableParams.FormId = GlobalSettings.UniversalFormId;
+            tableParams.Tag = Id.ToString(CultureInfo.InvariantCulture);
 
             if (nodeToSave == null)
             {
                 //Это новый обьект , нужно его добавить в дерево
                 nodeToSave = new SystemStateNode(_name, "Branelix.Pelvono.GUI.SystemStateTree.UpdatableTableData", "Branelix.Pelvono.GUI.Container.Viewers.TableView")
                 {
-                  ImageIndex = 7, EtalonParams = ParTab, RefreshTime = GlobalSettings.DefaultTableRefreshTime
+                  ImageIndex = 7, EtalonParams = tableParams, RefreshTime = GlobalSettings.DefaultTableRefreshTime
                 };
                 parentNode.AddNode(nodeToSave);
             }
             else
             {
-                nodeToSave.EtalonParams = ParTab;
+                nodeToSave.EtalonParams = tableParams;
             }
             nodeToSave.Rename(_name);
         }

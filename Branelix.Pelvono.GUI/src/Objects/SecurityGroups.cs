@@ -41,8 +41,7 @@ namespace Branelix.Pelvono.GUI.Objects
             XmlRequest request = new XmlRequest(new[] {branch}, GlobalSettings.UniversalFormId, "0");
             DbResponse resp = GlobalSettings.Sdbc.SendRequest(request);
 
-            DataTable firmTable = resp.Table;
-            DataRow row = firmTable.Rows[0];
+            DataRow row = resp.Table.Rows[0];
 
             _name = (string) row["Name"];
             _comment = (string) row["cComment"];
@@ -143,7 +142,7 @@ namespace Branelix.Pelvono.GUI.Objects
                 }
             }
 
-            TableParams ParTab = new TableParams
+            TableParams tableParams = new TableParams
                                      {
                                          FormId = GlobalSettings.UniversalFormId,
                                          SqlAll =
@@ -181,14 +180,14 @@ namespace Branelix.Pelvono.GUI.Objects
                 nodeToSave = new SystemStateNode(_name, "Branelix.Pelvono.GUI.SystemStateTree.UpdatableTableData", "Branelix.Pelvono.GUI.Container.Viewers.TableView")
                                  {
                                      ImageIndex = 10,
-                                     EtalonParams = ParTab,
+                                     EtalonParams = tableParams,
                                      RefreshTime = GlobalSettings.DefaultTableRefreshTime
                                  };
                 parentNode.AddNode(nodeToSave);
             }
             else
             {
-                nodeToSave.EtalonParams = ParTab;
+                nodeToSave.EtalonParams = tableParams;
             }
             nodeToSave.Rename(_name);
         }

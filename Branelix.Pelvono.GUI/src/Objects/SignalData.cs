@@ -344,14 +344,14 @@ namespace Branelix.Pelvono.GUI.Objects
         {
             Type[] types = { typeof(string), typeof(int), typeof(double) };
             string[] cols = { "SECCODE", "TRADECOUNT", "TRADESUM" };
-            string b = (GlobalSettings.Market.DirName != "EQ") ? string.Empty : "and secboard like 'EQ%'";
+            string boardFilter = (GlobalSettings.Market.DirName != "EQ") ? string.Empty : "and secboard like 'EQ%'";
             string sql =
                 string.Format(@"select t.seccode, count(1) as TRADECOUNT, sum(t.value) as TRADESUM from frc_tradesview t
 where evdate={0} and id<={1} and (firmcode='{2}' or cpfirmcode='{2}')
 {3} and t.TradeType='T'
 group by t.seccode
 order by  sum(t.value) desc",
-                              EvDateZalsazo, EvNo, EscapeSql(FirmCode), b);
+                              EvDateZalsazo, EvNo, EscapeSql(FirmCode), boardFilter);
             return LoadSql(sql, cols, types);
         }
 
@@ -359,7 +359,7 @@ order by  sum(t.value) desc",
         {
             Type[] types = { typeof(string), typeof(int), typeof(double) };
             string[] cols = { "FIRMID", "TRADECOUNT", "TRADESUM" };
-            string b = (GlobalSettings.Market.DirName != "EQ") ? string.Empty : "and secboard like 'EQ%'";
+            string boardFilter = (GlobalSettings.Market.DirName != "EQ") ? string.Empty : "and secboard like 'EQ%'";
             string sql =
                 string.Format(@"select firmcode as FIRMID, sum(cc) as TRADECOUNT, sum(sm) as TRADESUM
 from
@@ -375,7 +375,7 @@ where evdate={0} and id<={1} and t.seccode ='{2}'
 group by t.cpfirmcode
 )
 group by firmcode
-order by sum(sm) desc", EvDateZalsazo, EvNo, EscapeSql(SecCode), b);
+order by sum(sm) desc", EvDateZalsazo, EvNo, EscapeSql(SecCode), boardFilter);
             return LoadSql(sql, cols, types);
         }
 

@@ -602,17 +602,17 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
         //Парсим ответ через xml-файл
         private void ParseResponse(DbResponse xResp, XmlRequest xReq)
         {
-            var oldWData = xResp.GetTable(xReq.Sql[0].TableName);
-            var oldOData = xResp.GetTable(xReq.Sql[1].TableName);
-            var oldTData = xResp.GetTable(xReq.Sql[2].TableName);
+            var wT = xResp.GetTable(xReq.Sql[0].TableName);
+            var oT = xResp.GetTable(xReq.Sql[1].TableName);
+            var tT = xResp.GetTable(xReq.Sql[2].TableName);
 
             // The new rows are replayed before they are added to history, so the matching state
             // continues from the last load and is not rebuilt.
-            ParseTables(oldWData, oldOData, oldTData, 0);
+            ParseTables(wT, oT, tT, 0);
 
-            AddToHistory(_orderHistory, oldOData);
-            AddToHistory(_tradeHistory, oldTData);
-            AddToHistory(_withDrawHistory, oldWData);
+            AddToHistory(_orderHistory, oT);
+            AddToHistory(_tradeHistory, tT);
+            AddToHistory(_withDrawHistory, wT);
         }
         
         public void ReInitialise()

@@ -152,7 +152,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Data
 
         myChartParams.SeriesArr = new Series[] { new Series(myChartParams.Tables[0].Columns[index].SysName, "1", 0, true) };
 
-        myChartParams.SeriesArr[0].Gist = 1;
+        myChartParams.SeriesArr[0].Gist = Series.GistVert;
         myChartParams.SeriesArr[0].ColorC = 2;
         myChartParams.SeriesArr[0].ColorF = 3;
         myChartParams.SeriesArr[0].Panel = 0;

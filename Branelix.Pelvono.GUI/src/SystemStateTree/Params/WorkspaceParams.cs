@@ -26,8 +26,8 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Params
 		{
 			for (int viewerIdx = 0; viewerIdx < Viewers.Count; viewerIdx++)
 			{
-				ViewerInfo vWinI = (ViewerInfo)Viewers[viewerIdx];
-				if (vWinI.NodeGuid == nodeGuid)
+				ViewerInfo viewerInfo = (ViewerInfo)Viewers[viewerIdx];
+				if (viewerInfo.NodeGuid == nodeGuid)
 				{
 					if (insertEmptyControlInstead)
 					{
@@ -39,9 +39,9 @@ namespace Branelix.Pelvono.GUI.SystemStateTree.Params
 							SystemMessage.ShowError("Возникла ошибка при работе с конфигурацией программы!");
 							throw new CError("Логическая ошибка: отсутствует обязательное поле в дереве (EmptyGuid)");
 						}
-						vWinI.NodeGuid = GlobalSettings.EmptyViewGuid;
-						vWinI.Params = new ScalarParams();
-						empty.Params.CopyTo(vWinI.Params);
+						viewerInfo.NodeGuid = GlobalSettings.EmptyViewGuid;
+						viewerInfo.Params = new ScalarParams();
+						empty.Params.CopyTo(viewerInfo.Params);
 					}
 					else
 					{
