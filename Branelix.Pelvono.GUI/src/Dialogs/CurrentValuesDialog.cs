@@ -9,6 +9,7 @@ using Branelix.Auxiliary;
 using Branelix.Pelvono.GUI.Container;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.SystemStateTree.Data;
+using Branelix.Pelvono.GUI.SystemStateTree.Params.WhereTable;
 using Branelix.Pelvono.GUI.Tools;
 using log4net;
 
@@ -417,17 +418,17 @@ namespace Branelix.Pelvono.GUI.Dialogs
 						_currentSettings.CurrentParticipantName = text;
 						_currentSettings.CurrentParticipantIsGroup = t.IsGroup;
 						_currentSettings.CurrentParticipantAll = false;
-						// The tab chosen sets the participant type: firms and firm groups give 0,
-						// trading accounts and their groups give 2.
+						// The tab chosen sets the participant type: firms and firm groups give Firm,
+						// trading accounts and their groups give TrAccount.
 						switch(t.Index)
 						{
 							case 0:
 							case 2:
-								_currentSettings.CurrentParticipantType = 0;
+								_currentSettings.CurrentParticipantType = (int)ParticipantType.Firm;
 								break;
 							case 1:
 							case 3:
-								_currentSettings.CurrentParticipantType = 2;
+								_currentSettings.CurrentParticipantType = (int)ParticipantType.TrAccount;
 								break;
 						}
 						break;

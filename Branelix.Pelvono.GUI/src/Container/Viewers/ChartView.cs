@@ -406,9 +406,9 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 
 			// Gist 0 is an ordinary point/line series, 1 a vertical histogram and 2 a horizontal
 			// one; Candle 1 adds candle markers on top.
-			if (ser.Gist == 0)
+			if (ser.Gist == Series.GistNo)
 			{
-				if (ser.Candle == 0)
+				if (ser.Candle == Series.CandleNo)
 				{
 					series = series + " X=Filtered_" + name + "_XName Y=Filtered_" + name + "_YName LC=" + ser.ColorLc +
 					         " W=" + ser.WidthW +
@@ -430,20 +430,20 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 					series = series + " TT=TT_" + name;
 				}
 			}
-			if (ser.Gist == 2)
+			if (ser.Gist == Series.GistHoriz)
 			{
 				Chart.DataLine("#HorizHist = detailed");
 				Chart.DataLine(let + " byte " + tablename + "_InvColorFilter=1-" + tablename + "_colorFilter");
 				series = series + " C=" + name + "_color HW=" + ser.XName + " Y=" + ser.YName + " HS=" + tablename + "_InvColorFilter";
 			}
-			if (ser.Gist == 1)
+			if (ser.Gist == Series.GistVert)
 			{
 				Chart.DataLine("#VertHist = detailed");
 				Chart.DataLine(let + " byte " + tablename + "_InvColorFilter=1-" + tablename + "_colorFilter");
 				series = series + " C=" + name + "_color X=" + ser.XName + " HW=" + ser.YName + " HS=" + tablename + "_InvColorFilter";
 			}
 
-			if (ser.Candle == 1)
+			if (ser.Candle == Series.CandleSimple)
 			{
 				series = series + " MS=3 ML=0 MC=" + ser.YName + " X=" + ser.XName;
 			}
@@ -456,20 +456,20 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 			}
 			else
 			{
-				if (ser.Gist == 0 && ser.Candle == 0)
+				if (ser.Gist == Series.GistNo && ser.Candle == Series.CandleNo)
 				{
 					if (!change)
 						Chart.DataLine("#Let text TR_" + name + "=Format(\"X=%g\"," + ser.XName + ")&\"\\n\"&Format(\"Y=%g\","
 						               + ser.YName + ")");
 					series = series + " TR=TR_" + name;
 				}
-				if (ser.Gist == 1)
+				if (ser.Gist == Series.GistVert)
 				{
 					if (!change)
 						Chart.DataLine("#Let text TR_" + name + "=\"Значение: \"&" + ser.XName);
 					series = series + " TR=TR_" + name;
 				}
-				if (ser.Gist == 2)
+				if (ser.Gist == Series.GistHoriz)
 				{
 					if (!change)
 						Chart.DataLine("#Let text TR_" + name + "=\"Значение: \"&" + ser.YName);
@@ -508,9 +508,9 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 			if (!legendText.Equals(""))
 			{
 				string add;
-				if (ser.Gist == 0)
+				if (ser.Gist == Series.GistNo)
 				{
-					if (ser.Candle == 0)
+					if (ser.Candle == Series.CandleNo)
 					{
 						if (ser.Fd > 0)
 							add = "#Legend  C=" + legendColor +

@@ -288,7 +288,7 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 			newChartParams.SeriesArr[2].WidthLw = 0;
 			newChartParams.SeriesArr[2].Panel = 1;
 			newChartParams.SeriesArr[2].Legend = @"Объёмы сделок";
-			newChartParams.SeriesArr[2].Candle = 1;
+			newChartParams.SeriesArr[2].Candle = Series.CandleSimple;
 			newChartParams.SeriesArr[2].ColorC = 15;
 			newChartParams.SeriesArr[2].Tr = @"""[CandleLeft%XT]--[CandleRight%XT]\n"+
 				@"Суммарный объём=[CandleHigh]\n"+@"Число сделок=[CandleCount]""";
