@@ -41,31 +41,31 @@ namespace Branelix.Pelvono.GUI
         /// вычисляет какие мерики нам нужны
         /// </summary>
         /// <param name="critList"></param>
-        /// <param name="officialPrioriry"></param>
+        /// <param name="officialPriority"></param>
         /// <returns></returns>
-        public static IEnumerable<int> GetUsedMetrics(IEnumerable critList, bool officialPrioriry)
+        public static IEnumerable<int> GetUsedMetrics(IEnumerable critList, bool officialPriority)
         {
-            return GetUsedMetrics(ObjectToInt(critList), officialPrioriry);
+            return GetUsedMetrics(ObjectToInt(critList), officialPriority);
         }
 
         /// <summary>
         /// Вычисляет какие метрики нам нужны
         /// </summary>
         /// <param name="critList"></param>
-        /// <param name="officialPrioriry"></param>
+        /// <param name="officialPriority"></param>
         /// <returns></returns>
-        public static IEnumerable<int> GetUsedMetrics(IEnumerable<int> critList, bool officialPrioriry)
+        public static IEnumerable<int> GetUsedMetrics(IEnumerable<int> critList, bool officialPriority)
         {
             // Metrics are added first with need 0, so result[0..metricIds.Count-1] lines up with
             // metricIds. Criteria entries follow after them, which is why the final loop stops at
             // metricIds.Count.
-            DataTable table = LoadAllMetrics(officialPrioriry); //Таблица критериев
-            var parambulider = new MetricsParamBuilder(); //Создаем параметры
+            DataTable table = LoadAllMetrics(officialPriority); //Таблица критериев
+            var paramBuilder = new MetricsParamBuilder(); //Создаем параметры
             var metricIds = new List<int>();
             foreach (DataRow row in table.Rows)
             {
                 // Добавляем критерии в параметры
-                parambulider.Add((string)row[MetricName], (int)row[ResultType],
+                paramBuilder.Add((string)row[MetricName], (int)row[ResultType],
                     (string)row[FormulaColumn], (string)row[FilterColumn], (int)row[MaskColumn],
                     (int)row[TableId], 0);
                 metricIds.Add((int)row[IdColumn]);
@@ -83,16 +83,16 @@ namespace Branelix.Pelvono.GUI
                 // An empty ReportParams becomes two double-quote characters, so the REPREP entry
                 // never carries an empty formula.
                 if (@"" == s) s = @"""""";
-                parambulider.Add((string)row["CritName"], (int)MetrType.Signal, (string)row[FormulaColumn], (string)row[FilterColumn],
+                paramBuilder.Add((string)row["CritName"], (int)MetrType.Signal, (string)row[FormulaColumn], (string)row[FilterColumn],
                     (int)row[MaskColumn], 1, 1);
-                parambulider.Add((string)row["CritName"] + "MSGMSG", (int)MetrType.String, (string)row["Message"], "", (int)row[MaskColumn],
+                paramBuilder.Add((string)row["CritName"] + "MSGMSG", (int)MetrType.String, (string)row["Message"], "", (int)row[MaskColumn],
                     1, 1);
-                parambulider.Add((string)row["CritName"] + "PRIORPRIOR", (int)MetrType.Number, (string)row["Priority"], "",
+                paramBuilder.Add((string)row["CritName"] + "PRIORPRIOR", (int)MetrType.Number, (string)row["Priority"], "",
                     (int)row[MaskColumn], 1, 1);
-                parambulider.Add((string)row["CritName"] + "REPREP", (int)MetrType.String, s, "", (int)row[MaskColumn], 1, 1);
+                paramBuilder.Add((string)row["CritName"] + "REPREP", (int)MetrType.String, s, "", (int)row[MaskColumn], 1, 1);
             }
             bool state = false;
-            int[] result = parambulider.Need; // - список, где все нули и только необходимые критерии имеют 1
+            int[] result = paramBuilder.Need; // - список, где все нули и только необходимые критерии имеют 1
             var nameList = "";
             var formulaList = "";
             for (int i = 0; i < 10000; i++)
@@ -102,7 +102,7 @@ namespace Branelix.Pelvono.GUI
             }
             // result is passed as an array, so the flags can be set in place and are read back
             // below.
-            BaseMetricsDictionary.InnerCheckMetrics(parambulider, result, ref formulaList,
+            BaseMetricsDictionary.InnerCheckMetrics(paramBuilder, result, ref formulaList,
                 ref nameList, ref state);
             // On failure nameList carries the error text used as the exception message.
             if (!state) // Если какой-то критерий не корректен - ругаемся и сообщаем тексом ошибки.
@@ -114,11 +114,11 @@ namespace Branelix.Pelvono.GUI
             return aList;
         }
 
-        private static DataTable LoadAllMetrics(bool officialPrioriry)
+        private static DataTable LoadAllMetrics(bool officialPriority)
         {
-            // With officialPrioriry set, official metrics sort first. This row order fixes both
+            // With officialPriority set, official metrics sort first. This row order fixes both
             // the index order in metricIds and the order of the returned ids.
-            string priority = officialPrioriry ? "DESC" : "";
+            string priority = officialPriority ? "DESC" : "";
             // The placeholders are not in order: {8} is the user id inside WHERE, and {9} and {10}
             // continue the column list.
             string sql = string.Format(@"SELECT {0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {9}, {10} FROM FRC_METRICS WHERE AuthorID = {8} or is_official>0 ORDER BY is_official {11}",

@@ -47,9 +47,9 @@ namespace Branelix.Pelvono.GUI.Objects
 
             Type str = typeof (string);
             Type it = typeof (int);
-            string[] filds = { "Name", "cComment", "Filter" };
+            string[] fields = { "Name", "cComment", "Filter" };
 
-            var sql1 = new SqlBranch(sql, filds, new[] {str, str, str});
+            var sql1 = new SqlBranch(sql, fields, new[] {str, str, str});
 
             var req = new XmlRequest(new[] {sql1}, GlobalSettings.UniversalFormId, "0");
             try

@@ -57,9 +57,9 @@ namespace Branelix.Pelvono.GUI.Objects
 
             Type str = typeof (string);
             Type it = typeof (int);
-            string[] filds = { "TableID", "MetricName", "cComment", "EvType", "Filter", "Formula", "ResultType", "Format", "Category", "is_official", "is_blocked" };
+            string[] fields = { "TableID", "MetricName", "cComment", "EvType", "Filter", "Formula", "ResultType", "Format", "Category", "is_official", "is_blocked" };
 
-            var sql1 = new SqlBranch(sql, filds, new[] { it, str, str, str, str, str, it , str, str, it, it });
+            var sql1 = new SqlBranch(sql, fields, new[] { it, str, str, str, str, str, it , str, str, it, it });
 
             var req = new XmlRequest(new[] { sql1 }, GlobalSettings.UniversalFormId, "0");
            

@@ -687,7 +687,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
                     string mName = (string)((object[])dbRes.Array)[1];
                     string csType = (string)((object[])dbRes.Array)[2];
                     requestInfo.Add(new Column(mName, colName, csType, false, false));
-                    var newServie = new Series("DATETIME", colName, 0, true)
+                    var newSeries = new Series("DATETIME", colName, 0, true)
                     {
                         ColorC = i + 1,
                         ColorF = i + 1,
@@ -697,7 +697,7 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
                         Table = 0
                     };
                     // Добавляем серию в нужные таблицы
-                    seriesList.Add(newServie);
+                    seriesList.Add(newSeries);
                     requestString = requestString + ", " + colName;
                 }
                 catch (DbXmlRequestError exDb)
