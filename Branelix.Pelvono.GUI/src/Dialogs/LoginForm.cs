@@ -51,11 +51,11 @@ namespace Branelix.Pelvono.GUI.Dialogs
         /// Reads an integer from appSettings; any missing or non-numeric value yields -1, so
         /// callers must treat -1 as "not configured".
         /// </summary>
-        private int v(string p)
+        private int IntSetting(string key)
         {
             try
             {
-                return int.Parse(ConfigurationManager.AppSettings[p]);
+                return int.Parse(ConfigurationManager.AppSettings[key]);
             }
             catch (Exception)
             {
@@ -197,8 +197,7 @@ namespace Branelix.Pelvono.GUI.Dialogs
             try
             {
                 string sql = string.Format(@"begin pelvono.CheckUser('{0}'); end;", (_uLogin.Text ?? string.Empty).Replace("'", "''"));
-                var sdbc = ZalsazoDbConnector.GetInstance();
-                sdbc.ExecuteQueries(new List<string> { sql });
+                ZalsazoDbConnector.GetInstance().ExecuteQueries(new List<string> { sql });
             }
             catch (Exception ex)
             {
@@ -237,11 +236,11 @@ namespace Branelix.Pelvono.GUI.Dialogs
             GlobalSettings.DbConnector = ConfigurationManager.AppSettings["DbConnector"];
             GlobalSettings.OraSid = ConfigurationManager.AppSettings["OraSID"];
             // Each of these becomes -1 when the appSettings key is absent or not an integer.
-            GlobalSettings.SpreadRecNum = v("SpreadRecNum");
-            GlobalSettings.DefaultGraphRefreshTime = v("GraphRefreshTime");
-            GlobalSettings.DefaultTableMaxRecords = v("TableMaxRecords");
-            GlobalSettings.DefaultTableRefreshTime = v("TableRefreshTime");
-            GlobalSettings.DefaultGraphMaxPoints = v("GraphMaxPoints");
+            GlobalSettings.SpreadRecNum = IntSetting("SpreadRecNum");
+            GlobalSettings.DefaultGraphRefreshTime = IntSetting("GraphRefreshTime");
+            GlobalSettings.DefaultTableMaxRecords = IntSetting("TableMaxRecords");
+            GlobalSettings.DefaultTableRefreshTime = IntSetting("TableRefreshTime");
+            GlobalSettings.DefaultGraphMaxPoints = IntSetting("GraphMaxPoints");
             GlobalSettings.PreLoginUrl = _settings.LoginUrl;
             GlobalSettings.LoginSendUrl = _settings.LoginSendUrl;
             GlobalSettings.RequestSendUrl = _settings.RequestSendUrl;

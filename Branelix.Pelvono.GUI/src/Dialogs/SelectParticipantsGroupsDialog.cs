@@ -103,9 +103,7 @@ namespace Branelix.Pelvono.GUI.Dialogs
             }
           }
 
-          string[] groups = groupNumberListWithoutCopy.ToArray();
-
-          _currentSettings.CurrentParticipantsGroups = groups;
+          _currentSettings.CurrentParticipantsGroups = groupNumberListWithoutCopy.ToArray();
 
           if (!_isRestFinalTable && participantsNumberList.Count > 0) {
             _currentSettings.CurrentParticipant = participantsNumberList[0];
@@ -143,20 +141,16 @@ namespace Branelix.Pelvono.GUI.Dialogs
       var conditions = new List<string>();
       if (clientCode != "") {
         // COALESCE lets rows with a NULL column still be compared to the LIKE pattern.
-        string cc = @"COALESCE(CLIENTCODE,'') like '%" + EscapeSqlLiteral(clientCode) + "%' ";
-        conditions.Add(cc);
+        conditions.Add(@"COALESCE(CLIENTCODE,'') like '%" + EscapeSqlLiteral(clientCode) + "%' ");
       }
       if (userDetails != "") {
-        string ud = @"COALESCE(USERDETAILS,'') like '%" + EscapeSqlLiteral(userDetails) + "%' ";
-        conditions.Add(ud);
+        conditions.Add(@"COALESCE(USERDETAILS,'') like '%" + EscapeSqlLiteral(userDetails) + "%' ");
       }
       if (firmName != "") {
-        string fn = @"COALESCE(FIRMNAME,'') like '%" + EscapeSqlLiteral(firmName) + "%' ";
-        conditions.Add(fn);
+        conditions.Add(@"COALESCE(FIRMNAME,'') like '%" + EscapeSqlLiteral(firmName) + "%' ");
       }
       if (firmId != "") {
-        string fi = @"COALESCE(FIRMID,'') like '%" + EscapeSqlLiteral(firmId) + "%' ";
-        conditions.Add(fi);
+        conditions.Add(@"COALESCE(FIRMID,'') like '%" + EscapeSqlLiteral(firmId) + "%' ");
       }
 
       string where = String.Join(" and ", conditions.ToArray());
@@ -177,8 +171,7 @@ namespace Branelix.Pelvono.GUI.Dialogs
       Log.Info("SQL GROUPS = " + queryTable);
 
       try {
-        var dr = GlobalSettings.Sdbc.SendRequest(query2Send);
-        DataTable dt = dr.Table;
+        DataTable dt = GlobalSettings.Sdbc.SendRequest(query2Send).Table;
           participantsDataGridView.DataSource = dt;
           participantsDataGridView.Refresh();
 

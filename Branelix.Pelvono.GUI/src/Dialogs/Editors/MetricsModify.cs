@@ -86,18 +86,18 @@ namespace Branelix.Pelvono.GUI.Dialogs.Editors
         /// </summary>
         private void InitCategory()
         {
-            SqlBranch sqlCrit;
+            SqlBranch sql;
             DbResponse response;
-            DataTable okTable1;
-            sqlCrit = new SqlBranch("SELECT Category FROM FRC_METRICS where AuthorID="
+            DataTable table;
+            sql = new SqlBranch("SELECT Category FROM FRC_METRICS where AuthorID="
                 + GlobalSettings.UserId
                 + " or is_official>0 group by Category order by Category", new string[] { "Category" }, new System.Type[] { typeof(string) });
-            response = GlobalSettings.Sdbc.SendRequest(new XmlRequest(sqlCrit, GlobalSettings.UniversalFormId));
-            okTable1 = response.Table;
+            response = GlobalSettings.Sdbc.SendRequest(new XmlRequest(sql, GlobalSettings.UniversalFormId));
+            table = response.Table;
             _comboBoxCategory.Items.Clear();
-            for (int i = 0; i < okTable1.Rows.Count; i++)
+            for (int i = 0; i < table.Rows.Count; i++)
             {
-                _comboBoxCategory.Items.Add(okTable1.Rows[i]["Category"]);
+                _comboBoxCategory.Items.Add(table.Rows[i]["Category"]);
             }
         }
 
@@ -461,7 +461,7 @@ SELECT FRC_CRITERIA.CRITNAME , Formula || ' ' || Message || ' ' || Filter as src
                 new[] { typeString, typeString }
                 );
 
-            DataTable okTable1 = response.Table;
+            DataTable tableCriteria = response.Table;
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
             string metricName = connector.ExecuteString(
@@ -470,22 +470,21 @@ SELECT FRC_CRITERIA.CRITNAME , Formula || ' ' || Message || ' ' || Filter as src
                       where METRICS_ID={0} and UserId={1}
                     ", idValue, GlobalSettings.UserId));
 
-            if (okTable1.Rows.Count >= 1)
+            if (tableCriteria.Rows.Count >= 1)
             {
-                bool hasmetrics = false;
+                bool usedInCriteria = false;
                 sb.AppendLine("Данная метрика " + metricName + " используется в критериях:");
                 sb.AppendLine("");
-                foreach (DataRow row in okTable1.Rows)
+                foreach (DataRow row in tableCriteria.Rows)
                 {
                     if (IsContain(row[1].ToString(), metricName))
                     {
-                        string s = "\t" + row[0];
-                        sb.AppendLine(s);
-                        hasmetrics = true;
+                        sb.AppendLine("\t" + row[0]);
+                        usedInCriteria = true;
                     }
                 }
 
-                if (hasmetrics)
+                if (usedInCriteria)
                 {
                     sb.AppendLine("");
                     sb.AppendLine("Чтобы удалить метрику, на нее не должен ссылаться ни один критерий.");
@@ -563,17 +562,16 @@ SELECT FRC_CRITERIA.CRITNAME , Formula || ' ' || Message || ' ' || Filter as src
             string newName = _textBoxName.Text;
 
             // "not is_official<>0" keeps only the user's non-official metrics.
-            SqlBranch sqlCrit = new SqlBranch(("SELECT MetricName FROM FRC_METRICS WHERE not is_official<>0 and UserId=" + GlobalSettings.UserId.ToString()), new string[] { MetricName }, new System.Type[] { typeof(string) });
+            SqlBranch sqlBranch = new SqlBranch(("SELECT MetricName FROM FRC_METRICS WHERE not is_official<>0 and UserId=" + GlobalSettings.UserId.ToString()), new string[] { MetricName }, new System.Type[] { typeof(string) });
 
-            XmlRequest request = new XmlRequest(new SqlBranch[] { sqlCrit }, GlobalSettings.UniversalFormId, "0");
-            DataTable okTable = new DataTable();
+            XmlRequest request = new XmlRequest(new SqlBranch[] { sqlBranch }, GlobalSettings.UniversalFormId, "0");
+            DataTable table = new DataTable();
             int count = 0;
             try
             {
                 IDbConnector connector = Branelix.Pelvono.GUI.DataFactory.ZalsazoDbConnector.GetInstance();
-                DbResponse response = connector.SendRequest(request);
-                okTable = response.Table;
-                count = okTable.Rows.Count;
+                table = connector.SendRequest(request).Table;
+                count = table.Rows.Count;
             }
             catch (Exception)
             {
@@ -584,7 +582,7 @@ SELECT FRC_CRITERIA.CRITNAME , Formula || ' ' || Message || ' ' || Filter as src
 
             List<string> metricNames = new List<string>();
             for (int i = 0; i < count; i++)
-                metricNames.Add((string)okTable.Rows[i][0]);
+                metricNames.Add((string)table.Rows[i][0]);
 
             foreach (string name in bim)
                 metricNames.Add(name);

@@ -56,8 +56,7 @@ namespace Branelix.Pelvono.GUI.Dialogs.Editors
 
 			// objectType needs a public parameterless constructor and must derive from
 			// ClObj.ModifyObject. Otherwise Invoke on a null ConstructorInfo or the cast throws.
-			ConstructorInfo c = objectType.GetConstructor(System.Type.EmptyTypes);		
-			MModifyObject = (ClObj.ModifyObject) c.Invoke(null); 
+			MModifyObject = (ClObj.ModifyObject) objectType.GetConstructor(System.Type.EmptyTypes).Invoke(null); 
 
 			ModifyObjectGui.Data(MModifyObject).AttachToPropertyTable(_propertyTable);
 
