@@ -29,9 +29,9 @@ namespace Branelix.Auxiliary
             int begPos = 0,
                 endPos = 0;
 
-            // Each pass reads the text between the next ')' and the nearest '(' before it, so only innermost pairs
-            // such as "(PROTOCOL = TCP)" produce entries. Outer headers like "(DESCRIPTION =" are
-            // skipped because the ')' found belongs to an inner pair.
+            // Each pass reads the text between the next ')' and the nearest '(' before it, so only
+            // innermost pairs such as "(PROTOCOL = TCP)" produce entries. Outer headers like
+            // "(DESCRIPTION =" are skipped because the ')' found belongs to an inner pair.
             while (begPos >= 0 && endPos >= 0)
             {
                 begPos = sid.IndexOf('(', endPos);

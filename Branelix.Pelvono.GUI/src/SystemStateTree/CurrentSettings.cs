@@ -53,8 +53,6 @@ namespace Branelix.Pelvono.GUI.SystemStateTree
                     return "<Все>";
                 if (!IsRestsFinal && CurrentParticipantsAll)
                     return "<Все>";
-                if (IsRestsFinal && CurrentParticipantsGroups.Length == 0)
-                    return "<Все>";
 
                 string groups = string.Join(", ", CurrentParticipantsGroups);
                 return IsRestsFinal ? groups : CurrentParticipant;

@@ -41,7 +41,7 @@ namespace Branelix.Tools.Components.PropertyTable.RowFormats {
     public override void ApplyFormat() {
       base.ApplyFormat();
       GridStyleInfo valueCell = ValueCell;
-      if (null == valueCell || null == MRoot || null == MRoot.LinkedControl)
+      if (null == valueCell)
         return;
 
       // The checked and unchecked values are set on the shared table style, so every check box row
