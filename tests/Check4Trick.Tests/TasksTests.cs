@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Branelix.Auxiliary;
 using Branelix.Pelvono.GUI.DataFactory;
+using Branelix.Pelvono.GUI.Dialogs;
 using Branelix.Pelvono.GUI.Dialogs.MenuActionForms;
 using Branelix.Pelvono.GUI.Objects;
 using Branelix.Pelvono.GUI.Tools;
@@ -74,19 +75,22 @@ namespace Check4Trick.Tests
         public void ExportedMetricsImportBackOverChangedAndDeletedOnes()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
-            const string all = "SELECT MetricName, TableID, cComment, EvType, Filter, Formula, Format, RESULTTYPE, Category FROM FRC_METRICS ORDER BY MetricName";
-            string[] columns = {"MetricName", "TableID", "cComment", "EvType", "Filter", "Formula", "Format", "RESULTTYPE", "Category"};
+            const string all = "SELECT MetricName, AuthorID, TableID, cComment, EvType, Filter, Formula, Format, RESULTTYPE, Category FROM FRC_METRICS ORDER BY MetricName, AuthorID";
+            string[] columns = {"MetricName", "AuthorID", "TableID", "cComment", "EvType", "Filter", "Formula", "Format", "RESULTTYPE", "Category"};
             // Two metrics of the user's own, after the sample's rows and before them by name.
             string insert = "INSERT INTO FRC_METRICS (Metrics_ID, AuthorID, UserID, MetricName, TableID, EvType, Filter, Formula, Format, cComment, ResultType, Category) VALUES (FRC_Metrics_seq.NextVal, " +
                 GlobalSettings.UserId + ", " + GlobalSettings.UserId + ", ";
             GlobalSettings.Sdbc.ExecuteQueries(new[]
             {
                 insert + "'AskPrice', 1, '4', 'Цена > 0', 'Цена', '0.00', 'Цена & <лучшая>', 7, 'Цена')",
-                insert + "'AskVolume', 1, '4', '', 'Количество*10', '0', 'Объём', 6, 'Объём')"
+                insert + "'AskVolume', 1, '4', '', 'Количество*10', '0', 'Объём', 6, 'Объём')",
+                // Another user's metric of the same name, which the import leaves as it is.
+                insert.Replace(GlobalSettings.UserId + ", ", "1, ") + "'AskPrice', 1, '4', '', 'Цена*2', '0', 'Чужая', 7, 'Цена')"
             });
             try
             {
                 var before = TestProgram.Select(all, columns).Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).ToList();
+                string[] checkedNames = null;
 
                 Answering(ImportExportProvider.ExportMetrics, work: form =>
                 {
@@ -95,12 +99,13 @@ namespace Check4Trick.Tests
                     Call(list, "OnColumnClick", new ColumnClickEventArgs(0));
                     foreach (ListViewItem item in list.Items)
                         item.Checked = item.Text.StartsWith("Ask");
+                    checkedNames = ((ExportMetricsForm) form).GetCheckedNames;
                     form.Controls.OfType<TextBox>().Single().Text = file;
                     form.DialogResult = DialogResult.OK;
                 });
                 GlobalSettings.Sdbc.ExecuteQueries(new[]
                 {
-                    "UPDATE FRC_METRICS SET Formula = 'Цена*100', cComment = '' WHERE MetricName = 'AskPrice'",
+                    "UPDATE FRC_METRICS SET Formula = 'Цена*100', cComment = '' WHERE MetricName = 'AskPrice' AND AuthorID = " + GlobalSettings.UserId,
                     "DELETE FROM FRC_METRICS WHERE MetricName = 'AskVolume'"
                 });
                 Answering(ImportExportProvider.ImportMetrics, work: form =>
@@ -109,6 +114,7 @@ namespace Check4Trick.Tests
                     ((Button) form.AcceptButton).PerformClick();
                 });
 
+                Assert.Equal(new[] {"AskPrice", "AskVolume"}, checkedNames);
                 Assert.Equal(before, TestProgram.Select(all, columns).Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).ToList());
             }
             finally

@@ -108,15 +108,15 @@ namespace Branelix.Pelvono.GUI.DataFactory
 					// 7 RESULTTYPE, 8 Category.
 					DataRow currRow = frm.LoadedMetrics.Rows[frm.MetricIndicesToImport[i]];
 					string sql;
-					// An existing name is updated by MetricName, and the current user becomes both
-					// AuthorID and UserID.
+					// An existing name is one of the current user's metrics (GetAllMetrics), so it is
+					// updated by MetricName and AuthorID, and the current user becomes UserID too.
 					if (frm.ExistingMetricsIdices.Contains(frm.MetricIndicesToImport[i]))
 					{
 						// Эта метрика уже существует в БД - updatим.
 						sql = String.Format(
 							"UPDATE FRC_METRICS " +
 							"SET AuthorID={8}, UserID={8}, TableID={1}, EvType={2}, Filter='{3}', Formula='{4}', Format='{5}', cComment='{6}', ResultType={7}, Category='{9}'" +
-							"WHERE MetricName='{0}'",
+							"WHERE MetricName='{0}' AND AuthorID={8}",
 							SqlText(currRow[1]), SqlNumber(currRow[0]), SqlNumber(currRow[3]), SqlText(currRow[4]), SqlText(currRow[5]), SqlText(currRow[6]), SqlText(currRow[2]), SqlNumber(currRow[7]), GlobalSettings.UserId, SqlText(currRow[8]));
 					}
 					else
@@ -278,7 +278,7 @@ namespace Branelix.Pelvono.GUI.DataFactory
 							"SET AuthorID={11}, UserID={11}, EvType={1}, cComment='{2}', Filter='{3}', Formula='{4}', " +
 							"MESSAGE='{5}', PRIORITY='{6}', MERGETIME={7}, INITIATOR='{8}', Category='{9}', COMPARINGFIELDS='{10}', " +
 							"ReportParams='{12}',RepNotify='{13}',RepRequest='{14}',Repreport='{15}' " +
-							"WHERE CRITNAME='{0}'",
+							"WHERE CRITNAME='{0}' AND AuthorID={11}",
 							SqlText(currRow[0]), SqlNumber(currRow[1]), SqlText(currRow[2]), SqlText(currRow[3]), SqlText(currRow[4]), SqlText(currRow[5]), SqlText(currRow[6]), SqlNumber(currRow[7]), SqlText(currRow[8]), SqlText(currRow[9]), SqlText(currRow[10]), GlobalSettings.UserId
 							, SqlText(currRow[11]), SqlText(currRow[12]), SqlText(currRow[13]), SqlText(currRow[14]) );
 					}

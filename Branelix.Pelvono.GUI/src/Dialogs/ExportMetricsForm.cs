@@ -96,7 +96,7 @@ namespace Branelix.Pelvono.GUI.Dialogs
             {
                 var nameCollection = new string[listView.CheckedIndices.Count];
                 for (int i = 0; i < listView.CheckedIndices.Count; i++)
-                    nameCollection[i] = listView.Items[listView.CheckedIndices[i]].Name;
+                    nameCollection[i] = listView.Items[listView.CheckedIndices[i]].Text;
                 return nameCollection;
             }
         }
