@@ -1225,12 +1225,12 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 				}
 			}
 
+			// The cursor change goes through Invoke, which needs a window handle to exist,
+			// because RefreshAll may run off the UI thread. It waits for the UI thread, so it is
+			// made before the lock that the toolbar's handlers on that thread also take.
+			this.Invoke(new MethodInvoker(() => Chart.Cursor = Cursors.AppStarting));
 			lock (this)
 			{
-				// The cursor change goes through Invoke, which needs a window handle to exist,
-				// because RefreshAll may run off the UI thread.
-				this.Invoke(new MethodInvoker(() => Chart.Cursor = Cursors.AppStarting));
-
 				long pointLimit = GlobalSettings.DefaultGraphMaxPoints;
 				IList<string> signalData = GetSignalData(0);
 
@@ -1421,9 +1421,9 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
 							}
 							else
 							{
-								// In this path a missing double is marked by the value
-								// 4294967295.0 and not by DBNull, as RefreshAll does.
-								if (MData.Tables[i].Columns[s].Type.Equals("System.Double") && value != null && (double) value == 4294967295.0)
+								// A missing double is marked by DBNull, as in RefreshAll, or by
+								// the value 4294967295.0.
+								if (MData.Tables[i].Columns[s].Type.Equals("System.Double") && (value is DBNull || (double) value == 4294967295.0))
 									str += "???";
 								else
 									str += value.ToString();
