@@ -434,7 +434,11 @@ namespace Branelix.Pelvono.GUI.Container.Viewers {
 		private void TradesTable_TableControlCellDoubleClick(object sender, Syncfusion.Windows.Forms.Grid.Grouping.GridTableControlCellClickEventArgs e) {
 			// A double-click on a trade makes it both the current event and the current
 			// transaction. The data is recounted at that trade before the tables are refreshed.
-			SecParams.CurEventId = (long)TradesTable.Table.CurrentRecord.GetValue("ID");
+			// The trade is the clicked row's, because the cancelled left click leaves the current
+			// record where it was.
+			Record trade = TradesTable.Table.DisplayElements[e.Inner.RowIndex]?.GetRecord();
+			if (trade == null) return;
+			SecParams.CurEventId = (long)trade.GetValue("ID");
 			SecParams.CurEventType = EventType.Trade;
 			SecParams.CurTransId = SecParams.CurEventId;
 			SecData.CountData(SecParams.CurEventId);
@@ -457,10 +461,13 @@ namespace Branelix.Pelvono.GUI.Container.Viewers {
 		}
 
 		private void LogTable_TableControlCellDoubleClick(object sender, Syncfusion.Windows.Forms.Grid.Grouping.GridTableControlCellClickEventArgs e) {
-			// Time and Type are read from the log record as int, the ID as long like the trade ids.
-			int cTime = (int)LogTable.Table.CurrentRecord.GetValue("Time");
-			EventType cType = (EventType)(int)LogTable.Table.CurrentRecord.GetValue("Type");
-			long cId = (long)LogTable.Table.CurrentRecord.GetValue("ID");
+			// Time and Type are read from the clicked log record as int, the ID as long like the
+			// trade ids.
+			Record logRecord = LogTable.Table.DisplayElements[e.Inner.RowIndex]?.GetRecord();
+			if (logRecord == null) return;
+			int cTime = (int)logRecord.GetValue("Time");
+			EventType cType = (EventType)(int)logRecord.GetValue("Type");
+			long cId = (long)logRecord.GetValue("ID");
 			switch (cType) {
 			case EventType.Trade:
 				SetActiveTrade(cId);

@@ -530,12 +530,14 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
                 int curData = DateTimeFormat.DateToInt(DateTime.Now);
                 int curTime = DateTimeFormat.TimeToInt(DateTime.Now);
                 // Switching to online reloads the data only when the day has changed; within the
-                // same day only the current event is moved to the latest trade before now.
+                // same day only the slice time and the current event, the latest trade before now,
+                // move.
                 if(SecParams.CurData != curData)
                 {
                     SecParams.CurData = curData;
                     SecData.ReInitialise();
                 }
+                SecParams.CurTime = curTime;
                 SecParams.CurEventId = SecData.GetMaxTradeIdBefore(curTime);
                 SecData.CountData();
                 OnUpdateData();
@@ -665,10 +667,12 @@ namespace Branelix.Pelvono.GUI.Container.Viewers
         private void TradesTable_TableControlCellDoubleClick(object sender, GridTableControlCellClickEventArgs e)
         {
             // Double-clicking a trade moves the current event only in historical mode; online, the
-            // event follows live data.
-            if (SecParams.Mode == WorkMode.HistoricalMonitoring)
+            // event follows live data. The trade is the clicked row's, because the cancelled left
+            // click leaves the current record where it was.
+            Record trade = TradesTable.Table.DisplayElements[e.Inner.RowIndex]?.GetRecord();
+            if (SecParams.Mode == WorkMode.HistoricalMonitoring && trade != null)
             {
-                SecParams.CurEventId = (int)TradesTable.Table.CurrentRecord.GetValue("ID");
+                SecParams.CurEventId = (int)trade.GetValue("ID");
                 SecData.CountData();
                 TradesTable.TableControl.Selections.Clear();
                 OnUpdateData();
