@@ -326,15 +326,16 @@ namespace Branelix.Pelvono.GUI.Reports
             // Trades are compared on one number: date*1e6 + time + microseconds*1e-6. For example,
             // 20150307*1e6 + 90502 + 0.004 is 20150307090502.004. The upper bound adds 3 to the
             // packed date, which only moves the date forward three days when that stays inside the
-            // month.
-            string requestQuery = String.Format(
+            // month. The bounds are written with a dot and all their digits, whatever the
+            // culture.
+            string requestQuery = String.Format(CultureInfo.InvariantCulture,
                     " SELECT TRADENO, EVDATE, TRADETIME, MICROSECONDS, SECCODE, PRICE, QUANTITY, BUYSELL, DETAILS, "+
                     " USERCODE, CPUSERCODE "+
                     " FROM FRC_TRADESVIEW_DETAILS ft JOIN FRC_CLIENTGROUPS_DETAILS cl  on ft.FIRMCODE = cl.FIRMCODE and ft.SPECIALCODE = cl.SPECIALCODE "+
                     " where ft.SECCODE = '{0}' and ft.SECBOARD = '{1}' and cl.GroupId = '{2}'"
-                    + "  AND EVDATE * 1e+6 + TRADETIME + 1e-6*coalesce(MICROSECONDS,0) BETWEEN {3} AND {4}",
+                    + "  AND EVDATE * 1e+6 + TRADETIME + 1e-6*coalesce(MICROSECONDS,0) BETWEEN {3:R} AND {4:R}",
                     Quote(tokens["SecCode"]), Quote(tokens["SecBoard"]), Quote(groupCode),
-                    minDate * 1e6 + minTime + 1e-6 * minMiliseconds, (int.Parse(evDate) + 3) * 1e6 + int.Parse(evTime) + 1e-6 * int.Parse(msec)
+                    minDate * 1e6 + minTime + 1e-3 * minMiliseconds, (int.Parse(evDate) + 3) * 1e6 + int.Parse(evTime) + 1e-3 * int.Parse(msec)
                     );
 
             // Column names and types are index-aligned with the SELECT list above.
