@@ -419,15 +419,18 @@ namespace Branelix.Pelvono.GUI.DataFactory
             }
             catch (Exception ex)
             {
+                // A failed query is raised as the gateway connector raises it, not returned as
+                // an empty result.
                 Log.Error("Ошибка при создании DataTable по запросу '" + sb.Sql + "':", ex);
+                throw new DbXmlRequestError(ex.Message);
             }
             finally
             {
                 if (odr != null) odr.Close();
                 if (oraCmd != null) oraCmd.Dispose();
+                // -2 is passed as the row count after loading ends, whether or not it succeeded.
+                ShowLoadind(-2L, dataInst);
             }
-            // -2 is passed as the row count after loading ends, whether or not it succeeded.
-            ShowLoadind(-2L, dataInst);
             return dataTable;
         }
 
