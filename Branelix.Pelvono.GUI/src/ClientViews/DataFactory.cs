@@ -440,8 +440,9 @@ namespace Branelix.Pelvono.GUI.ClientViews
                 
                 stringsCnt ++;
             }
-            // Stores the last, possibly partial, statement.
-            sqls.Add(query);
+            // Stores the last, possibly partial, statement; no clients give none.
+            if (stringsCnt > 0)
+                sqls.Add(query);
             ZalsazoDbConnector.GetInstance().ExecuteQueries(sqls);       
         }
 
