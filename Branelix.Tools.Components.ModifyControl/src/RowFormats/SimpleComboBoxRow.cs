@@ -145,8 +145,9 @@ namespace Branelix.Tools.Components.ModifyControl.RowFormats {
       if (node["Default"] != null) Value = node["Default"].InnerText;
     }
     public SimpleComboBoxRow(string inText, string inDefault, bool inDataInXml, bool inNullable): base(inText, "ComboBox") {
-      // Value is assigned before any options exist, so the default always becomes an empty string.
-      Value = inDefault;
+      // The options come later through Data, so the default is stored as given and not checked
+      // against the still empty list, which would make it an empty string.
+      MValue = inDefault;
       _dataInXml = inDataInXml;
       Nullable = inNullable;
       Init();
