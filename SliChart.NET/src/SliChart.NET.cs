@@ -323,8 +323,10 @@ namespace SliChart.NET
                 protected override void Dispose(bool disposing)
                 {
                         // The library is told to delete its objects before its drawers are freed
-                        // and CL_WorkFinish ends the session. Dispose may run more than once, and
-                        // each run sends these commands again.
+                        // and CL_WorkFinish ends the session. Dispose may run more than once; only
+                        // the first run does this.
+                        if (this.IsDisposed)
+                                return;
                         this.DataLine("#EchoFile");
                         this.DataLine("#DeleteFilm");
                         this.DataLine("#DeleteSlide");
@@ -715,14 +717,13 @@ namespace SliChart.NET
                         return (int) buttons;
                 }
 
-                private int             get_key()
+                private int             get_key(Keys key)
                 {
                         TKeyCode code = TKeyCode.CL_KEY_NO;
 
-                        // This switch reads ModifierKeys, which holds only Shift, Control and Alt.
-                        // None of the navigation cases can match it, so the result is always
-                        // CL_KEY_NO, or 0.
-                        switch (Control.ModifierKeys)
+                        // The pressed key, without its modifiers, which get_buttons passes; any
+                        // other key is CL_KEY_NO, or 0.
+                        switch (key)
                         {
                                 case Keys.None          : break;
                                 case Keys.Left          : code = TKeyCode.CL_KEY_LEFT;  break;
@@ -844,7 +845,7 @@ namespace SliChart.NET
                                 // parameter, and a change forces a full refresh below.
                                 int slide = this.slide;
                                 this.reset_draw_window();
-                                if (CL_OnKeyPress(this.slide, get_key(), get_buttons()) == 1)
+                                if (CL_OnKeyPress(this.slide, get_key(e.KeyCode), get_buttons()) == 1)
                                         this.continue_draw();
                                 else if (e.Control)
                                 {
@@ -1224,9 +1225,9 @@ namespace SliChart.NET
                         if (this.grid == null)
                                 return;
                         // The search starts after the fixed header rows. It stops at the first row
-                        // whose stored series and point match.
+                        // whose stored series and point match. RowCount leaves the fixed rows out.
                         for (int row = this.grid.FixedRows; row < this.grid_lines; ++row)
-                                if (row < this.grid.RowCount && (int) this.grid_series_no[row] == nseries && (int) this.grid_point_no[row] == npoint)
+                                if (row < this.grid.RowCount + this.grid.FixedRows && (int) this.grid_series_no[row] == nseries && (int) this.grid_point_no[row] == npoint)
                                 {
                                         this.grid.Row = row;
                                         this.grid.Col = this.grid.FixedCols;
@@ -1789,11 +1790,7 @@ namespace SliChart.NET
                                 System.Threading.Monitor.Exit(this);
                         }
                 }
-                /// <summary>
-                /// info is passed by value, so results written by the library never reach the
-                /// caller. Only last_error_code reflects the call.
-                /// </summary>
-                public void             ChartGetActivePoint(TPointInfo info)
+                public void             ChartGetActivePoint(ref TPointInfo info)
                 {
                         System.Threading.Monitor.Enter(this);
                         try
@@ -1804,7 +1801,7 @@ namespace SliChart.NET
                                 System.Threading.Monitor.Exit(this);
                         }
                 }
-                public void             ChartGetPointInfo(TPointInfo info)
+                public void             ChartGetPointInfo(ref TPointInfo info)
                 {
                         System.Threading.Monitor.Enter(this);
                         try
@@ -1815,7 +1812,7 @@ namespace SliChart.NET
                                 System.Threading.Monitor.Exit(this);
                         }
                 }
-                public bool     ChartGetTableLine(TPointInfo info)
+                public bool     ChartGetTableLine(ref TPointInfo info)
                 {
                         System.Threading.Monitor.Enter(this);
                         try

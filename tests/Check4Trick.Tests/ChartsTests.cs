@@ -5,6 +5,7 @@ using Branelix.Pelvono.GUI.Objects;
 using Branelix.Pelvono.GUI.SystemStateTree;
 using Branelix.Pelvono.GUI.SystemStateTree.Data;
 using Branelix.Pelvono.GUI.Tools;
+using SliChart.NET;
 using Xunit;
 
 namespace Check4Trick.Tests
@@ -50,6 +51,11 @@ namespace Check4Trick.Tests
             {
                 Execute("DELETE FROM FRC_USERMONITORCHARTS WHERE EvTime = 170000");
             }
+
+            // A chart disposed by its form and again by its owner.
+            var drawn = new TSliChart();
+            drawn.Dispose();
+            drawn.Dispose();
         }
     }
 }
